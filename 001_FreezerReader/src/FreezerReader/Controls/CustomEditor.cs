@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace FreezerReader.Controls
+{
+    public class CustomEditor: Editor
+    {
+        public CustomEditor()
+        {
+        }
+    }
+}

@@ -1,0 +1,5 @@
+using Prism.Events;
+
+namespace FreezerReader {
+	public class BackButtonPressedEventArgs : PubSubEvent<bool> { }
+}

@@ -1,0 +1,8 @@
+namespace FreezerReader
+{
+    public class GpsData
+    {
+        public double Latitude;
+        public double Longitude;
+    }
+}

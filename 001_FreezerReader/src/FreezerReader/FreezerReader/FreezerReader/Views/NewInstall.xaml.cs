@@ -1,0 +1,10 @@
+using Xamarin.Forms;
+
+namespace FreezerReader.Views
+{
+	public partial class NewInstall : ContentPage
+	{
+		
+		public NewInstall() => InitializeComponent();
+	}
+}

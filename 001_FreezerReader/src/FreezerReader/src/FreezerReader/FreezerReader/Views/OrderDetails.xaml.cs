@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace FreezerReader.Views
+{
+    public partial class OrderDetails : ContentPage
+    {
+        public OrderDetails()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using System;
+
+using System.Threading.Tasks;
+using FreezerReader.Communications;
+using static FreezerReader.DataTypes;
+
+namespace FreezerReader.Models
+{
+    public class SupervisorModel : ISupervisorModel
+    {
+        public async Task<OrdersListReportResponse> GetStatisticsAsync(Action<string> ShowErrorAlert)
+        {
+            string token = PersistentData.GetToken();
+            OrdersListReportResponse response = await ExecRestRequest.ExecAsync(
+                () => RestRequests.DeleteGet<OrdersListReportResponse>(RestCommands.OrdersListReport, token));
+
+            if ((response != null) && (response.result == ErrorCode.E_OK))
+                return response;
+
+            return (new OrdersListReportResponse { result = ErrorCode.E_TOKEN_INVALID });
+        }
+    }
+}

@@ -1,0 +1,34 @@
+using Android.App;
+using Android.Content;
+using Android.Util;
+using Java.Lang;
+using Uri = Android.Net.Uri;
+
+namespace FreezerReader.Droid
+{
+     class AndroidServiceHelper : IAndroidService
+    {
+        private static readonly Context context = Application.Context;
+
+
+        public void StartService(string text)
+        {
+            var intent = new Intent(Application.Context, typeof(FreezerBroadcastAlarmReceiver));
+            var pendingIntent = PendingIntent.GetBroadcast(context,0,intent,0);
+            var am = (AlarmManager)context.GetSystemService(Context.AlarmService);          
+            am.SetInexactRepeating(AlarmType.RtcWakeup,JavaSystem.CurrentTimeMillis(), 3000, pendingIntent);
+            Log.Info("FREEZER",text);
+
+        }
+
+
+        public void StopService()
+        {
+         
+            var intent = new Intent(context, typeof(FreezerBroadcastAlarmReceiver));
+            context.StopService(intent);          
+        }
+
+    }
+
+}

@@ -1,0 +1,30 @@
+using Android.Content;
+using Android.Widget;
+using FreezerReader.Droid;
+using Xamarin.Forms.Platform.Android;
+using Xamarin.Forms;
+
+[assembly: ExportRenderer(typeof(Xamarin.Forms.ProgressBar), typeof(CustomProgressBarRenderer))]
+namespace FreezerReader.Droid
+{
+    public class CustomProgressBarRenderer : ProgressBarRenderer
+    {
+        public CustomProgressBarRenderer(Context context) : base(context)
+        {
+        }
+
+        protected override void OnElementChanged(ElementChangedEventArgs<Xamarin.Forms.ProgressBar> e)
+        {
+            base.OnElementChanged(e);
+
+            if (Control != null)
+            {
+                Android.Widget.ProgressBar formsProgressBar = Control;
+
+                int progressBackgroundDrawableResId = Resource.Drawable.android_styled_progressbar;
+                var progressBackgroundDrawable = Resources.GetDrawable(progressBackgroundDrawableResId, null);
+                formsProgressBar.ProgressDrawable = progressBackgroundDrawable;
+            }
+        }
+    }
+}

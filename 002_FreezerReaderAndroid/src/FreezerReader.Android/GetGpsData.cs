@@ -1,0 +1,25 @@
+using Android.Locations;
+
+namespace FreezerReader.Droid
+{
+    public  class GetGpsData : IGpsCoordinates
+    {
+        private static  double latitude;
+        private static  double longitude;
+
+        public static void SetCoordinates(Location values)
+        {
+            latitude = values.Latitude;
+            longitude = values.Longitude;
+        }
+
+        public GpsData GetCoordinates()
+        {
+             return new GpsData()
+             {
+                 Latitude = latitude,
+                 Longitude = longitude
+             };
+        }
+    }
+}

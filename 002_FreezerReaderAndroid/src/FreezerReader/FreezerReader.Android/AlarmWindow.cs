@@ -1,0 +1,12 @@
+using Android.Content;
+using Rg.Plugins.Popup.Pages;
+
+namespace FreezerReader.Droid
+{
+    public class AlarmWindow : IAlarmWindow
+    {
+        public void SetAlarmWindow()
+        {
+        }
+    }
+}
