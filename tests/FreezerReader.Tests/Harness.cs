@@ -1,0 +1,159 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+
+namespace FreezerReader.Tests
+{
+    // Starts the built programs (server stand-in, device) as child processes, as a user would.
+    public static class Programs
+    {
+        public static readonly string Root = FindRoot();
+        static readonly string Config = AppContext.BaseDirectory.Contains($"{Path.DirectorySeparatorChar}Release{Path.DirectorySeparatorChar}") ? "Release" : "Debug";
+
+        static string FindRoot()
+        {
+            var dir = new DirectoryInfo(AppContext.BaseDirectory);
+            while (dir != null && !File.Exists(Path.Combine(dir.FullName, "FreezerReader.sln")))
+                dir = dir.Parent;
+            return dir?.FullName ?? throw new InvalidOperationException("FreezerReader.sln not found");
+        }
+
+        public static string Dll(string project, string name) =>
+            Path.Combine(Root, "stubs", project, "bin", Config, "net10.0", name + ".dll");
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        public static string NewHome()
+        {
+            var home = Path.Combine(Path.GetTempPath(), "freezer-test-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(home);
+            return home;
+        }
+    }
+
+    // A child process whose output is collected; lines are written to its standard input.
+    public class ChildProcess : IDisposable
+    {
+        readonly Process process;
+        readonly StringBuilder output = new StringBuilder();
+        int mark;
+
+        public ChildProcess(string dll, string args, string workDir, params (string, string)[] env)
+        {
+            var info = new ProcessStartInfo("dotnet", $"\"{dll}\" {args}")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                UseShellExecute = false,
+                WorkingDirectory = workDir,
+            };
+            foreach (var (key, value) in env)
+                info.Environment[key] = value;
+            process = Process.Start(info);
+            process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };
+            process.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (output) output.AppendLine("stderr: " + e.Data); };
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+        }
+
+        public string Output { get { lock (output) return output.ToString(); } }
+
+        // Everything printed since the last Send.
+        public string Recent { get { lock (output) return output.ToString(mark, output.Length - mark); } }
+
+        public void Send(string line)
+        {
+            lock (output) mark = output.Length;
+            process.StandardInput.WriteLine(line);
+            process.StandardInput.Flush();
+        }
+
+        // Waits until the output printed since the last Send contains every text; returns that output.
+        public string WaitFor(params string[] texts) => WaitFor(TimeSpan.FromSeconds(30), texts);
+
+        public string WaitFor(TimeSpan timeout, params string[] texts)
+        {
+            var end = DateTime.UtcNow + timeout;
+            while (DateTime.UtcNow < end)
+            {
+                var recent = Recent;
+                if (Array.TrueForAll(texts, t => recent.Contains(t)))
+                    return recent;
+                if (process.HasExited)
+                    break;
+                Thread.Sleep(50);
+            }
+            throw new TimeoutException($"waited for [{string.Join("], [", texts)}]; output since the last command:\n{Recent}\n--- whole output ---\n{Output}");
+        }
+
+        public bool HasExited => process.HasExited;
+
+        public void Dispose()
+        {
+            try
+            {
+                if (!process.HasExited)
+                    process.Kill(true);
+            }
+            catch (InvalidOperationException)
+            {
+            }
+            process.Dispose();
+        }
+    }
+
+    // The backend stand-in on a free loopback port.
+    public class Server : IDisposable
+    {
+        public readonly string Url;
+        readonly ChildProcess child;
+
+        public Server()
+        {
+            Url = $"http://127.0.0.1:{Programs.FreePort()}";
+            var dll = Programs.Dll("FreezerServer", "FreezerServer");
+            child = new ChildProcess(dll, $"--urls {Url}", Path.GetDirectoryName(dll));
+            child.WaitFor("Now listening");
+        }
+
+        public void Dispose() => child.Dispose();
+    }
+
+    // The phone: the device stand-in running the app, with its own storage.
+    public class Phone : ChildProcess
+    {
+        public readonly string Home;
+
+        public Phone(string server, string page = null, string home = null)
+            : this(home ?? Programs.NewHome(), server, page)
+        {
+        }
+
+        Phone(string home, string server, string page)
+            : base(Programs.Dll("Device", "Device"),
+                   $"--home \"{home}\" --server {server}" + (page != null ? $" --page {page}" : ""),
+                   home)
+        {
+            Home = home;
+        }
+
+        // Types a command and waits for the texts to appear.
+        public string Do(string command, params string[] texts)
+        {
+            Send(command);
+            return WaitFor(texts);
+        }
+    }
+}
