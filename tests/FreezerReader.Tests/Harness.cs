@@ -137,17 +137,13 @@ namespace FreezerReader.Tests
         public readonly string Home;
 
         public Phone(string server, string page = null, string home = null)
-            : this(home ?? Programs.NewHome(), server, page)
-        {
-        }
-
-        Phone(string home, string server, string page)
-            : base(Programs.Dll("Device", "Device"),
-                   $"--home \"{home}\" --server {server}" + (page != null ? $" --page {page}" : ""),
-                   home)
+            : base(Programs.Dll("Device", "Device"), Args(home ??= Programs.NewHome(), server, page), home)
         {
             Home = home;
         }
+
+        static string Args(string home, string server, string page) =>
+            $"--home \"{home}\" --server {server}" + (page != null ? $" --page {page}" : "");
 
         // Types a command and waits for the texts to appear.
         public string Do(string command, params string[] texts)

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using FreezerReader.DataTypes;
+using static FreezerReader.DataTypes;
 using FreezerReader.LocalDb.Tables;
 using SQLite;
 
@@ -26,6 +26,7 @@ namespace FreezerReader
             databaseConnection.CreateTable<LocationsConfigLocal>();
             databaseConnection.CreateTable<AlarmsConfigLocal>();
             databaseConnection.CreateTable<DevicesConfigLocal>();
+            databaseConnection.CreateTable<AlarmsLocal>();
 
         }
 

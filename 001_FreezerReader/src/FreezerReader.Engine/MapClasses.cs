@@ -145,14 +145,18 @@ namespace FreezerReader
                                 .ForMember(dest => dest.Country, act => act.MapFrom(src => src.Local.Country))
                                 .ForMember(dest => dest.Longitude, act => act.MapFrom(src => src.Local.Longitude))
                                 .ForMember(dest => dest.Latitude, act => act.MapFrom(src => src.Local.Latitude))
-                                .ForMember(dest => dest.SensorId, act => act.MapFrom(src => src.Local.Config.sensors[0].sensor_id))
-                                .ForMember(dest => dest.Reading, act => act.MapFrom(src => src.Local.Config.sensors[0].local_read))
+                                .ForMember(dest => dest.SensorId, act => act.MapFrom((src, dest) => src.Local?.Config?.sensors?[0].sensor_id))
+                                .ForMember(dest => dest.Reading, act => act.MapFrom((src, dest) => src.Local?.Config?.sensors?[0].local_read))
                                 .ReverseMap();                                
 
                                 cfg.CreateMap<LocationsConfigLocal, LocationsDevice>()
                                 .ReverseMap();
 
-                                cfg.CreateMap<OrdersConfigLocal, LocationsDevice>();
+                                cfg.CreateMap<OrdersConfigLocal, LocationsDevice>()
+                                .ForMember(dest => dest.Config, act => act.MapFrom(src => new SensorsConfig { num_sensors = 1, sensors = new[] { new SensorsInfo { sensor_id = src.SensorId, module_id = src.ModuleId, model_id = src.ModelId, model = src.Model, local_read = src.Reading } } }));
+
+                                cfg.CreateMap<OrdersConfigLocal, LocationsInfoResponse>()
+                                .ForMember(dest => dest.Local, act => act.MapFrom(src => src));
                                 
                                 cfg.CreateMap<OrdersConfigLocal, SensorsConfig>()                                
                                 .ReverseMap();

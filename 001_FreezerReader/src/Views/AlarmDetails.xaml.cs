@@ -5,7 +5,7 @@ namespace FreezerReader.Views
 {
     public partial class AlarmDetails : ContentPage
     {
-        private static ViewCell CreateAlarmCell()
+        internal static ViewCell CreateAlarmCell()
         {
             var grid = new Grid
             {

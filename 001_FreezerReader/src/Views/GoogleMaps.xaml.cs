@@ -20,7 +20,7 @@ namespace FreezerReader.Views
 
         void SetMapPosition(object sender, MapEventArgs e)
         {
-            Position _position = new Position(e.Latitude, e.Longitude);
+            Position _position = new Position((double)e.Latitude, (double)e.Longitude);
 
             // Pin
             var pin = new Pin

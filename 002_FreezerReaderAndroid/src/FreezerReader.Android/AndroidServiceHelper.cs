@@ -4,6 +4,7 @@ using Android.Util;
 using Java.Lang;
 using Uri = Android.Net.Uri;
 
+[assembly: Xamarin.Forms.Dependency(typeof(FreezerReader.Droid.AndroidServiceHelper))]
 namespace FreezerReader.Droid
 {
      class AndroidServiceHelper : IAndroidService

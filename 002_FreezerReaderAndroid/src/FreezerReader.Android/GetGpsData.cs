@@ -1,5 +1,6 @@
 using Android.Locations;
 
+[assembly: Xamarin.Forms.Dependency(typeof(FreezerReader.Droid.GetGpsData))]
 namespace FreezerReader.Droid
 {
     public  class GetGpsData : IGpsCoordinates

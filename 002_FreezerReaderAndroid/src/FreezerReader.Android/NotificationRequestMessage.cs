@@ -8,6 +8,7 @@ using Android.Service.Notification;
 using AndroidX.Core.App;
 using Java.Util;
 
+[assembly: Xamarin.Forms.Dependency(typeof(FreezerReader.Droid.NotificationRequest))]
 namespace FreezerReader.Droid
 {
     public class NotificationRequest : INotificationAlarms

@@ -13,7 +13,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Text;
-using static DataTypes;
+using static FreezerReader.DataTypes;
 
 namespace FreezerReader.ViewModels
 {
@@ -464,7 +464,7 @@ namespace FreezerReader.ViewModels
             ConfigModel = confModel;
             ValidationService = pageValidation;
             ValidationService.NotifyPageError = (v) => PageHasErrors = v;
-            backSubscriptionToken = AggregatorService.GetEvent<Utils.BackButtonPressedEventArgs>().Subscribe(BackButtonPressed);
+            backSubscriptionToken = AggregatorService.GetEvent<BackButtonPressedEventArgs>().Subscribe(BackButtonPressed);
 
             // --------------------------------
             // Link Page Controls

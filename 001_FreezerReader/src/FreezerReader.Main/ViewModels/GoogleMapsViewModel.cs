@@ -3,7 +3,7 @@ using Prism.Commands;
 using Prism.Events;
 using Prism.Navigation;
 using System;
-using static DataTypes;
+using static FreezerReader.DataTypes;
 
 namespace FreezerReader.ViewModels
 {
@@ -23,7 +23,7 @@ namespace FreezerReader.ViewModels
                                   IDataAccess dataAccess,
                                   Communications.IServerSynch synchService) : base(navigationService, null, dataAccess, synchService, eventAggregator)
         {
-            backSubscriptionToken = AggregatorService.GetEvent<Utils.BackButtonPressedEventArgs>().Subscribe(BackButtonPressed);
+            backSubscriptionToken = AggregatorService.GetEvent<BackButtonPressedEventArgs>().Subscribe(BackButtonPressed);
             BackCommand = new DelegateCommand(GoBack);
         }
         #endregion

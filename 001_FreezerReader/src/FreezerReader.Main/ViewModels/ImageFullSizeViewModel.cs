@@ -27,7 +27,7 @@ namespace FreezerReader.ViewModels
                                       IDataAccess dataAccess,
                                       IServerSynch synchService) : base(navigationService, pageDialogService, dataAccess, synchService, eventAggregator)
         {
-            backSubscriptionToken = AggregatorService.GetEvent<Utils.BackButtonPressedEventArgs>().Subscribe(BackButtonPressed);
+            backSubscriptionToken = AggregatorService.GetEvent<BackButtonPressedEventArgs>().Subscribe(BackButtonPressed);
             ExitCommand = new DelegateCommand(Exit);
             DeleteCommand = new DelegateCommand(Delete);
         }

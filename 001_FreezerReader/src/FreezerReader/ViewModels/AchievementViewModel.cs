@@ -70,6 +70,7 @@ namespace FreezerReader.ViewModels {
 
 			GetPendingOrdersData();
 		}
+		void SelCommand() { }
 		void Explain() {
 			PopupNavigation.Instance.PushAsync(new ColorsExplanation());
 		}

@@ -8,6 +8,7 @@ namespace FreezerReader.Views
         public Configurations()
         {
             InitializeComponent();
+            alarmsList.ItemTemplate = new DataTemplate(CreateAlarmCell);
         }
     }
 }

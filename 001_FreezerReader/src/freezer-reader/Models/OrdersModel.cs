@@ -44,7 +44,7 @@ namespace FreezerReader.Models
                 AggregatorService.GetEvent<SyncStatusChangedEventArgs>().Publish(new SyncStatusChanged() { Origin = SyncOrigin.ViewModel, Status = opt });
             }
 
-            return mode == DataTypes.GetOrdersMode.All? dataService.Orders_GetAll() : dataService.Orders_GetPending();
+            return mode == DataTypes.GetOrdersMode.AllOrder? dataService.Orders_GetAll() : dataService.Orders_GetPending();
         }
 
         public async Task<OrdersConfigLocal> GetOrderAsync(int orderId)

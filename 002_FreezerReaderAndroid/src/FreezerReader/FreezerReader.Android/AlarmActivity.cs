@@ -5,6 +5,7 @@ using Android.Views;
 using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
+using View = Android.Views.View;
 
 namespace FreezerReader.Droid
 {

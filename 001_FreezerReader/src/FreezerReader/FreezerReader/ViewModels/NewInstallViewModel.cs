@@ -440,7 +440,7 @@ namespace FreezerReader.ViewModels
                                 if (!String.IsNullOrEmpty(order.ModuleId)) response = AppResources.flashInstallationInvalid;
                                 break;
 
-                            case OrdersType.Reading:
+                            case OrdersType.Read:
                             case OrdersType.Repair:
                             case OrdersType.Uninstall:
                                 if (String.IsNullOrEmpty(order.ModuleId)) response = AppResources.flashLocIdNotFound;

@@ -79,7 +79,7 @@ namespace FreezerReader.ViewModels
         }
 
 
-        public void ServiceUnsubscribe(SubscriptionToken SyncToken, SubscriptionToken BackToken)
+        public void ServiceUnsubscribe(SubscriptionToken SyncToken, SubscriptionToken BackToken = null)
         {
             if(SyncToken != null)
             {

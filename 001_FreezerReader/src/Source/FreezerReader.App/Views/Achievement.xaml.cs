@@ -10,6 +10,27 @@ namespace FreezerReader.Views
 {
     public partial class Achievement : ContentPage
     {
+        private ListView ListviewOrdersModule;
+        private ListView ListviewOrdersModel;
+        private ListView ListviewOrdersDate;
+
+        // Loaders of the three list layouts' cells (XamlC's data template shape)
+        private class OrderTemplate
+        {
+            internal Achievement root;
+            internal object[] parentValues;
+        }
+
+        private sealed class ModuleOrderTemplate : OrderTemplate
+        {
+            internal object LoadDataTemplate() => root.CreateOrderCell();
+        }
+
+        private sealed class ModelOrderTemplate : OrderTemplate
+        {
+            internal object LoadDataTemplate() => root.LoadDataTemplate();
+        }
+
         public Achievement()
         {
             InitializeComponent();
@@ -32,7 +53,7 @@ namespace FreezerReader.Views
             resources.Add(labelStyle);
 
             SetValue(ViewModelLocator.AutowireViewModelProperty, true);
-            SetBinding(TitleProperty, "Title");
+            this.SetBinding(TitleProperty, "Title");
 
             // Toolbar
             var helpItem = new ToolbarItem { IconImageSource = "toolbar_question" };

@@ -1,5 +1,5 @@
 using AutoMapper;
-using ExtensionMethods;
+using FreezerReader.ExtensionMethods;
 using FreezerReader.Models;
 using FreezerReader.Resx;
 using FreezerReader.Validations;

@@ -7,7 +7,7 @@ namespace FreezerReader.Views {
 
     public partial class Achievement : ContentPage {
 
-        private sealed partial class ar {
+        private sealed partial class DateOrderTemplate : OrderTemplate {
 
             internal object LoadDataTemplate() {
                 var cell = new ViewCell();

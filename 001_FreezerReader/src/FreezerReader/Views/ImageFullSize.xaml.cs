@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace FreezerReader.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ImageFullSize : ContentPage
+    {
+        public ImageFullSize()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,86 @@
+// Stands in for Xamarin.Android's Android.Locations bindings: the device's `gps LAT LON` gives the fix
+// (LocationManager.SetFix), which the manager keeps and sends to its listeners on the UI thread.
+using System.Collections.Generic;
+using Android.OS;
+using Android.Runtime;
+
+namespace Android.Locations
+{
+    public enum Accuracy
+    {
+        NoRequirement = 0,
+    }
+
+    public enum Availability
+    {
+        OutOfService = 0,
+        TemporarilyUnavailable = 1,
+        Available = 2,
+    }
+
+    public class Criteria
+    {
+        public Accuracy Accuracy { get; set; }
+    }
+
+    public class Location
+    {
+        public Location(string provider)
+        {
+            Provider = provider;
+        }
+
+        public string Provider { get; }
+        public double Latitude { get; set; }
+        public double Longitude { get; set; }
+    }
+
+    public interface ILocationListener
+    {
+        void OnLocationChanged(Location location);
+        void OnProviderDisabled(string provider);
+        void OnProviderEnabled(string provider);
+        void OnStatusChanged(string provider, [GeneratedEnum] Availability status, Bundle extras);
+    }
+
+    public class LocationManager
+    {
+        private const string Gps = "gps";
+        private static readonly List<ILocationListener> listeners = new List<ILocationListener>();
+        private static Location lastFix;
+
+        // The device's gps command.
+        public static void SetFix(double latitude, double longitude)
+        {
+            var fix = new Location(Gps) { Latitude = latitude, Longitude = longitude };
+            List<ILocationListener> targets;
+            lock (listeners)
+            {
+                lastFix = fix;
+                targets = new List<ILocationListener>(listeners);
+            }
+            foreach (var listener in targets)
+            {
+                Stubs.DeviceHost.Post(() => listener.OnLocationChanged(fix));
+            }
+        }
+
+        public string GetBestProvider(Criteria criteria, bool enabledOnly) => Gps;
+
+        public Location GetLastKnownLocation(string provider)
+        {
+            lock (listeners) return provider == Gps ? lastFix : null;
+        }
+
+        public void RequestLocationUpdates(string provider, long minTime, float minDistance, ILocationListener listener)
+        {
+            lock (listeners)
+            {
+                if (!listeners.Contains(listener))
+                {
+                    listeners.Add(listener);
+                }
+            }
+        }
+    }
+}
