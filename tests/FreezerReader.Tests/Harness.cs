@@ -114,6 +114,12 @@ namespace FreezerReader.Tests
         }
     }
 
+    public static class Codes
+    {
+        public const string Entity101 = "RlJaESJHEVpmd4hM3v7D";
+        public const string Entity202 = "RlJaITL4IVp2h5hwWn1+";
+    }
+
     // The backend stand-in on a free loopback port.
     public class Server : IDisposable
     {
@@ -144,6 +150,44 @@ namespace FreezerReader.Tests
 
         static string Args(string home, string server, string page) =>
             $"--home \"{home}\" --server {server}" + (page != null ? $" --page {page}" : "");
+
+        // The last screen printed.
+        public string Screen
+        {
+            get
+            {
+                var all = Output;
+                int start = all.LastIndexOf("=== ");
+                return start < 0 ? "" : all.Substring(start);
+            }
+        }
+
+        // The number of the element of the last screen whose line contains the text.
+        public string Number(string text)
+        {
+            foreach (var line in Screen.Split('\n'))
+            {
+                if (line.StartsWith("[") && line.Contains(text))
+                    return line.Substring(1, line.IndexOf(']') - 1);
+            }
+            throw new InvalidOperationException($"no element with '{text}' on the screen:\n{Screen}");
+        }
+
+        // Taps the element showing the text, or types into the entry showing it.
+        public string Tap(string text, params string[] texts) => Do("tap " + Number(text), texts);
+
+        public string Type(string field, string value) => Do($"type {Number(field)} {value}", "---");
+
+        // Enrols the phone to entity 101 and logs in.
+        public string Login(string user, string password, params string[] texts)
+        {
+            WaitFor("Registar");
+            Type("Código de registo", Codes.Entity101);
+            Tap("Registar", "=== Login");
+            Type("Utilizador", user);
+            Type("Palavra-passe", password);
+            return Tap("Login", texts);
+        }
 
         // Types a command and waits for the texts to appear.
         public string Do(string command, params string[] texts)

@@ -90,7 +90,7 @@ namespace FreezerReader
 
             RegisteredEntity = PersistentData.RegistrationId;
             // Background alarm poll (FreezerBroadcastAlarmReceiver): it does nothing until a login stored the credentials
-            DependencyService.Get<IAndroidService>()?.StartService("FREEZER Alarms service started");
+            DependencyService.Get<IAndroidService>()?.StartService("Alarms service started");
 
             string first = RegisteredEntity == 0 ? "RegisterApp" : PersistentData.GetData() == null ? "Login" : CurrentPage;
             // A new stack: the process may build the App again (activity restarted) with the page still on top

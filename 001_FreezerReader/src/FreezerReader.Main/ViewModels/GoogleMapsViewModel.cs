@@ -77,7 +77,7 @@ namespace FreezerReader.ViewModels
         private async void ShowMap()
         {
             var result = ErrorCode.E_OK;
-            if ((address?.Local.Latitude == 0) && (address?.Local.Longitude == 0))
+            if (((address?.Local.Latitude ?? 0) == 0) && ((address?.Local.Longitude ?? 0) == 0))
             {
                 var coordinates = await Communications.GeoConverter.PositionGet(address.Local.StreetName, address.Local.Building, address.Local.Locality, address.Local.ZipCode);
                 if (coordinates.result == ErrorCode.E_OK)
