@@ -1,3 +1,6 @@
+using System.IO;
+using System.Linq;
+using SQLite;
 using Xunit;
 
 namespace FreezerReader.Tests
@@ -44,6 +47,11 @@ namespace FreezerReader.Tests
             phone.Type("Palavra-passe", "tech1pw");
             phone.Tap("Login", "(NewInstall) ===");
             phone.Do("menu", "menu:", "Nova tarefa", "Resumo", "Sair");
+
+            // the first sync stored tech1's orders (5001 to 5005) and the models catalogue
+            using var db = new SQLiteConnection(Path.Combine(phone.Home, "FreezerReadersDb.db3"), SQLiteOpenFlags.ReadOnly);
+            Assert.Equal(new[] { 5001, 5002, 5003, 5004, 5005 }, db.QueryScalars<int>("select OrderId from OrdersConfig order by OrderId").ToArray());
+            Assert.True(db.ExecuteScalar<int>("select count(*) from DevicesModels") > 0);
         }
 
         [Fact]
@@ -74,6 +82,16 @@ namespace FreezerReader.Tests
             phone.Tap("refresh_", "toast: Sincronização concluída", "refresh_ok");
             server.Dispose();
             phone.Tap("refresh_", "toast: A sincronização falhou", "refresh_error");
+        }
+    
+        [Fact]
+        public void SyncLogsInAgainWhenTheTokenExpired()
+        {
+            using var server = new Server(("FREEZER_TOKEN_SECONDS", "2"));
+            using var phone = new Phone(server.Url);
+            phone.Login("tech1", "tech1pw", "(NewInstall) ===");
+            System.Threading.Thread.Sleep(3000);
+            phone.Tap("refresh_", "toast: Sincronização concluída", "refresh_ok");
         }
     }
 }

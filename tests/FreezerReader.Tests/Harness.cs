@@ -126,11 +126,11 @@ namespace FreezerReader.Tests
         public readonly string Url;
         readonly ChildProcess child;
 
-        public Server()
+        public Server(params (string, string)[] env)
         {
             Url = $"http://127.0.0.1:{Programs.FreePort()}";
             var dll = Programs.Dll("FreezerServer", "FreezerServer");
-            child = new ChildProcess(dll, $"--urls {Url}", Path.GetDirectoryName(dll));
+            child = new ChildProcess(dll, $"--urls {Url}", Path.GetDirectoryName(dll), env);
             child.WaitFor("Now listening");
         }
 
