@@ -55,7 +55,7 @@ namespace Android.App
     public class Activity : ContextWrapper
     {
         // Activities resumed now: the process is in the foreground while one is.
-        internal static int ResumedCount;
+        public static int ResumedCount;
         private bool resumed;
 
         public Intent Intent { get; set; } = new Intent();

@@ -22,8 +22,6 @@ namespace FreezerDevice
         private static long lastWork = Environment.TickCount64;
         private static volatile bool settling = true;
         private static Activity activity;
-        // The app is in the background while no activity is resumed (Android's Activity.ResumedCount, internal).
-        private static readonly System.Reflection.FieldInfo resumedCount = typeof(Activity).GetField("ResumedCount", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
 
         public static void Main(string[] args)
         {
@@ -36,6 +34,7 @@ namespace FreezerDevice
             }
             home = Path.GetFullPath(home);
             Directory.CreateDirectory(home);
+            Directory.CreateDirectory(Path.Combine(home, "Documents"));   // the app's Personal folder (its database), as Android's always exists
             DeviceHost.Home = home;
             Environment.SetEnvironmentVariable("FREEZER_SERVER", server);
             Environment.SetEnvironmentVariable("HOME", home);

@@ -22,7 +22,7 @@ namespace FreezerDevice
         private static void Render(bool force)
         {
             foreach (var message in DeviceHost.TakeMessages()) Console.WriteLine(message);
-            if (resumedCount?.GetValue(null) is int resumed && resumed == 0)
+            if (Android.App.Activity.ResumedCount == 0) // the app is in the background while no activity is resumed
             {
                 targets.Clear();
                 if (force) Console.WriteLine("(app in background)");

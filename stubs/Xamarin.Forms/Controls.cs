@@ -52,6 +52,14 @@ namespace Xamarin.Forms
         public void Execute(object parameter) => execute(parameter);
         public void ChangeCanExecute() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
 
+        // A button asks its command's CanExecute when the command is set and whenever it raises CanExecuteChanged.
+        internal static void Watch(ICommand command, Func<object> parameter)
+        {
+            if (command == null) return;
+            command.CanExecuteChanged += (s, e) => command.CanExecute(parameter());
+            command.CanExecute(parameter());
+        }
+
         internal static void Run(ICommand command, object parameter)
         {
             if (command != null && command.CanExecute(parameter)) command.Execute(parameter);
@@ -89,7 +97,7 @@ namespace Xamarin.Forms
         public static readonly BindableProperty TextColorProperty = BindableProperty.Create(nameof(TextColor), typeof(Color), typeof(Button), Color.Default);
         public static readonly BindableProperty FontSizeProperty = BindableProperty.Create(nameof(FontSize), typeof(double), typeof(Button), 14d);
         public static readonly BindableProperty FontAttributesProperty = BindableProperty.Create(nameof(FontAttributes), typeof(FontAttributes), typeof(Button), FontAttributes.None);
-        public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(Button));
+        public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(Button), propertyChanged: (b, o, n) => Xamarin.Forms.Command.Watch(n as ICommand, () => ((Button)b).CommandParameter));
         public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(Button));
         public static readonly BindableProperty BorderColorProperty = BindableProperty.Create(nameof(BorderColor), typeof(Color), typeof(Button), Color.Default);
         public static readonly BindableProperty BorderWidthProperty = BindableProperty.Create(nameof(BorderWidth), typeof(double), typeof(Button), -1d);
@@ -125,7 +133,7 @@ namespace Xamarin.Forms
     public class ImageButton : View
     {
         public static readonly BindableProperty SourceProperty = BindableProperty.Create(nameof(Source), typeof(ImageSource), typeof(ImageButton));
-        public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(ImageButton));
+        public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(ImageButton), propertyChanged: (b, o, n) => Xamarin.Forms.Command.Watch(n as ICommand, () => ((ImageButton)b).CommandParameter));
         public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(ImageButton));
         public static readonly BindableProperty BorderColorProperty = BindableProperty.Create(nameof(BorderColor), typeof(Color), typeof(ImageButton), Color.Default);
         public static readonly BindableProperty BorderWidthProperty = BindableProperty.Create(nameof(BorderWidth), typeof(double), typeof(ImageButton), -1d);

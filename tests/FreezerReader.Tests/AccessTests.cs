@@ -49,7 +49,7 @@ namespace FreezerReader.Tests
             phone.Do("menu", "menu:", "Nova tarefa", "Resumo", "Sair");
 
             // the first sync stored tech1's orders (5001 to 5005) and the models catalogue
-            using var db = new SQLiteConnection(Path.Combine(phone.Home, "FreezerReadersDb.db3"), SQLiteOpenFlags.ReadOnly);
+            using var db = new SQLiteConnection(Path.Combine(phone.Home, "Documents", "FreezerReadersDb.db3"), SQLiteOpenFlags.ReadOnly);
             Assert.Equal(new[] { 5001, 5002, 5003, 5004, 5005 }, db.QueryScalars<int>("select OrderId from OrdersConfig order by OrderId").ToArray());
             Assert.True(db.ExecuteScalar<int>("select count(*) from DevicesModels") > 0);
         }

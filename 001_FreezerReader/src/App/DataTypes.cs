@@ -560,11 +560,11 @@ namespace FreezerReader
         [DataContract]
         public class OrdersListReport
         {
-            [DataMember] public int UserId;
-            [DataMember] public string FullName;
+            [DataMember] public int UserId { get; set; }
+            [DataMember] public string FullName { get; set; }
             [DataMember] public int TotalOrders;
             [DataMember] public int CompletedOrders;
-            [DataMember] public decimal CompleteStatistic;
+            [DataMember] public decimal CompleteStatistic { get; set; }
 
         }
 

@@ -631,7 +631,7 @@ namespace FreezerReader
                 {
                     try
                     {
-                        if (photos) { dbConn.Delete<PhotoRaw>(item.OrderId); }
+                        if (photos) { dbConn.Table<PhotoRaw>().Delete(photo => photo.OrderId == item.OrderId); }
                         dbConn.Delete<OrdersConfigLocal>(item.OrderId);
                     }
                     catch

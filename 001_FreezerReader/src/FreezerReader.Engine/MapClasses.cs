@@ -130,6 +130,7 @@ namespace FreezerReader
                                 .ForMember(dest => dest.LocationId, act => act.MapFrom(src => 0))
                                 .ForMember(dest => dest.ModuleId, act => act.MapFrom(src => string.Empty))
                                 .ForMember(dest => dest.Active, act => act.MapFrom(src => true))
+                                .ForMember(dest => dest.Repeated, act => act.MapFrom(src => src.Repeat))
                                 .ForMember(dest => dest.Changed, act => act.MapFrom(src => false))
                                 .ReverseMap();
 

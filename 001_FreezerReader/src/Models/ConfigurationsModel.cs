@@ -528,6 +528,8 @@ namespace FreezerReader.Models
         public void Alarms_SaveConfig(long locationId, List<AlarmsConfigView> alarmsList)
         {
             var config = dataService.Alarms_GetConfig(locationId);
+            if (config.Count == 0)
+                config = dataService.Alarms_EntityGetConfig().Select(a => { a.LocationId = locationId; return a; }).ToList();
 
             foreach (var localAlarm in alarmsList)
             {

@@ -219,6 +219,7 @@ namespace FreezerReader.ViewModels {
 			if (order.StatusId != 4) {
 				if (order.StatusId > 2) {
 					await OrdersModel.DeleteOrderAsync(order.OrderId);
+					GetPendingOrdersData();
 				}
 				else {
 					DataService.Orders_DeleteNew(order.OrderId, true, false);

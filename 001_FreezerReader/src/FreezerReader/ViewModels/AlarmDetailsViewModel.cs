@@ -422,7 +422,7 @@ namespace FreezerReader.ViewModels
 			}
 			SetRefreshIcon(CommStatusOption.Ongoing);
 
-			List<AlarmsLocal> localListAlarm = await AlarmsModel.GetAlarmsByLocationAsync(locationId, false);
+			List<AlarmsLocal> localListAlarm = await AlarmsModel.GetAlarmsByLocationAsync(AlarmDetails.LocationId, false);
 			if (localListAlarm != null)
 			{
 				ListAlarms = new ObservableCollection<DataTypes.DisplayAlarms>(AlarmsModel.GetDisplayListAlarms(localListAlarm));
@@ -615,7 +615,7 @@ namespace FreezerReader.ViewModels
         {
             IsBusy = true;
             var currentAlarm = DataService.Alarms_Get(AlarmDetails.LocationId);
-            if (currentAlarm[0]?.LocationId == AlarmDetails.LocationId)
+            if (currentAlarm.FirstOrDefault()?.LocationId == AlarmDetails.LocationId)
             {
                 if (AlarmDetails.LocationId < 0)
                 {

@@ -12,7 +12,7 @@ namespace FreezerReader.Models
         {
             string token = PersistentData.GetToken();
             OrdersListReportResponse response = await ExecRestRequest.ExecAsync(
-                () => RestRequests.DeleteGet<OrdersListReportResponse>(RestCommands.OrdersListReport, token));
+                () => RestRequests.DeleteGet<OrdersListReportResponse>(RestCommands.OrdersListReport, PersistentData.GetToken()));
 
             if ((response != null) && (response.result == ErrorCode.E_OK))
                 return response;

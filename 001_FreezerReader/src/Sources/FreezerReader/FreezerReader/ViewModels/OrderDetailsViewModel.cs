@@ -307,7 +307,7 @@ namespace FreezerReader.ViewModels
         var location = MapClasses.Mapper.Map<OrdersConfigLocal, LocationsDevice>(OrderDetails);
         var parameters = new NavigationParameters
         {
-          { "LocAddress", location }
+          { "Location", location }
         };
         await NavigationService.NavigateToAsync("Configurations", parameters);
         IsBusy = false;
@@ -370,7 +370,7 @@ namespace FreezerReader.ViewModels
           return;
       }
 
-      if (LocalMeterId.Value == orderDetails.ModuleId && LocalReading.Value == orderDetails.Reading
+      if (LocalMeterId.Value == orderDetails.ModuleId && LocalReading.Value == (long)((orderDetails.Reading ?? 0) / Math.Pow(10, 3 - DecimalPlaces))
         && orderDetails.TypeId != 2 && orderDetails.TypeId != 4 && orderDetails.TypeId != 1)
       {
         ShowFlashMessage(AppResources.flashDeviceConfigInvalid, false);
@@ -395,6 +395,7 @@ namespace FreezerReader.ViewModels
           sensor_id = 32,
           module_id = LocalMeterId.Value,
           model_id = 200,
+          local_read = orderDetails.Reading,
           model = LocalModelSelectIx.Value >= 0 ? ModelsList[LocalModelSelectIx.Value].Model : ""
         }
       };
