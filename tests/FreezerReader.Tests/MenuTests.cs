@@ -18,8 +18,7 @@ namespace FreezerReader.Tests
             phone.Do("menu", "menu:");
             phone.Tap("button: Nova tarefa", "(NewInstall) ===", "entry (Local)");
             phone.Do("menu", "menu:");
-            phone.Tap("Política de privacidade", "opened: http://policy.example/politica-de-privacidade.htm");
-            phone.Do("menu", "menu:");
+            phone.Tap("Política de privacidade", "opened: http://policy.example/politica-de-privacidade.htm", "menu:");
             phone.Tap("button: Sair", "dialog: Atenção | Terminar a sessão e apagar os dados locais?");
             phone.Do("answer Não", "(NewInstall) ===");
             phone.Do("menu", "menu:");

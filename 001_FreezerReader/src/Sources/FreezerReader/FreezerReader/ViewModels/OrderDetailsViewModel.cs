@@ -283,7 +283,7 @@ namespace FreezerReader.ViewModels
       {
         factor = (int)reading.Value / factorDec;
         this.ReadingStr = Math.Abs(reading.Value / factorDec).ToString();
-        this.ReadingDot = Math.Abs(reading.Value % factorDec).ToString();        
+        this.ReadingDot = Math.Abs(reading.Value % factorDec).ToString().PadLeft(DecimalPlaces, '0');        
 
         if (reading != 0)
         { 
