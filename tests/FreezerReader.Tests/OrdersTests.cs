@@ -1,0 +1,244 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text.Json;
+using System.Threading;
+using Xunit;
+
+namespace FreezerReader.Tests
+{
+    // J5 new order, J6 pending orders, J7 summary, J8 execute an order, J9 photos, J10 last reading, J11 barcode.
+    public class OrdersTests
+    {
+        // where the app writes the server's photos (OrdersModel)
+        const string PhotosDir = "/storage/emulated/0/Android/data/com.galnerel.FreezerReader/files/Pictures/Photos";
+
+        static Phone Tech1(Server server, string home = null, string page = null)
+        {
+            var phone = new Phone(server.Url, page, home);
+            if (home == null)
+                phone.Login("tech1", "tech1pw", "(NewInstall) ===");
+            return phone;
+        }
+
+        // Summary (Achievement) → the order of the location
+        static Phone OpenOrder(Server server, string location, params string[] texts)
+        {
+            var phone = Tech1(server);
+            phone.Do("menu", "menu:");
+            phone.Tap("button: Resumo", "(Achievement) ===", "rows");
+            phone.Tap($"| {location} |", texts.Append("(OrderDetails) ===").Append("blue_save").ToArray());
+            return phone;
+        }
+
+        static string NewOrder(Phone phone, string type, string location, params string[] texts)
+        {
+            phone.Tap(type, "---");
+            phone.Type("entry (Local)", location);
+            return phone.Tap("blue_next", texts);
+        }
+
+        // the element printed after the one showing the text
+        static string After(Phone phone, string text)
+        {
+            var lines = phone.Screen.Split('\n').ToList();
+            return lines[lines.FindIndex(l => l.Contains(text)) + 1].Split("] ").Last().Trim();
+        }
+
+        static void Hold(Phone phone, string row, string action, params string[] texts)
+        {
+            string number = phone.Number(row);
+            phone.Do("hold " + number, action);
+            phone.Do($"tap {number}.0", texts);
+        }
+
+        // A call to the server as tech1 makes it (RestRequests' routes).
+        static JsonElement Api(Server server, string path, string body = null)
+        {
+            using var http = new HttpClient();
+            var login = http.PostAsync(server.Url + "/api/UsersLogin", new StringContent("{\"username\":\"tech1\",\"password\":\"tech1pw\",\"entity_id\":\"101\"}")).Result;
+            var request = new HttpRequestMessage(body == null ? HttpMethod.Get : HttpMethod.Post, server.Url + "/api/" + path) { Content = body == null ? null : new StringContent(body) };
+            request.Headers.Add("token", JsonDocument.Parse(login.Content.ReadAsStringAsync().Result).RootElement.GetProperty("token").GetString());
+            return JsonDocument.Parse(http.Send(request).Content.ReadAsStringAsync().Result).RootElement;
+        }
+
+        static JsonElement[] Orders(Server server) => Api(server, "OrdersList/0").GetProperty("Orders").EnumerateArray().ToArray();
+
+        [Fact]
+        public void NewOrderOpensDetailsForAKnownLocationAndRefusesAReadOfAnUnknownOne()
+        {
+            using var server = new Server();
+            using var phone = Tech1(server);
+            NewOrder(phone, "button_counter", "9999", "toast: Local inválido", "(NewInstall) ===");
+            NewOrder(phone, "button_installer", "1004", "(OrderDetails) ===", "label: 1004", "Rua das Flores, 45", "label: Instalação", "Tiago Tecnico", "blue_save");
+        }
+
+        [Fact]
+        public void NewOrderIsRefusedWhileAnotherIsOpenAtTheLocation()
+        {
+            using var server = new Server();
+            // the backend has a completed repair at 1001, newer than the read 5002 still being verified there
+            Api(server, "OrdersConfig", "{\"OrdersCount\":1,\"Orders\":[{\"OrderId\":-1,\"TypeId\":3,\"StatusId\":4,\"Local\":{\"LocationId\":1001,\"ModuleId\":\"M1001\"}}]}");
+            using var phone = Tech1(server);
+            NewOrder(phone, "button_support", "1002", "toast: Já existe uma tarefa pendente para o local", "(NewInstall) ===");
+            NewOrder(phone, "button_counter", "1001", "toast: Já existe uma tarefa deste tipo em curso para o local", "(NewInstall) ===");
+        }
+
+        [Fact]
+        public void PendingOrdersListsTheServersOpenOrdersSortedAndARowOpensIt()
+        {
+            using var server = new Server();
+            string home;
+            using (var first = Tech1(server))
+            {
+                home = first.Home;
+                first.Send("quit");
+                for (int i = 0; i < 200 && !first.HasExited; i++)
+                    Thread.Sleep(50);
+            }
+            using var phone = Tech1(server, home, "PendingOrders");
+            // status 1 or 3: 5002 at 1001, 5001 at 1005, 5005 at 1006
+            phone.WaitFor("(PendingOrders) ===", "list: 3 rows", "| 1001 | Rua Augusta", "| 1005 | Rua do Ouro", "| 1006 | Avenida dos Aliados");
+            Func<string, int> at = text => phone.Screen.IndexOf(text);
+            phone.Tap("label (tap): Morada", "list: 3 rows");
+            Assert.True(at("Avenida dos Aliados") < at("Rua Augusta") && at("Rua Augusta") < at("Rua do Ouro"));
+            phone.Tap("label (tap): Morada", "list: 3 rows");
+            Assert.True(at("Rua do Ouro") < at("Rua Augusta") && at("Rua Augusta") < at("Avenida dos Aliados"));
+            phone.Tap("label (tap): Tipo", "list: 3 rows");
+            Assert.True(at("order_installer") < at("order_counter"));
+            phone.Tap("| 1001 |", "(OrderDetails) ===", "label: 1001", "label: Leitura", "M1001");
+        }
+
+        [Fact]
+        public void SummaryShowsProgressDeletesAVerifyingOrderAndRefusesACompletedOne()
+        {
+            using var server = new Server();
+            using var phone = Tech1(server);
+            phone.Do("menu", "menu:");
+            // tech1: 5 orders, 5004 completed
+            phone.Tap("button: Resumo", "(Achievement) ===", "list: 5 rows", "label: 20 %");
+            Hold(phone, "| 1003 |", "action: Apagar", "toast: Não é possível apagar uma tarefa concluída");
+            Hold(phone, "| 1001 |", "action: Apagar", "list: 4 rows", "label: 25 %");
+            Assert.DoesNotContain("| 1001 |", phone.Screen);
+            Assert.DoesNotContain(Orders(server), o => o.GetProperty("OrderId").GetInt32() == 5002);
+            Assert.Contains(Orders(server), o => o.GetProperty("OrderId").GetInt32() == 5004);
+        }
+
+        [Fact]
+        public void SavedNewOrderReachesTheServerWithStatusNotesModuleAndPhoto()
+        {
+            using var server = new Server();
+            using var phone = Tech1(server);
+            NewOrder(phone, "button_installer", "1004", "(OrderDetails) ===", "blue_save");
+            phone.Type("entry (Módulo)", "M2004");
+            phone.Tap("blue_notes", "editor:");
+            phone.Type("editor:", "Instalado no balcao");
+            phone.Tap("blue_exit", "---");
+            phone.Tap("photo_flash", "---");
+            phone.Do("photo", "---");
+            Assert.Equal("label: 1", After(phone, "label: Fotografias"));
+            phone.Tap("blue_save", "toast: Tarefa guardada", "(Achievement) ===");
+            var order = Orders(server).Single(o => o.GetProperty("Local").GetProperty("LocationId").GetInt64() == 1004);
+            Assert.Equal((1, 2, "M2004", "Instalado no balcao"), (order.GetProperty("TypeId").GetInt32(), order.GetProperty("StatusId").GetInt32(),
+                order.GetProperty("Local").GetProperty("ModuleId").GetString(), order.GetProperty("Notes").GetString()));
+            Assert.StartsWith("IMG_", order.GetProperty("Photos").EnumerateArray().Single().GetString());
+            // the next new order starts without the photos of the saved one
+            phone.Do("menu", "menu:");
+            phone.Tap("button: Nova tarefa", "(NewInstall) ===");
+            NewOrder(phone, "button_installer", "1010", "(OrderDetails) ===", "label: 1010", "blue_save");
+            Assert.Equal("label: 0", After(phone, "label: Fotografias"));
+        }
+
+        [Fact]
+        public void RepairWithoutDeviceChangeIsRefusedBackAsksAndASuspendedOrderIsKeptOnThePhone()
+        {
+            var server = new Server();
+            using var phone = OpenOrder(server, "1002", "label: Reparação", "entry (Módulo): M1002");
+            phone.Do("back", "(Achievement) ===");
+            phone.Tap("| 1002 |", "(OrderDetails) ===", "blue_save");
+            phone.Tap("blue_notes", "editor:");
+            phone.Type("editor:", "Porta trocada");
+            phone.Tap("blue_exit", "---");
+            phone.Tap("blue_save", "toast: Não foi feita nenhuma alteração ao equipamento", "(OrderDetails) ===");
+            phone.Do("back", "dialog: Atenção | Cancelar as alterações?");
+            phone.Do("answer Não", "(OrderDetails) ===");
+            // without the server: suspended, it is saved on the phone only
+            server.Dispose();
+            phone.Do("toggle " + phone.Number("switch:"), "switch: on");
+            phone.Type("entry (Módulo)", "M9003");
+            phone.Tap("blue_save", "dialog: Atenção | Será feita uma leitura forçada do módulo");
+            phone.Do("answer Continuar", "toast: Tarefa guardada no telemóvel", "(Achievement) ===", "state_suspended | 1002 | Tiago Tecnico | M9003");
+        }
+
+        [Fact]
+        public void PhotosAreDownloadedInBlocksTakenAtMostThreeShownDeletedAndUploaded()
+        {
+            Action clean = () => Array.ForEach(new[] { "5002_balcao.png", "5002_sensor.png" }, name => { if (File.Exists(Path.Combine(PhotosDir, name))) File.Delete(Path.Combine(PhotosDir, name)); });
+            clean();
+            try
+            {
+                using var server = new Server();
+                using var phone = OpenOrder(server, "1001", "label: Leitura");
+                phone.Tap("blue_search", "button (disabled): blue_search");
+                Assert.Equal("label: 2", After(phone, "label: Fotografias"));
+                using (var seed = JsonDocument.Parse(File.ReadAllText(Path.Combine(Programs.Root, "stubs", "FreezerServer", "seed.json"))))
+                    foreach (var photo in seed.RootElement.GetProperty("photos").EnumerateArray().Where(p => p.GetProperty("order_id").GetInt32() == 5002))
+                        Assert.Equal(Convert.FromBase64String(photo.GetProperty("data").GetString()), File.ReadAllBytes(Path.Combine(PhotosDir, photo.GetProperty("name").GetString())));
+                for (int i = 0; i < 3; i++)
+                {
+                    phone.Tap("photo_flash", "---");
+                    phone.Do("photo", "---");
+                }
+                Assert.Equal("label: 5", After(phone, "label: Fotografias"));
+                phone.Tap("photo_flash", "---");
+                phone.Do("photo", "no camera open");
+                phone.Tap("details_installer", "(InstallPhotos) ===", "list: 5 rows");
+                phone.Tap("Photos/IMG_", "(ImageFullSize) ===", "order_delete");
+                phone.Tap("order_delete", "dialog: Atenção | Apagar a fotografia?");
+                phone.Do("answer Sim", "(InstallPhotos) ===", "list: 4 rows");
+                phone.Tap("toolbar_back", "(OrderDetails) ===", "button: photo_flash");
+                Assert.Equal("label: 4", After(phone, "label: Fotografias"));
+                phone.Tap("blue_save", "toast: Tarefa guardada", "(Achievement) ===");
+                Assert.Equal(4, Api(server, "PhotosList/5002").GetProperty("NumPhotos").GetInt32());
+            }
+            finally
+            {
+                clean();
+            }
+        }
+
+        [Fact]
+        public void ReadingButtonShowsTheServersLastReadingAndAReadOrderTheDaysChart()
+        {
+            using var server = new Server();
+            using var phone = OpenOrder(server, "1002", "thermomether");
+            Func<string> last = () =>
+            {
+                var reading = Api(server, $"DevicesRead/1002/-/-/-/4/-/32/01-01-2017/{DateTime.UtcNow.AddDays(1):dd-MM-yyyy}/-/-")
+                    .GetProperty("devices")[0].GetProperty("sensors")[0].GetProperty("readings")[0];
+                long value = (long)Math.Round(reading.GetProperty("local_read").GetDecimal() * 100);
+                var date = DateTime.ParseExact(reading.GetProperty("date").GetString(), "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+                return $"{date:yyyy-MM-dd HH:mm:ss}|{Math.Abs(value / 100)}|.{Math.Abs(value % 100):00}|{(value < 0 ? "-" : "+")}";
+            };
+            string before = last();
+            phone.Tap("thermomether", "---");
+            string after = last();
+            var shown = phone.Screen.Split('\n').Select(l => l.Split("] ").Last().Trim()).ToList();
+            Assert.Contains(new[] { before, after }, expected => expected.Split('|').All(part => shown.Contains("label: " + part)));
+            phone.Do("back", "(Achievement) ===");
+            phone.Tap("| 1001 |", "(OrderDetails) ===", "label: Leitura", "=-1");
+            Assert.Contains(phone.Screen.Split('\n'), l => l.Contains("] chart: ") && l.Split(", ").Length > 4);
+        }
+
+        [Fact]
+        public void ScannedCodeFillsTheMeterFieldOfTheOrder()
+        {
+            using var server = new Server();
+            using var phone = OpenOrder(server, "1002", "entry (Módulo): M1002");
+            phone.Tap("barcode", "(ScanBarCode) ===", "scanner: scanning");
+            phone.Do("scan M4242", "(OrderDetails) ===", "entry (Módulo): M4242");
+        }
+    }
+}
