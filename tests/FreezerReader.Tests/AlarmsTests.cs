@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
 using System.Threading;
 using FreezerReader.LocalDb.Tables;
@@ -85,10 +84,8 @@ namespace FreezerReader.Tests
         [Fact]
         public void ATechnicianSeesOnlyHisOwnPercentageEvenAfterHisTokenExpired()
         {
-            var dll = Programs.Dll("FreezerServer", "FreezerServer");
-            string url = $"http://127.0.0.1:{Programs.FreePort()}", home;
-            using var server = new ChildProcess(dll, $"--urls {url}", Path.GetDirectoryName(dll), ("FREEZER_TOKEN_SECONDS", "1"));
-            server.WaitFor("Now listening");
+            using var server = new Server(("FREEZER_TOKEN_SECONDS", "1"));
+            string url = server.Url, home;
             using (var first = new Phone(url))
             {
                 first.Login("tech1", "tech1pw", "(NewInstall) ===");
@@ -118,11 +115,8 @@ namespace FreezerReader.Tests
         [Fact]
         public void TheReceiverLogsInAgainWhenTheTokenExpired()
         {
-            var dll = Programs.Dll("FreezerServer", "FreezerServer");
-            string url = $"http://127.0.0.1:{Programs.FreePort()}";
-            using var server = new ChildProcess(dll, $"--urls {url}", Path.GetDirectoryName(dll), ("FREEZER_TOKEN_SECONDS", "1"));
-            server.WaitFor("Now listening");
-            using var phone = new Phone(url);
+            using var server = new Server(("FREEZER_TOKEN_SECONDS", "1"));
+            using var phone = new Phone(server.Url);
             phone.Login("tech1", "tech1pw", "(NewInstall) ===");
             Thread.Sleep(1500);
             phone.Do("home", "(app in background)");

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -115,13 +114,7 @@ namespace FreezerReader.Communications
                 var request = new AlarmsConfig
                 {
                     num_alarms = alarms.Count,
-                    alarms = alarms.Select(alarm => new AlarmsInfo
-                    {
-                        location_id = alarm.LocationId, module_id = alarm.ModuleId, type_id = alarm.Type, type = alarm.Description,
-                        period = (ulong)Math.Max(0, alarm.Period), counter = (uint)Math.Max((short)0, alarm.Counter), threshold = alarm.Threshold,
-                        active = alarm.Active, repeat = alarm.Repeated, report = alarm.Report, live = alarm.Live, processed = alarm.Processed, pending = true,
-                        user_id = alarm.UserIdChanged, user_name = alarm.UserNameChanged, config_date = alarm.LastChangedDate.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture)
-                    }).ToArray()
+                    alarms = MapClasses.Mapper.Map<List<AlarmsConfigLocal>, List<AlarmsInfo>>(alarms).ToArray()
                 };
                 var response = await CallAsync(() => RestRequests.PostPut<DefaultResponse, AlarmsConfig>(RestCommands.AlarmsConfig, request, PersistentData.GetToken()), true);
                 alarms.ForEach(alarm =>
@@ -138,12 +131,7 @@ namespace FreezerReader.Communications
                 var request = new ModulesConfig
                 {
                     num_modules = devices.Count,
-                    modules = devices.Select(device => new ModulesInfo
-                    {
-                        module_id = device.ModuleId, location_id = device.LocationId, count_interval = device.ReadingInterval, comm_interval = device.ConnectInterval,
-                        sensor_interval = device.ReadingInterval, connect_hour = (short)(device.ConnectHour * 100 + device.ConnectMin), config_pending = true,
-                        user_id = device.UserIdChanged, userName = device.UserNameChanged, cr_date = device.LastChangedDate.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture)
-                    }).ToArray()
+                    modules = MapClasses.Mapper.Map<List<DevicesConfigLocal>, List<ModulesInfo>>(devices).ToArray()
                 };
                 var response = await CallAsync(() => RestRequests.PostPut<DefaultResponse, ModulesConfig>(RestCommands.ModulesConfig, request, PersistentData.GetToken()), true);
                 devices.ForEach(device =>
