@@ -44,8 +44,8 @@ namespace Android.App
         {
         }
 
-        // The process's application context (a plain one when no application was started, e.g. in tests).
-        public static Context Context => current ?? new Application();
+        // The process's application context.
+        public static Context Context => current;
 
         public virtual void OnCreate()
         {
@@ -56,11 +56,10 @@ namespace Android.App
     {
         // Activities resumed now: the process is in the foreground while one is.
         public static int ResumedCount;
-        private bool resumed;
+        private bool resumed, finishing;
 
-        public Intent Intent { get; set; } = new Intent();
+        public Intent Intent { get; set; }
         public Android.Views.Window Window { get; } = new Android.Views.Window();
-        public bool IsFinishing { get; private set; }
 
         // Driver methods: the device runs the activity's lifecycle through them.
         public void DeviceCreate(Bundle savedInstanceState) => OnCreate(savedInstanceState);
@@ -82,17 +81,10 @@ namespace Android.App
                 resumed = false;
                 ResumedCount--;
                 OnPause();
-                OnStop();
             }
         }
 
         public void DeviceBackPressed() => OnBackPressed();
-
-        public void DeviceDestroy()
-        {
-            DevicePause();
-            OnDestroy();
-        }
 
         protected virtual void OnCreate(Bundle savedInstanceState)
         {
@@ -103,10 +95,6 @@ namespace Android.App
         }
 
         protected virtual void OnPause()
-        {
-        }
-
-        protected virtual void OnStop()
         {
         }
 
@@ -139,18 +127,15 @@ namespace Android.App
 
         public void Finish()
         {
-            if (!IsFinishing)
+            if (!finishing)
             {
-                IsFinishing = true;
-                DeviceDestroy();
+                finishing = true;
+                DevicePause();
+                OnDestroy();
             }
         }
 
-        public bool MoveTaskToBack(bool nonRoot)
-        {
-            DevicePause();
-            return true;
-        }
+        public void MoveTaskToBack(bool nonRoot) => DevicePause();
     }
 
     public enum AlarmType
@@ -166,19 +151,14 @@ namespace Android.App
 
     public class PendingIntent
     {
-        private PendingIntent(Intent intent, bool broadcast)
-        {
-            Intent = intent;
-            IsBroadcast = broadcast;
-        }
+        private PendingIntent(Intent intent) => Intent = intent;
 
         // The intent it wraps.
         public Intent Intent { get; }
-        public bool IsBroadcast { get; }
 
-        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(intent, false);
+        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(intent);
 
-        public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(intent, true);
+        public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(intent);
     }
 
     // Keeps the broadcasts scheduled; the device's `alarm` fires them (FireAll) instead of a clock.
@@ -196,19 +176,15 @@ namespace Android.App
             }
         }
 
-        // Sends every kept broadcast to a new instance of its receiver; returns how many were sent.
-        public static int FireAll()
+        // Sends every kept broadcast to a new instance of its receiver.
+        public static void FireAll()
         {
             List<PendingIntent> due;
             lock (kept) due = new List<PendingIntent>(kept);
             foreach (var operation in due)
             {
-                if (operation.IsBroadcast && Activator.CreateInstance(operation.Intent.ComponentType) is BroadcastReceiver receiver)
-                {
-                    receiver.OnReceive(Application.Context, operation.Intent);
-                }
+                ((BroadcastReceiver)Activator.CreateInstance(operation.Intent.ComponentType)).OnReceive(Application.Context, operation.Intent);
             }
-            return due.Count;
         }
     }
 

@@ -56,10 +56,6 @@ namespace Android.Content
 
     public class Intent
     {
-        public Intent()
-        {
-        }
-
         public Intent(Context packageContext, Type type)
         {
             ComponentType = type;
@@ -67,28 +63,18 @@ namespace Android.Content
 
         // The activity or receiver class the intent names.
         public Type ComponentType { get; }
-        public ActivityFlags Flags { get; private set; }
-        public Android.OS.Bundle Extras { get; private set; }
+        private Android.OS.Bundle extras;
 
-        public Intent SetFlags(ActivityFlags flags)
-        {
-            Flags = flags;
-            return this;
-        }
+        // The flags only say how a phone starts the activity: the device always starts it anew.
+        public Intent SetFlags(ActivityFlags flags) => this;
 
         public Intent PutExtras(Android.OS.Bundle extras)
         {
-            (Extras ??= new Android.OS.Bundle()).PutAll(extras);
+            this.extras = extras;
             return this;
         }
 
-        public Intent PutExtra(string name, string value)
-        {
-            (Extras ??= new Android.OS.Bundle()).PutString(name, value);
-            return this;
-        }
-
-        public string GetStringExtra(string name) => Extras?.GetString(name);
+        public string GetStringExtra(string name) => extras?.GetString(name);
     }
 
     public abstract class BroadcastReceiver
@@ -138,7 +124,7 @@ namespace Android.Content.Res
         public Android.Util.DisplayMetrics DisplayMetrics { get; } = new Android.Util.DisplayMetrics { WidthPixels = 1080, HeightPixels = 1920, Density = 3f };
 
         // Nothing draws here: the drawable only stands for the resource id.
-        public Android.Graphics.Drawables.Drawable GetDrawable(int id, Theme theme) => new Android.Graphics.Drawables.Drawable { ResourceId = id };
+        public Android.Graphics.Drawables.Drawable GetDrawable(int id, Theme theme) => new Android.Graphics.Drawables.Drawable();
 
         public class Theme
         {
@@ -155,26 +141,14 @@ namespace Android.OS
         public void PutString(string key, string value) => values[key] = value;
 
         public string GetString(string key) => values.TryGetValue(key, out var value) ? value : null;
-
-        public void PutAll(Bundle bundle)
-        {
-            foreach (var pair in bundle.values)
-            {
-                values[pair.Key] = pair.Value;
-            }
-        }
-    }
-
-    public enum BuildVersionCodes
-    {
-        Q = 29,
     }
 
     public static class Build
     {
         public static class VERSION
         {
-            public static BuildVersionCodes SdkInt => BuildVersionCodes.Q;
+            // Android 10 (Q).
+            public static int SdkInt => 29;
         }
     }
 
@@ -205,12 +179,9 @@ namespace Android.Runtime
 {
     public enum JniHandleOwnership
     {
-        DoNotTransfer = 0,
-        TransferLocalRef = 1,
-        TransferGlobalRef = 2,
     }
 
-    [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue | AttributeTargets.Property)]
+    [AttributeUsage(AttributeTargets.Parameter)]
     public class GeneratedEnumAttribute : Attribute
     {
     }

@@ -1,8 +1,6 @@
 // Stands in for Xamarin.Android's Android.Locations bindings: the device's `gps LAT LON` gives the fix
 // (LocationManager.SetFix), which the manager keeps and sends to its listeners on the UI thread.
 using System.Collections.Generic;
-using Android.OS;
-using Android.Runtime;
 
 namespace Android.Locations
 {
@@ -13,9 +11,6 @@ namespace Android.Locations
 
     public enum Availability
     {
-        OutOfService = 0,
-        TemporarilyUnavailable = 1,
-        Available = 2,
     }
 
     public class Criteria
@@ -25,12 +20,6 @@ namespace Android.Locations
 
     public class Location
     {
-        public Location(string provider)
-        {
-            Provider = provider;
-        }
-
-        public string Provider { get; }
         public double Latitude { get; set; }
         public double Longitude { get; set; }
     }
@@ -38,9 +27,6 @@ namespace Android.Locations
     public interface ILocationListener
     {
         void OnLocationChanged(Location location);
-        void OnProviderDisabled(string provider);
-        void OnProviderEnabled(string provider);
-        void OnStatusChanged(string provider, [GeneratedEnum] Availability status, Bundle extras);
     }
 
     public class LocationManager
@@ -52,7 +38,7 @@ namespace Android.Locations
         // The device's gps command.
         public static void SetFix(double latitude, double longitude)
         {
-            var fix = new Location(Gps) { Latitude = latitude, Longitude = longitude };
+            var fix = new Location { Latitude = latitude, Longitude = longitude };
             List<ILocationListener> targets;
             lock (listeners)
             {
@@ -69,7 +55,7 @@ namespace Android.Locations
 
         public Location GetLastKnownLocation(string provider)
         {
-            lock (listeners) return provider == Gps ? lastFix : null;
+            lock (listeners) return lastFix;
         }
 
         public void RequestLocationUpdates(string provider, long minTime, float minDistance, ILocationListener listener)

@@ -24,17 +24,13 @@ namespace Android.App
         public string ContentText { get; set; }
         public PendingIntent ContentIntent { get; set; }
         public NotificationFlags Flags { get; set; }
-        public int Priority { get; set; }
     }
 
     public class NotificationChannel
     {
         public NotificationChannel(string id, string name, NotificationImportance importance)
         {
-            Id = id;
         }
-
-        public string Id { get; }
     }
 
     public class NotificationManager
@@ -93,19 +89,9 @@ namespace AndroidX.Core.App
     {
         public const int VisibilityPublic = 1;
 
-        public abstract class Style
+        public class BigTextStyle
         {
-        }
-
-        public class BigTextStyle : Style
-        {
-            public string Text { get; private set; }
-
-            public BigTextStyle BigText(string text)
-            {
-                Text = text;
-                return this;
-            }
+            public BigTextStyle BigText(string text) => this;
         }
 
         public class Builder
@@ -116,11 +102,12 @@ namespace AndroidX.Core.App
             {
             }
 
-            // Icon, style, vibration and visibility do not show on the console.
+            // Icon, style, vibration, visibility and priority do not show on the console.
             public Builder SetSmallIcon(int icon) => this;
-            public Builder SetStyle(Style style) => this;
+            public Builder SetStyle(BigTextStyle style) => this;
             public Builder SetVibrate(long[] pattern) => this;
             public Builder SetVisibility(int visibility) => this;
+            public Builder SetPriority(int priority) => this;
 
             public Builder SetContentTitle(string title)
             {
@@ -131,12 +118,6 @@ namespace AndroidX.Core.App
             public Builder SetContentText(string text)
             {
                 notification.ContentText = text;
-                return this;
-            }
-
-            public Builder SetPriority(int priority)
-            {
-                notification.Priority = priority;
                 return this;
             }
 

@@ -1,6 +1,6 @@
 // Stands in for Xamarin.Android's Android.Util (Log, DisplayMetrics), Android.Widget (Toast, ProgressBar, EditText),
-// Android.Views, Android.Graphics and Android.Media bindings. Nothing draws or sounds: views hold what is set,
-// toasts and log lines go to the device's console.
+// Android.Views, Android.Graphics, Android.Net and Android.Media bindings. Nothing draws or sounds: views take what
+// is set and show nothing; toasts and log lines go to the device's console.
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -75,17 +75,16 @@ namespace Android.Widget
 
 namespace Android.Views
 {
+    // Nothing draws: a view keeps nothing of what is set on it.
     public class View
     {
         public View(Context context)
         {
-            Context = context;
         }
 
-        public Context Context { get; }
-        public Android.Graphics.Drawables.Drawable Background { get; private set; }
-
-        public void SetBackground(Android.Graphics.Drawables.Drawable background) => Background = background;
+        public void SetBackground(Android.Graphics.Drawables.Drawable background)
+        {
+        }
 
         public interface IOnClickListener
         {
@@ -103,9 +102,9 @@ namespace Android.Views
 
     public class Window
     {
-        public WindowManagerFlags Flags { get; private set; }
-
-        public void AddFlags(WindowManagerFlags flags) => Flags |= flags;
+        public void AddFlags(WindowManagerFlags flags)
+        {
+        }
     }
 
     [Flags]
@@ -138,14 +137,13 @@ namespace Android.Graphics.Drawables
 {
     public class Drawable
     {
-        public int ResourceId { get; set; }
     }
 
     public class GradientDrawable : Drawable
     {
-        public int Color { get; private set; }
-
-        public void SetColor(int argb) => Color = argb;
+        public void SetColor(int argb)
+        {
+        }
     }
 }
 
@@ -153,16 +151,6 @@ namespace Android.Net
 {
     public class Uri
     {
-        private readonly string text;
-
-        private Uri(string text)
-        {
-            this.text = text;
-        }
-
-        public static Uri Parse(string uriString) => new Uri(uriString);
-
-        public override string ToString() => text;
     }
 }
 
@@ -176,8 +164,7 @@ namespace Android.Media
 
     public static class RingtoneManager
     {
-        public static Android.Net.Uri GetDefaultUri(RingtoneType type) =>
-            Android.Net.Uri.Parse(type == RingtoneType.Alarm ? "content://settings/system/alarm_alert" : "content://settings/system/notification_sound");
+        public static Android.Net.Uri GetDefaultUri(RingtoneType type) => new Android.Net.Uri();
     }
 
     // The console has no speaker: playing does nothing.

@@ -38,7 +38,7 @@ namespace FreezerDevice
             DeviceHost.Home = home;
             Environment.SetEnvironmentVariable("FREEZER_SERVER", server);
             Environment.SetEnvironmentVariable("HOME", home);
-            DeviceHost.Dispatcher = Post;
+            DeviceHost.Post = Post;
             WatchHttp();
             ui = new Thread(Loop) { IsBackground = true, Name = "ui" };
             ui.Start();
@@ -185,7 +185,6 @@ namespace FreezerDevice
                 case "log":
                     foreach (var l in Android.Util.Log.Lines.ToArray()) Console.WriteLine("log: " + l);
                     break;
-                case "screen": break;
                 default: Console.WriteLine("unknown command"); break;
             }
         }

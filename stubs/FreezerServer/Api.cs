@@ -13,12 +13,6 @@ namespace FreezerServer
     {
         const string DateFormat = "dd/MM/yyyy HH:mm:ss";
         static readonly string[] argDateFormats = { "dd-MM-yyyy HH:mm:ss.fff", "dd-MM-yyyy HH:mm:ss", "dd-MM-yyyy HH:mm", "dd-MM-yyyy HH", "dd-MM-yyyy", "dd/MM/yyyy HH:mm:ss.fff" };
-        static readonly Dictionary<int, string> statusNames = new Dictionary<int, string>
-        {
-            [200] = "OK", [100] = "TOKEN INVALID", [101] = "TOKEN EXPIRED", [110] = "INVALID LOGIN", [467] = "INVALID LOCATION",
-            [471] = "INVALID ENTITY", [472] = "INVALID MODULE", [475] = "INVALID DEVICE", [481] = "INVALID LOCAL READING",
-            [490] = "INVALID ORDER", [491] = "INVALID ORDER CONFIG"
-        };
 
         readonly State state;
         readonly object gate = new object();
@@ -107,7 +101,7 @@ namespace FreezerServer
             return Reply(200, new
             {
                 token, entity_id = found.entity_id.ToString(), language = (string)request["language"] ?? found.language, found.user_id, found.name,
-                found.profile_id, found.profile, found.alarms_mask, found.reports_mask, middleware_version = 1, tokens = new { access = token }
+                found.profile_id, found.profile, found.alarms_mask, found.reports_mask
             });
         }
 
@@ -133,7 +127,6 @@ namespace FreezerServer
         object OrdersConfig(JObject request)
         {
             int result = 200, lastId = 0;
-            long lastLocation = 0;
             foreach (var item in request["Orders"] ?? new JArray())
             {
                 var local = item["Local"] as JObject ?? new JObject();
@@ -201,9 +194,8 @@ namespace FreezerServer
                     location.module.userName = user.username;
                 }
                 lastId = order.OrderId;
-                lastLocation = order.LocationId;
             }
-            return Reply(result, new { OrderId = lastId, LocationId = lastLocation });
+            return Reply(result, new { OrderId = lastId });
         }
 
         object OrdersClear()
@@ -215,7 +207,7 @@ namespace FreezerServer
             }
             state.orders.Remove(order);
             state.photos.RemoveAll(p => p.order_id == order.OrderId);
-            return Reply(200, new { id = order.OrderId.ToString() });
+            return Reply(200);
         }
 
         object OrderInfo(Order order)
@@ -247,7 +239,7 @@ namespace FreezerServer
 
         object BrandsList()
         {
-            return Reply(200, new { total_rows = state.models.Count, num_models = state.models.Count, models = state.models });
+            return Reply(200, new { models = state.models });
         }
 
         object LocationsInfo()
@@ -273,7 +265,7 @@ namespace FreezerServer
             var photos = state.photos.Where(p => p.order_id == order.OrderId).Select(p =>
             {
                 int size = Convert.FromBase64String(p.data).Length;
-                return new { Photo = p.name, Path = "/orders/" + p.order_id, PhotoDate = p.Date, PhotoSize = size, NumBlocks = (size + blockSize - 1) / blockSize };
+                return new { Photo = p.name, Path = "/orders/" + p.order_id, NumBlocks = (size + blockSize - 1) / blockSize };
             }).ToArray();
             return Reply(200, new { NumPhotos = photos.Length, Photos = photos });
         }
@@ -292,7 +284,7 @@ namespace FreezerServer
                 return Reply(491);
             }
             byte[] part = data.Skip(offset).Take(blockSize).ToArray();
-            return Reply(200, new { NumBlock = block, NumBytes = part.Length, Data = part });
+            return Reply(200, new { NumBytes = part.Length, Data = part });
         }
 
         object PhotosCreate(byte[] body)
@@ -309,8 +301,8 @@ namespace FreezerServer
                 return Reply(order == null ? 490 : 491);
             }
             state.photos.RemoveAll(p => p.order_id == id && p.name == name);
-            state.photos.Add(new Photo { order_id = id, name = name, data = Convert.ToBase64String(body), Date = DateTime.UtcNow });
-            return Reply(200, new { id = name });
+            state.photos.Add(new Photo { order_id = id, name = name, data = Convert.ToBase64String(body) });
+            return Reply(200);
         }
         #endregion
 
@@ -325,9 +317,9 @@ namespace FreezerServer
             var page = Page(alarms, 8, 9).Select(a => new
             {
                 a.location_id, a.module_id, date_time = a.Date.ToString("dd/MM/yyyy HH:mm:ss.fff", CultureInfo.InvariantCulture), a.notes, a.manager,
-                battery_level = Loc(a.location_id).module?.battery_level, a.live, a.processed, num_types = 1, alarms = new[] { new { a.type_id, a.type } }
+                battery_level = Loc(a.location_id).module?.battery_level, a.live, a.processed, alarms = new[] { new { a.type_id, a.type } }
             }).ToArray();
-            return Reply(200, new { page_number = int.Parse(Arg(8) ?? "1"), page_size = int.Parse(Arg(9) ?? "0"), num_alarms = page.Length, alarms = page });
+            return Reply(200, new { num_alarms = page.Length, alarms = page });
         }
 
         object AlarmsInfoConfig(JObject request)
@@ -408,17 +400,15 @@ namespace FreezerServer
         object ModulesListConfig()
         {
             Module module = state.module_defaults;
-            Location location = null;
             if (Arg(0) != null && Arg(0) != "0")
             {
-                location = state.locations.Find(l => l.entity_id == user.entity_id && l.module?.module_id == Arg(0));
-                if (location == null)
+                module = state.locations.Find(l => l.entity_id == user.entity_id && l.module?.module_id == Arg(0))?.module;
+                if (module == null)
                 {
                     return Reply(472);
                 }
-                module = location.module;
             }
-            return Reply(200, new { num_modules = 1, modules = new[] { ModuleInfo(module, location) } });
+            return Reply(200, new { num_modules = 1, modules = new[] { ModuleInfo(module) } });
         }
 
         object ModulesConfig(JObject request)
@@ -457,15 +447,12 @@ namespace FreezerServer
             return Reply(200, new { num_devices = devices.Length, devices });
         }
 
-        object ModuleInfo(Module module, Location location)
+        static object ModuleInfo(Module module)
         {
             return new
             {
-                module.module_id, serial_id = module.module_id, entity_id = user.entity_id, device_id = 0, location_id = location?.LocationId ?? 0, sensors = 1,
-                module.count_interval, module.comm_interval, sensor_interval = module.count_interval, module.connect_hour,
-                config_pending = module.PendingUntil > DateTime.Now, module.user_id, module.userName,
-                cr_date = module.Updated.ToString(DateFormat, CultureInfo.InvariantCulture),
-                flags = new { installed = location != null, pending = module.PendingUntil > DateTime.Now }
+                module.module_id, module.count_interval, module.comm_interval, module.connect_hour, module.user_id, module.userName,
+                cr_date = module.Updated.ToString(DateFormat, CultureInfo.InvariantCulture), flags = new { pending = module.PendingUntil > DateTime.Now }
             };
         }
 
@@ -475,17 +462,8 @@ namespace FreezerServer
             var model = state.models.Find(m => m.model_id == module.model_id);
             return new
             {
-                location_id = location.LocationId, module.module_id, model = model?.model, zone_id = location.ZoneId,
-                install_date = module.Installed.ToString(DateFormat, CultureInfo.InvariantCulture),
-                update_date = module.Updated.ToString(DateFormat, CultureInfo.InvariantCulture), module_info = ModuleInfo(module, location), num_sensors = 1,
-                sensors = new[]
-                {
-                    new
-                    {
-                        sensor_id = 32, sensor_description = "Temperature", module.model_id, model_description = model?.model, model?.brand_id,
-                        brand_description = model?.brand, num_readings = readings.Length, readings
-                    }
-                }
+                update_date = module.Updated.ToString(DateFormat, CultureInfo.InvariantCulture), module_info = ModuleInfo(module), num_sensors = 1,
+                sensors = new[] { new { model_description = model?.model, num_readings = readings.Length, readings } }
             };
         }
         #endregion
@@ -507,7 +485,7 @@ namespace FreezerServer
             var module = location.module;
             if (module == null || (Arg(6) ?? "32") != "32")
             {
-                return Reply(200, new { page_number = 1, page_size = 0, total_readings = 0, num_devices = 0, devices = new object[0] });
+                return Reply(200, new { num_devices = 0, devices = new object[0] });
             }
             var times = ReadingTimes(module, ArgDate(7) ?? DateTime.MinValue, ArgDate(8) ?? DateTime.MaxValue);
             object[] readings;
@@ -515,26 +493,17 @@ namespace FreezerServer
             {
                 readings = times.Take(5000).GroupBy(t => t.Date.AddHours(t.Hour)).Select(g => (object)new
                 {
-                    date = g.Key.ToString(DateFormat, CultureInfo.InvariantCulture), local_read = Temperature(module, g.First()), module.battery_level,
-                    signal_level = 20, num_details = g.Count(),
+                    date = g.Key.ToString(DateFormat, CultureInfo.InvariantCulture), local_read = Temperature(module, g.First()),
                     details = g.Select(t => new { date_time = t.ToString(DateFormat, CultureInfo.InvariantCulture), local_read = Temperature(module, t) }).ToArray()
                 }).ToArray();
             }
             else
             {
                 var time = type == 3 ? times.LastOrDefault() : times.FirstOrDefault();
-                readings = time == default ? new object[0] : new object[]
-                {
-                    new
-                    {
-                        date = time.ToString(DateFormat, CultureInfo.InvariantCulture), local_read = Temperature(module, time), module.battery_level,
-                        signal_level = 20, num_details = 0, details = new object[0]
-                    }
-                };
+                readings = time == default ? new object[0] : new object[] { new { date = time.ToString(DateFormat, CultureInfo.InvariantCulture), local_read = Temperature(module, time) } };
             }
-            int total = readings.Length;
             readings = Page(readings, 9, 10).ToArray();
-            return Reply(200, new { page_number = int.Parse(Arg(9) ?? "1"), page_size = readings.Length, total_readings = total, num_devices = 1, devices = new[] { Device(location, readings) } });
+            return Reply(200, new { num_devices = 1, devices = new[] { Device(location, readings) } });
         }
 
         // the module reads every count_interval seconds from its install until now; newest first
@@ -584,12 +553,11 @@ namespace FreezerServer
         {
             if (place == null)
             {
-                return Reply(467, new { status = "ZERO_RESULTS", results = new object[0] });
+                return Reply(467);
             }
-            Func<string, string, object> part = (name, type) => new { long_name = name, short_name = name, types = new[] { type } };
+            Func<string, string, object> part = (name, type) => new { long_name = name, types = new[] { type } };
             return Reply(200, new
             {
-                status = "OK",
                 results = new[]
                 {
                     new
@@ -597,8 +565,7 @@ namespace FreezerServer
                         address_components = new[] { part(place.Building, "street_number"), part(place.StreetName, "route"), part(place.Locality, "locality"),
                             part(place.ZipCode, "postal_code"), part(place.Country, "country") },
                         formatted_address = $"{place.StreetName} {place.Building}, {place.ZipCode} {place.Locality}, {place.Country}",
-                        geometry = new { location = new { lat = place.Latitude, lng = place.Longitude }, location_type = "ROOFTOP" },
-                        types = new[] { "street_address" }
+                        geometry = new { location = new { lat = place.Latitude, lng = place.Longitude } }
                     }
                 }
             });
@@ -608,7 +575,7 @@ namespace FreezerServer
         #region Helpers
         static JObject Reply(int result, object data = null)
         {
-            var reply = new JObject { ["result"] = result, ["status"] = statusNames.TryGetValue(result, out string name) ? name : "UNKNOWN" };
+            var reply = new JObject { ["result"] = result };
             if (data != null)
             {
                 reply.Merge(JObject.FromObject(data));

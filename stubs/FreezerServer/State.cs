@@ -73,7 +73,7 @@ namespace FreezerServer
         public DateTime Date;
     }
 
-    public class Photo { public int order_id; public string name, data; public double days_ago; public DateTime Date; }
+    public class Photo { public int order_id; public string name, data; }
 
     public class State
     {
@@ -117,7 +117,6 @@ namespace FreezerServer
                 alarm.Date = new DateTime(date.Year, date.Month, date.Day, date.Hour, date.Minute, 0);
                 alarm.module_id ??= state.locations.Find(l => l.LocationId == alarm.location_id)?.module?.module_id;
             }
-            foreach (var photo in state.photos) photo.Date = utc.AddDays(-photo.days_ago);
             return state;
         }
     }

@@ -24,9 +24,7 @@ namespace Stubs
         public static string Home = System.IO.Path.GetTempPath();
 
         // Runs an action on the device's UI thread; the device sets it. Inline until then.
-        public static Action<Action> Dispatcher = a => a();
-
-        public static void Post(Action action) => Dispatcher(action);
+        public static Action<Action> Post = a => a();
 
         // Lines the device prints once (toasts, log, opened links, ...).
         private static readonly List<string> messages = new List<string>();

@@ -14,7 +14,7 @@ namespace Microcharts
 
         public float Value { get; }
         public string Label { get; set; }
-        public SKColor Color { get; set; } = SKColors.Black;
+        public SKColor Color { get; set; }
     }
 
     public abstract class Chart
@@ -22,31 +22,29 @@ namespace Microcharts
         public IEnumerable<Entry> Entries { get; set; } = new List<Entry>();
         public float MinValue { get; set; }
         public float MaxValue { get; set; }
-        public float LabelTextSize { get; set; } = 16;
-        public SKColor BackgroundColor { get; set; } = SKColors.White;
+        public float LabelTextSize { get; set; }
+        public SKColor BackgroundColor { get; set; }
 
         public abstract void DrawContent(SKCanvas canvas, int width, int height);
     }
 
     public enum LineMode
     {
-        Spline,
         Straight
     }
 
     public enum PointMode
     {
-        Circle,
         None
     }
 
     public class LineChart : Chart
     {
-        public LineMode LineMode { get; set; } = LineMode.Spline;
-        public float LineSize { get; set; } = 3;
-        public byte LineAreaAlpha { get; set; } = 32;
-        public PointMode PointMode { get; set; } = PointMode.Circle;
-        public byte PointAreaAlpha { get; set; } = 100;
+        public LineMode LineMode { get; set; }
+        public float LineSize { get; set; }
+        public byte LineAreaAlpha { get; set; }
+        public PointMode PointMode { get; set; }
+        public byte PointAreaAlpha { get; set; }
 
         public override void DrawContent(SKCanvas canvas, int width, int height)
         {

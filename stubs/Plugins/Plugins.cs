@@ -10,27 +10,22 @@ namespace Plugin.Media.Abstractions
 {
     public enum PhotoSize
     {
-        Small,
-        Medium,
-        Large,
-        Full,
-        Custom,
         MaxWidthHeight
     }
 
     public enum CameraDevice
     {
-        Rear,
-        Front
+        Rear
     }
 
+    // Only Directory matters here: the device's picture is kept as it is.
     public class StoreCameraMediaOptions
     {
         public string Directory { get; set; }
         public bool SaveToAlbum { get; set; }
-        public int CompressionQuality { get; set; } = 100;
-        public int CustomPhotoSize { get; set; } = 100;
-        public PhotoSize PhotoSize { get; set; } = PhotoSize.Full;
+        public int CompressionQuality { get; set; }
+        public int CustomPhotoSize { get; set; }
+        public PhotoSize PhotoSize { get; set; }
         public int? MaxWidthHeight { get; set; }
         public CameraDevice DefaultCamera { get; set; }
     }
@@ -45,25 +40,18 @@ namespace Plugin.Media.Abstractions
         {
         }
     }
-
-    public interface IMedia
-    {
-        bool IsCameraAvailable { get; }
-        bool IsTakePhotoSupported { get; }
-        Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options);
-    }
 }
 
 namespace Plugin.Media
 {
     public static class CrossMedia
     {
-        public static IMedia Current { get; } = new MediaImplementation();
+        public static MediaImplementation Current { get; } = new MediaImplementation();
     }
 
     // The device's camera (`photo FILE`) gives a picture; it is stored under Home/Pictures/<Directory>, named as the
     // plugin does (IMG_yyyyMMdd_HHmmss, _1, _2... when taken). No file means the user cancelled: null.
-    public class MediaImplementation : IMedia
+    public class MediaImplementation
     {
         public bool IsCameraAvailable => true;
         public bool IsTakePhotoSupported => true;
@@ -75,7 +63,7 @@ namespace Plugin.Media
             {
                 return null;
             }
-            var directory = Path.Combine(DeviceHost.Home, "Pictures", options?.Directory ?? string.Empty);
+            var directory = Path.Combine(DeviceHost.Home, "Pictures", options.Directory);
             Directory.CreateDirectory(directory);
             var extension = Path.GetExtension(source);
             var name = "IMG_" + DateTime.Now.ToString("yyyyMMdd_HHmmss");
@@ -95,9 +83,6 @@ namespace Plugin.Permissions.Abstractions
     // Imported by the app without use.
     public enum PermissionStatus
     {
-        Denied,
-        Granted,
-        Unknown
     }
 }
 
@@ -116,16 +101,18 @@ namespace Plugin.Permissions
 
 namespace Plugin.CurrentActivity
 {
+    // The app only initialises it; it reads nothing back.
     public class CrossCurrentActivity
     {
         public static CrossCurrentActivity Current { get; } = new CrossCurrentActivity();
 
-        public global::Android.App.Activity Activity { get; set; }
-        public global::Android.App.Application Application { get; private set; }
+        public void Init(global::Android.App.Activity activity, global::Android.OS.Bundle bundle)
+        {
+        }
 
-        public void Init(global::Android.App.Activity activity, global::Android.OS.Bundle bundle) => Activity = activity;
-
-        public void Init(global::Android.App.Application application) => Application = application;
+        public void Init(global::Android.App.Application application)
+        {
+        }
     }
 }
 

@@ -21,31 +21,24 @@ namespace Rg.Plugins.Popup.Enums
     public enum MoveAnimationOptions
     {
         Center,
-        Left,
-        Right,
-        Top,
         Bottom
     }
 }
 
 namespace Rg.Plugins.Popup.Animations
 {
-    public interface IPopupAnimation
-    {
-    }
-
     // Kept for its settings only: the device does not animate.
-    public class ScaleAnimation : IPopupAnimation
+    public class ScaleAnimation
     {
         public MoveAnimationOptions PositionIn { get; set; }
         public MoveAnimationOptions PositionOut { get; set; }
-        public double ScaleIn { get; set; } = 0.8;
-        public double ScaleOut { get; set; } = 0.8;
-        public uint DurationIn { get; set; } = 200;
-        public uint DurationOut { get; set; } = 200;
+        public double ScaleIn { get; set; }
+        public double ScaleOut { get; set; }
+        public uint DurationIn { get; set; }
+        public uint DurationOut { get; set; }
         public Easing EasingIn { get; set; }
         public Easing EasingOut { get; set; }
-        public bool HasBackgroundAnimation { get; set; } = true;
+        public bool HasBackgroundAnimation { get; set; }
     }
 }
 
@@ -53,26 +46,17 @@ namespace Rg.Plugins.Popup.Pages
 {
     public class PopupPage : ContentPage
     {
-        public static readonly BindableProperty AnimationProperty = BindableProperty.Create(nameof(Animation), typeof(IPopupAnimation), typeof(PopupPage));
-
-        public IPopupAnimation Animation { get => (IPopupAnimation)GetValue(AnimationProperty); set => SetValue(AnimationProperty, value); }
+        public ScaleAnimation Animation { get; set; }
     }
 }
 
 namespace Rg.Plugins.Popup.Services
 {
-    public interface IPopupNavigation
-    {
-        IReadOnlyList<PopupPage> PopupStack { get; }
-        Task PushAsync(PopupPage page, bool animate = true);
-        Task PopAsync(bool animate = true);
-    }
-
-    public class PopupNavigation : IPopupNavigation
+    public class PopupNavigation
     {
         private readonly List<PopupPage> stack = new List<PopupPage>();
 
-        public static IPopupNavigation Instance { get; } = new PopupNavigation();
+        public static PopupNavigation Instance { get; } = new PopupNavigation();
 
         // Newest last.
         public IReadOnlyList<PopupPage> PopupStack => stack.AsReadOnly();

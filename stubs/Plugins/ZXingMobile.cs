@@ -4,22 +4,17 @@ using Xamarin.Forms;
 
 namespace ZXing.Net.Mobile.Forms
 {
-    public delegate void ScanResultDelegate(Result result);
-
     // The device's `scan CODE` calls RaiseScanResult, as the camera renderer does when it decodes a code.
     public class ZXingScannerView : View
     {
         public static readonly BindableProperty IsScanningProperty = BindableProperty.Create(nameof(IsScanning), typeof(bool), typeof(ZXingScannerView), false);
         public static readonly BindableProperty IsAnalyzingProperty = BindableProperty.Create(nameof(IsAnalyzing), typeof(bool), typeof(ZXingScannerView), true);
-        public static readonly BindableProperty IsTorchOnProperty = BindableProperty.Create(nameof(IsTorchOn), typeof(bool), typeof(ZXingScannerView), false);
         public static readonly BindableProperty ResultProperty = BindableProperty.Create(nameof(Result), typeof(Result), typeof(ZXingScannerView), null, BindingMode.OneWayToSource);
         public static readonly BindableProperty ScanResultCommandProperty = BindableProperty.Create(nameof(ScanResultCommand), typeof(ICommand), typeof(ZXingScannerView));
 
-        public event ScanResultDelegate OnScanResult;
-
         public bool IsScanning { get => (bool)GetValue(IsScanningProperty); set => SetValue(IsScanningProperty, value); }
         public bool IsAnalyzing { get => (bool)GetValue(IsAnalyzingProperty); set => SetValue(IsAnalyzingProperty, value); }
-        public bool IsTorchOn { get => (bool)GetValue(IsTorchOnProperty); set => SetValue(IsTorchOnProperty, value); }
+        public bool IsTorchOn { get; set; }
         public Result Result { get => (Result)GetValue(ResultProperty); set => SetValue(ResultProperty, value); }
         public ICommand ScanResultCommand { get => (ICommand)GetValue(ScanResultCommandProperty); set => SetValue(ScanResultCommandProperty, value); }
 
@@ -30,7 +25,6 @@ namespace ZXing.Net.Mobile.Forms
                 return;
             }
             Result = result;
-            OnScanResult?.Invoke(Result);
             var command = ScanResultCommand;
             if (command != null && command.CanExecute(result))
             {
@@ -44,7 +38,6 @@ namespace ZXing.Net.Mobile.Forms
     {
         public static readonly BindableProperty TopTextProperty = BindableProperty.Create(nameof(TopText), typeof(string), typeof(ZXingDefaultOverlay), string.Empty);
         public static readonly BindableProperty BottomTextProperty = BindableProperty.Create(nameof(BottomText), typeof(string), typeof(ZXingDefaultOverlay), string.Empty);
-        public static readonly BindableProperty ShowFlashButtonProperty = BindableProperty.Create(nameof(ShowFlashButton), typeof(bool), typeof(ZXingDefaultOverlay), false);
 
         public ZXingDefaultOverlay()
         {
@@ -58,7 +51,7 @@ namespace ZXing.Net.Mobile.Forms
 
         public string TopText { get => (string)GetValue(TopTextProperty); set => SetValue(TopTextProperty, value); }
         public string BottomText { get => (string)GetValue(BottomTextProperty); set => SetValue(BottomTextProperty, value); }
-        public bool ShowFlashButton { get => (bool)GetValue(ShowFlashButtonProperty); set => SetValue(ShowFlashButtonProperty, value); }
+        public bool ShowFlashButton { get; set; }
     }
 }
 

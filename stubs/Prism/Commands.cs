@@ -10,6 +10,14 @@ namespace Prism.Commands
     public abstract class DelegateCommandBase : ICommand
     {
         private readonly SynchronizationContext synchronizationContext = SynchronizationContext.Current;
+        private readonly Action<object> executeMethod;
+        private readonly Func<object, bool> canExecuteMethod;
+
+        protected DelegateCommandBase(Action<object> executeMethod, Func<object, bool> canExecuteMethod)
+        {
+            this.executeMethod = executeMethod;
+            this.canExecuteMethod = canExecuteMethod;
+        }
 
         public event EventHandler CanExecuteChanged;
 
@@ -31,77 +39,38 @@ namespace Prism.Commands
             }
         }
 
-        protected abstract void Execute(object parameter);
-        protected abstract bool CanExecute(object parameter);
-
-        void ICommand.Execute(object parameter) => Execute(parameter);
-        bool ICommand.CanExecute(object parameter) => CanExecute(parameter);
-
-        // () => Owner.Property: re-evaluates CanExecute when the owner raises PropertyChanged for it.
-        protected void ObservesPropertyInternal<T>(Expression<Func<T>> propertyExpression)
-        {
-            var member = (MemberExpression)propertyExpression.Body;
-            var owner = Expression.Lambda(member.Expression).Compile().DynamicInvoke() as INotifyPropertyChanged;
-            if (owner != null)
-            {
-                owner.PropertyChanged += (s, e) =>
-                {
-                    if (string.IsNullOrEmpty(e.PropertyName) || e.PropertyName == member.Member.Name)
-                    {
-                        RaiseCanExecuteChanged();
-                    }
-                };
-            }
-        }
+        public void Execute(object parameter) => executeMethod(parameter);
+        public bool CanExecute(object parameter) => canExecuteMethod(parameter);
     }
 
     public class DelegateCommand : DelegateCommandBase
     {
-        private readonly Action executeMethod;
-        private readonly Func<bool> canExecuteMethod;
-
-        public DelegateCommand(Action executeMethod) : this(executeMethod, () => true)
+        public DelegateCommand(Action executeMethod, Func<bool> canExecuteMethod = null)
+            : base(_ => executeMethod(), _ => canExecuteMethod?.Invoke() ?? true)
         {
         }
 
-        public DelegateCommand(Action executeMethod, Func<bool> canExecuteMethod)
-        {
-            this.executeMethod = executeMethod ?? throw new ArgumentNullException(nameof(executeMethod));
-            this.canExecuteMethod = canExecuteMethod ?? throw new ArgumentNullException(nameof(canExecuteMethod));
-        }
-
-        public void Execute() => executeMethod();
-        public bool CanExecute() => canExecuteMethod();
-
-        protected override void Execute(object parameter) => Execute();
-        protected override bool CanExecute(object parameter) => CanExecute();
-
+        // () => Owner.Property: re-evaluates CanExecute when the owner raises PropertyChanged for it.
         public DelegateCommand ObservesProperty<T>(Expression<Func<T>> propertyExpression)
         {
-            ObservesPropertyInternal(propertyExpression);
+            var member = (MemberExpression)propertyExpression.Body;
+            var owner = (INotifyPropertyChanged)Expression.Lambda(member.Expression).Compile().DynamicInvoke();
+            owner.PropertyChanged += (s, e) =>
+            {
+                if (string.IsNullOrEmpty(e.PropertyName) || e.PropertyName == member.Member.Name)
+                {
+                    RaiseCanExecuteChanged();
+                }
+            };
             return this;
         }
     }
 
     public class DelegateCommand<T> : DelegateCommandBase
     {
-        private readonly Action<T> executeMethod;
-        private readonly Func<T, bool> canExecuteMethod;
-
-        public DelegateCommand(Action<T> executeMethod) : this(executeMethod, _ => true)
+        public DelegateCommand(Action<T> executeMethod, Func<T, bool> canExecuteMethod = null)
+            : base(p => executeMethod((T)p), p => canExecuteMethod?.Invoke((T)p) ?? true)
         {
         }
-
-        public DelegateCommand(Action<T> executeMethod, Func<T, bool> canExecuteMethod)
-        {
-            this.executeMethod = executeMethod ?? throw new ArgumentNullException(nameof(executeMethod));
-            this.canExecuteMethod = canExecuteMethod ?? throw new ArgumentNullException(nameof(canExecuteMethod));
-        }
-
-        public void Execute(T parameter) => executeMethod(parameter);
-        public bool CanExecute(T parameter) => canExecuteMethod(parameter);
-
-        protected override void Execute(object parameter) => Execute((T)parameter);
-        protected override bool CanExecute(object parameter) => CanExecute((T)parameter);
     }
 }

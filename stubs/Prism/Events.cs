@@ -2,7 +2,6 @@
 // held by weak reference as Prism does by default).
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Reflection;
 
 namespace Prism.Events
@@ -71,32 +70,27 @@ namespace Prism.Events
         // The live subscribers; the collected ones are dropped.
         protected List<Delegate> InternalGetSubscribers()
         {
+            var live = new List<Delegate>();
             lock (subscriptions)
             {
-                var live = subscriptions.Select(s => (s, d: s.Get())).ToList();
-                subscriptions.RemoveAll(s => live.Any(l => l.s == s && l.d == null));
-                return live.Where(l => l.d != null).Select(l => l.d).ToList();
+                subscriptions.RemoveAll(s =>
+                {
+                    var d = s.Get();
+                    if (d != null)
+                    {
+                        live.Add(d);
+                    }
+                    return d == null;
+                });
             }
+            return live;
         }
 
-        public virtual void Unsubscribe(SubscriptionToken token)
+        public void Unsubscribe(SubscriptionToken token)
         {
             lock (subscriptions)
             {
                 subscriptions.RemoveAll(s => s.Token == token);
-            }
-        }
-    }
-
-    public class PubSubEvent : EventBase
-    {
-        public SubscriptionToken Subscribe(Action action) => InternalSubscribe(action);
-
-        public void Publish()
-        {
-            foreach (Action action in InternalGetSubscribers())
-            {
-                action();
             }
         }
     }

@@ -1,8 +1,6 @@
 // Stands in for Prism.Core / Prism.Forms 7.2 MVVM: BindableBase and ViewModelLocator (Views.X -> ViewModels.XViewModel).
-using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Globalization;
 using System.Runtime.CompilerServices;
 using Xamarin.Forms;
 
@@ -12,57 +10,31 @@ namespace Prism.Mvvm
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
-        protected virtual bool SetProperty<T>(ref T storage, T value, [CallerMemberName] string propertyName = null)
+        protected void SetProperty<T>(ref T storage, T value, [CallerMemberName] string propertyName = null)
         {
-            if (EqualityComparer<T>.Default.Equals(storage, value))
+            if (!EqualityComparer<T>.Default.Equals(storage, value))
             {
-                return false;
+                storage = value;
+                RaisePropertyChanged(propertyName);
             }
-            storage = value;
-            RaisePropertyChanged(propertyName);
-            return true;
         }
 
-        protected void RaisePropertyChanged([CallerMemberName] string propertyName = null) => OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
-
-        protected virtual void OnPropertyChanged(PropertyChangedEventArgs args) => PropertyChanged?.Invoke(this, args);
+        protected void RaisePropertyChanged([CallerMemberName] string propertyName = null) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
     }
 
     public static class ViewModelLocator
     {
-        private static readonly Dictionary<Type, Type> registered = new Dictionary<Type, Type>();
-
         public static readonly BindableProperty AutowireViewModelProperty = BindableProperty.CreateAttached("AutowireViewModel",
             typeof(bool?), typeof(ViewModelLocator), null, propertyChanged: OnAutowireViewModelChanged);
 
-        public static bool? GetAutowireViewModel(BindableObject bindable)
-        {
-            var value = bindable.GetValue(AutowireViewModelProperty);
-            return value == null ? (bool?)null : Convert.ToBoolean(value, CultureInfo.InvariantCulture);
-        }
-
-        public static void SetAutowireViewModel(BindableObject bindable, bool? value) => bindable.SetValue(AutowireViewModelProperty, value);
-
-        internal static void Register(Type view, Type viewModel) => registered[view] = viewModel;
-
-        // Synchronous: the view model is the BindingContext as soon as the property is set.
+        // Synchronous: the view model, resolved from the container, is the BindingContext as soon as the property is set.
         private static void OnAutowireViewModelChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            if (newValue == null || !Convert.ToBoolean(newValue, CultureInfo.InvariantCulture))
-            {
-                return;
-            }
             var viewType = bindable.GetType();
-            if (!registered.TryGetValue(viewType, out var viewModelType))
+            var viewModelType = viewType.Assembly.GetType(viewType.FullName.Replace(".Views.", ".ViewModels.") + "ViewModel");
+            if (newValue is true && viewModelType != null)
             {
-                var name = viewType.FullName.Replace(".Views.", ".ViewModels.");
-                name += name.EndsWith("View") ? "Model" : "ViewModel";
-                viewModelType = viewType.Assembly.GetType(name);
-            }
-            if (viewModelType != null)
-            {
-                var container = PrismApplicationBase.Current?.Container;
-                bindable.BindingContext = container != null ? container.Resolve(viewModelType) : Activator.CreateInstance(viewModelType);
+                bindable.BindingContext = PrismApplicationBase.Current.Container.Resolve(viewModelType);
             }
         }
     }

@@ -1,4 +1,4 @@
-// Stands in for Prism.Forms 7.2 navigation (Prism.Navigation, Prism.Common): URI navigation building the pages from the container.
+// Stands in for Prism.Forms 7.2 navigation (Prism.Navigation, Prism.Common): URI navigation building the pages it names.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -6,8 +6,6 @@ using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using Prism.Common;
-using Prism.Ioc;
-using Prism.Mvvm;
 using Xamarin.Forms;
 
 namespace Prism.Navigation
@@ -36,28 +34,11 @@ namespace Prism.Navigation
             {
                 return value == null ? default : (T)value;
             }
-            var target = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
-            if (target.IsEnum)
-            {
-                return (T)(value is string s ? Enum.Parse(target, s) : Enum.ToObject(target, value));
-            }
-            return (T)Convert.ChangeType(value, target, CultureInfo.InvariantCulture);
+            return (T)Convert.ChangeType(value, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T), CultureInfo.InvariantCulture);
         }
 
         public IEnumerator<KeyValuePair<string, object>> GetEnumerator() => entries.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => entries.GetEnumerator();
-    }
-
-    public interface INavigationResult
-    {
-        bool Success { get; }
-        Exception Exception { get; }
-    }
-
-    public class NavigationResult : INavigationResult
-    {
-        public bool Success { get; set; }
-        public Exception Exception { get; set; }
     }
 
     public interface INavigatedAware
@@ -82,23 +63,16 @@ namespace Prism.Navigation
 
     public interface INavigationService
     {
-        Task<INavigationResult> NavigateAsync(string name);
-        Task<INavigationResult> NavigateAsync(string name, INavigationParameters parameters);
+        Task NavigateAsync(string name, INavigationParameters parameters = null);
     }
 
-    // One per application. "/A/B/C" replaces the main page; a relative URI pushes onto the current NavigationPage
-    // (or replaces the main page when there is none). MasterDetailPage takes the rest as Detail, NavigationPage as root.
+    // One per application. The app navigates by absolute URIs only ("/Master/NavigationPage/X"): each replaces the main
+    // page; MasterDetailPage takes the rest as Detail, NavigationPage as root.
     public class PageNavigationService : INavigationService
     {
         internal static readonly Dictionary<string, Type> Pages = new Dictionary<string, Type>();
 
-        private readonly IContainerProvider container;
-
-        public PageNavigationService(IContainerProvider container) => this.container = container;
-
-        public Task<INavigationResult> NavigateAsync(string name) => NavigateAsync(name, null);
-
-        public async Task<INavigationResult> NavigateAsync(string name, INavigationParameters parameters)
+        public Task NavigateAsync(string name, INavigationParameters parameters = null)
         {
             parameters = parameters ?? new NavigationParameters();
             try
@@ -112,70 +86,42 @@ namespace Prism.Navigation
                 {
                     PageUtilities.InvokeViewAndViewModelAction<IInitialize>(page, p => p.Initialize(parameters));
                 }
-                var navigation = name.StartsWith("/") ? null : from?.Parent as NavigationPage;
-                if (navigation != null)
-                {
-                    await navigation.PushAsync(top);
-                }
-                else
-                {
-                    app.MainPage = top;
-                }
+                app.MainPage = top;
                 PageUtilities.InvokeViewAndViewModelAction<INavigatedAware>(from, p => p.OnNavigatedFrom(parameters));
                 foreach (var page in created)
                 {
                     PageUtilities.InvokeViewAndViewModelAction<INavigatedAware>(page, p => p.OnNavigatedTo(parameters));
                 }
-                if (navigation == null && oldRoot != null)
+                if (oldRoot != null)
                 {
                     PageUtilities.DestroyPage(oldRoot);
                 }
-                return new NavigationResult { Success = true };
             }
             catch (Exception e)
             {
                 Console.Error.WriteLine("Navigation to " + name + " failed: " + e);
-                return new NavigationResult { Exception = e };
             }
+            return Task.CompletedTask;
         }
 
         // Builds the page of the first segment holding the pages of the rest; `created` gets them deepest first.
-        private Page Build(Queue<string> segments, List<Page> created)
+        private static Page Build(Queue<string> segments, List<Page> created)
         {
-            var segment = segments.Dequeue();
-            if (!Pages.TryGetValue(segment, out var type))
-            {
-                throw new InvalidOperationException("No page registered for navigation with the name " + segment);
-            }
+            var type = Pages[segments.Dequeue()];
             Page page;
-            if (typeof(NavigationPage).IsAssignableFrom(type) && segments.Count > 0 && type.GetConstructor(new[] { typeof(Page) }) != null)
+            if (segments.Count > 0 && type == typeof(NavigationPage))
             {
-                page = (Page)Activator.CreateInstance(type, Build(segments, created));
+                page = new NavigationPage(Build(segments, created));
             }
             else
             {
-                page = (Page)(type.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(type) : container.Resolve(type));
+                page = (Page)Activator.CreateInstance(type);
                 if (segments.Count > 0)
                 {
-                    var child = Build(segments, created);
-                    if (page is MasterDetailPage master)
-                    {
-                        master.Detail = child;
-                        master.IsPresented = false;
-                    }
-                    else if (page is NavigationPage navigation)
-                    {
-                        navigation.PushAsync(child);
-                    }
-                    else
-                    {
-                        throw new InvalidOperationException(segment + " cannot hold another page");
-                    }
+                    var master = (MasterDetailPage)page;
+                    master.Detail = Build(segments, created);
+                    master.IsPresented = false;
                 }
-            }
-            if (ViewModelLocator.GetAutowireViewModel(page) == null)
-            {
-                ViewModelLocator.SetAutowireViewModel(page, true);
             }
             created.Add(page);
             return page;

@@ -23,18 +23,17 @@ namespace Prism
 
         public IContainerProvider Container { get; }
 
-        public INavigationService NavigationService { get; protected set; }
+        public INavigationService NavigationService { get; }
 
-        protected PrismApplicationBase(IPlatformInitializer initializer = null)
+        protected PrismApplicationBase(IPlatformInitializer initializer)
         {
             var container = CreateContainerExtension();
             Container = container;
-            container.RegisterInstance<IContainerProvider>(container);
             container.RegisterSingleton<INavigationService, PageNavigationService>();
             container.RegisterSingleton<IEventAggregator, EventAggregator>();
             container.RegisterSingleton<IPageDialogService, PageDialogService>();
             container.RegisterSingleton<IDependencyService, Prism.Services.DependencyService>();
-            initializer?.RegisterTypes(container);
+            initializer.RegisterTypes(container);
             RegisterTypes(container);
             NavigationService = container.Resolve<INavigationService>();
             OnInitialized();
@@ -70,9 +69,7 @@ namespace Prism.Ioc
     {
         void Register<TFrom, TTo>() where TTo : TFrom;
         void RegisterSingleton<TFrom, TTo>() where TTo : TFrom;
-        void RegisterInstance<T>(T instance);
-        void RegisterForNavigation<TView>(string name = null) where TView : Page;
-        void RegisterForNavigation<TView, TViewModel>(string name = null) where TView : Page;
+        void RegisterForNavigation<TView>() where TView : Page;
     }
 
     public interface IContainerExtension : IContainerProvider, IContainerRegistry
@@ -84,36 +81,23 @@ namespace Prism.Unity
 {
     public abstract class PrismApplication : PrismApplicationBase
     {
-        protected PrismApplication(IPlatformInitializer initializer = null) : base(initializer)
+        protected PrismApplication(IPlatformInitializer initializer) : base(initializer)
         {
         }
 
-        protected override IContainerExtension CreateContainerExtension() => new UnityContainerExtension(new UnityContainer());
+        protected override IContainerExtension CreateContainerExtension() => new UnityContainerExtension();
     }
 
     // IContainerExtension over the real Unity container; pages for navigation are kept by name.
     public class UnityContainerExtension : IContainerExtension
     {
-        public IUnityContainer Instance { get; }
+        private readonly IUnityContainer container = new UnityContainer();
 
-        public UnityContainerExtension(IUnityContainer container) => Instance = container;
-
-        public object Resolve(Type type) => Instance.Resolve(type);
-        public T Resolve<T>() => (T)Instance.Resolve(typeof(T));
-        public void Register<TFrom, TTo>() where TTo : TFrom => Instance.RegisterType(typeof(TFrom), typeof(TTo));
-        public void RegisterSingleton<TFrom, TTo>() where TTo : TFrom => Instance.RegisterType(typeof(TFrom), typeof(TTo), new ContainerControlledLifetimeManager());
-        public void RegisterInstance<T>(T instance) => Instance.RegisterInstance(typeof(T), instance);
-
-        public void RegisterForNavigation<TView>(string name = null) where TView : Page
-        {
-            PageNavigationService.Pages[name ?? typeof(TView).Name] = typeof(TView);
-        }
-
-        public void RegisterForNavigation<TView, TViewModel>(string name = null) where TView : Page
-        {
-            RegisterForNavigation<TView>(name);
-            Prism.Mvvm.ViewModelLocator.Register(typeof(TView), typeof(TViewModel));
-        }
+        public object Resolve(Type type) => container.Resolve(type);
+        public T Resolve<T>() => (T)container.Resolve(typeof(T));
+        public void Register<TFrom, TTo>() where TTo : TFrom => container.RegisterType(typeof(TFrom), typeof(TTo));
+        public void RegisterSingleton<TFrom, TTo>() where TTo : TFrom => container.RegisterType(typeof(TFrom), typeof(TTo), new ContainerControlledLifetimeManager());
+        public void RegisterForNavigation<TView>() where TView : Page => PageNavigationService.Pages[typeof(TView).Name] = typeof(TView);
     }
 }
 

@@ -45,55 +45,30 @@ namespace Prism.AppModel
 
 namespace Prism.Behaviors
 {
-    // Runs Command when the named event of the element it is attached to fires; the parameter is CommandParameter,
-    // else the event args through EventArgsConverter. Its BindingContext comes from the element (Xamarin.Forms passes it on).
+    // Runs Command when the named event of the element it is attached to fires, with the event args through EventArgsConverter. Its BindingContext comes from the element (Xamarin.Forms passes it on).
     public class EventToCommandBehavior : Behavior
     {
         public static readonly BindableProperty EventNameProperty = BindableProperty.Create(nameof(EventName), typeof(string), typeof(EventToCommandBehavior));
         public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(EventToCommandBehavior));
-        public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(EventToCommandBehavior));
         public static readonly BindableProperty EventArgsConverterProperty = BindableProperty.Create(nameof(EventArgsConverter), typeof(IValueConverter), typeof(EventToCommandBehavior));
-        public static readonly BindableProperty EventArgsConverterParameterProperty = BindableProperty.Create(nameof(EventArgsConverterParameter), typeof(object), typeof(EventToCommandBehavior));
-
-        private EventInfo eventInfo;
-        private Delegate handler;
 
         public string EventName { get => (string)GetValue(EventNameProperty); set => SetValue(EventNameProperty, value); }
         public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
-        public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
         public IValueConverter EventArgsConverter { get => (IValueConverter)GetValue(EventArgsConverterProperty); set => SetValue(EventArgsConverterProperty, value); }
-        public object EventArgsConverterParameter { get => GetValue(EventArgsConverterParameterProperty); set => SetValue(EventArgsConverterParameterProperty, value); }
 
         protected override void OnAttachedTo(BindableObject bindable)
         {
             base.OnAttachedTo(bindable);
-            eventInfo = bindable.GetType().GetRuntimeEvent(EventName)
-                ?? throw new ArgumentException($"EventToCommandBehavior: no event '{EventName}' on {bindable.GetType().Name}");
-            handler = GetType().GetMethod(nameof(OnEventRaised), BindingFlags.NonPublic | BindingFlags.Instance).CreateDelegate(eventInfo.EventHandlerType, this);
-            eventInfo.AddEventHandler(bindable, handler);
-        }
-
-        protected override void OnDetachingFrom(BindableObject bindable)
-        {
-            eventInfo?.RemoveEventHandler(bindable, handler);
-            base.OnDetachingFrom(bindable);
+            var eventInfo = bindable.GetType().GetRuntimeEvent(EventName);
+            eventInfo.AddEventHandler(bindable, GetType().GetMethod(nameof(OnEventRaised), BindingFlags.NonPublic | BindingFlags.Instance).CreateDelegate(eventInfo.EventHandlerType, this));
         }
 
         private void OnEventRaised(object sender, EventArgs eventArgs)
         {
-            var command = Command;
-            if (command == null)
+            var parameter = EventArgsConverter?.Convert(eventArgs, typeof(object), null, CultureInfo.CurrentUICulture);
+            if (Command?.CanExecute(parameter) == true)
             {
-                return;
-            }
-            var parameter = CommandParameter;
-            if (parameter == null && eventArgs != null && eventArgs != EventArgs.Empty && EventArgsConverter != null)
-            {
-                parameter = EventArgsConverter.Convert(eventArgs, typeof(object), EventArgsConverterParameter, CultureInfo.CurrentUICulture);
-            }
-            if (command.CanExecute(parameter))
-            {
-                command.Execute(parameter);
+                Command.Execute(parameter);
             }
         }
     }

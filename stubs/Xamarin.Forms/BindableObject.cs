@@ -19,44 +19,32 @@ namespace Xamarin.Forms
     {
         public delegate bool ValidateValueDelegate(BindableObject bindable, object value);
         public delegate void BindingPropertyChangedDelegate(BindableObject bindable, object oldValue, object newValue);
-        public delegate void BindingPropertyChangingDelegate(BindableObject bindable, object oldValue, object newValue);
-        public delegate object CoerceValueDelegate(BindableObject bindable, object value);
-        public delegate object CreateDefaultValueDelegate(BindableObject bindable);
 
         public string PropertyName { get; private set; }
-        public Type ReturnType { get; private set; }
-        public Type DeclaringType { get; private set; }
-        public object DefaultValue { get; private set; }
-        public BindingMode DefaultBindingMode { get; private set; }
-        internal ValidateValueDelegate ValidateValue;
+        internal Type ReturnType;
+        internal object DefaultValue;
+        internal BindingMode DefaultBindingMode;
         internal BindingPropertyChangedDelegate PropertyChanged;
-        internal BindingPropertyChangingDelegate PropertyChanging;
-        internal CoerceValueDelegate CoerceValue;
-        internal CreateDefaultValueDelegate DefaultValueCreator;
 
+        // validateValue: the app passes none.
         public static BindableProperty Create(string propertyName, Type returnType, Type declaringType, object defaultValue = null,
             BindingMode defaultBindingMode = BindingMode.OneWay, ValidateValueDelegate validateValue = null,
-            BindingPropertyChangedDelegate propertyChanged = null, BindingPropertyChangingDelegate propertyChanging = null,
-            CoerceValueDelegate coerceValue = null, CreateDefaultValueDelegate defaultValueCreator = null)
+            BindingPropertyChangedDelegate propertyChanged = null)
         {
             if (defaultValue == null && returnType.IsValueType && Nullable.GetUnderlyingType(returnType) == null)
                 defaultValue = Activator.CreateInstance(returnType);
             return new BindableProperty
             {
-                PropertyName = propertyName, ReturnType = returnType, DeclaringType = declaringType, DefaultValue = defaultValue,
+                PropertyName = propertyName, ReturnType = returnType, DefaultValue = defaultValue,
                 DefaultBindingMode = defaultBindingMode == BindingMode.Default ? BindingMode.OneWay : defaultBindingMode,
-                ValidateValue = validateValue, PropertyChanged = propertyChanged, PropertyChanging = propertyChanging,
-                CoerceValue = coerceValue, DefaultValueCreator = defaultValueCreator
+                PropertyChanged = propertyChanged
             };
         }
 
         public static BindableProperty CreateAttached(string propertyName, Type returnType, Type declaringType, object defaultValue = null,
             BindingMode defaultBindingMode = BindingMode.OneWay, ValidateValueDelegate validateValue = null,
-            BindingPropertyChangedDelegate propertyChanged = null, BindingPropertyChangingDelegate propertyChanging = null,
-            CoerceValueDelegate coerceValue = null, CreateDefaultValueDelegate defaultValueCreator = null)
-            => Create(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, validateValue, propertyChanged, propertyChanging, coerceValue, defaultValueCreator);
-
-        public override string ToString() => DeclaringType?.Name + "." + PropertyName;
+            BindingPropertyChangedDelegate propertyChanged = null)
+            => Create(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, validateValue, propertyChanged);
     }
 
     public abstract class BindableObject : INotifyPropertyChanged
@@ -74,7 +62,6 @@ namespace Xamarin.Forms
         private readonly Dictionary<BindableProperty, Slot> slots = new Dictionary<BindableProperty, Slot>();
 
         public event PropertyChangedEventHandler PropertyChanged;
-        public event EventHandler BindingContextChanged;
 
         public object BindingContext
         {
@@ -82,32 +69,9 @@ namespace Xamarin.Forms
             set => SetValue(BindingContextProperty, value);
         }
 
-        public object GetValue(BindableProperty property)
-        {
-            if (slots.TryGetValue(property, out var slot)) return slot.Value;
-            return DefaultOf(property);
-        }
-
-        private object DefaultOf(BindableProperty property)
-        {
-            if (property.DefaultValueCreator == null) return property.DefaultValue;
-            var value = property.DefaultValueCreator(this);
-            slots[property] = new Slot { Value = value };
-            return value;
-        }
-
-        public bool IsSet(BindableProperty property) => slots.TryGetValue(property, out var slot) && slot.Local;
+        public object GetValue(BindableProperty property) => slots.TryGetValue(property, out var slot) ? slot.Value : property.DefaultValue;
 
         public void SetValue(BindableProperty property, object value) => SetValueCore(property, value, ValueSource.Local);
-
-        public void ClearValue(BindableProperty property)
-        {
-            if (!slots.TryGetValue(property, out var slot)) return;
-            var old = slot.Value;
-            slot.Value = property.DefaultValue;
-            slot.Local = false;
-            if (!Equals(old, slot.Value)) Changed(property, old, slot.Value);
-        }
 
         internal enum ValueSource { Local, Style, Inherited, Binding }
 
@@ -116,50 +80,31 @@ namespace Xamarin.Forms
             if (!XFConvert.TryConvert(value, property.ReturnType, out var converted))
             {
                 if (source == ValueSource.Binding) return;
-                throw new ArgumentException($"Value '{value}' cannot be converted to {property.ReturnType.Name} for {property}.");
+                throw new ArgumentException($"Value '{value}' cannot be converted to {property.ReturnType.Name} for {property.PropertyName}.");
             }
-            value = converted;
-            if (property.CoerceValue != null) value = property.CoerceValue(this, value);
-            if (property.ValidateValue != null && !property.ValidateValue(this, value))
-            {
-                if (source == ValueSource.Binding) return;
-                throw new ArgumentException($"Value '{value}' is not valid for {property}.");
-            }
-            slots.TryGetValue(property, out var slot);
-            if (slot != null && slot.Local && (source == ValueSource.Style || source == ValueSource.Inherited)) return;
-            var old = slot != null ? slot.Value : DefaultOf(property);
-            if (slot == null && !slots.TryGetValue(property, out slot)) slots[property] = slot = new Slot();
+            var slot = SlotOf(property);
+            if (slot.Local && (source == ValueSource.Style || source == ValueSource.Inherited)) return;
+            var old = slot.Value;
             slot.Local = source == ValueSource.Local || source == ValueSource.Binding;
-            bool same = property == BindingContextProperty ? ReferenceEquals(old, value) : Equals(old, value);
-            if (!same) property.PropertyChanging?.Invoke(this, old, value);
-            slot.Value = value;
-            if (same) return;
-            Changed(property, old, value);
+            slot.Value = converted;
+            if (property == BindingContextProperty ? ReferenceEquals(old, converted) : Equals(old, converted)) return;
+            property.PropertyChanged?.Invoke(this, old, converted);
+            OnPropertyChanged(property.PropertyName);
             if (source != ValueSource.Binding) slot.Binding?.TargetChanged();
         }
 
-        private void Changed(BindableProperty property, object old, object value)
+        private Slot SlotOf(BindableProperty property)
         {
-            property.PropertyChanged?.Invoke(this, old, value);
-            OnPropertyChanged(property.PropertyName);
+            if (!slots.TryGetValue(property, out var slot)) slots[property] = slot = new Slot { Value = property.DefaultValue };
+            return slot;
         }
 
-        public void SetBinding(BindableProperty targetProperty, BindingBase binding)
+        public void SetBinding(BindableProperty targetProperty, Binding binding)
         {
-            RemoveBinding(targetProperty);
-            if (!slots.TryGetValue(targetProperty, out var slot))
-                slots[targetProperty] = slot = new Slot { Value = DefaultOf(targetProperty) };
+            var slot = SlotOf(targetProperty);
+            slot.Binding?.Detach();
             slot.Binding = new BindingExpression(binding, this, targetProperty);
             slot.Binding.Apply();
-        }
-
-        public void RemoveBinding(BindableProperty property)
-        {
-            if (slots.TryGetValue(property, out var slot) && slot.Binding != null)
-            {
-                slot.Binding.Detach();
-                slot.Binding = null;
-            }
         }
 
         // Sets the BindingContext coming from the parent unless it was set on this object.
@@ -171,23 +116,19 @@ namespace Xamarin.Forms
                 slot.Binding?.ContextChanged();
             foreach (var child in InheritingChildren())
                 child?.SetInheritedBindingContext(BindingContext);
-            OnBindingContextChanged();
         }
 
         // The objects that take this object's BindingContext (and its implicit styles).
         internal virtual IEnumerable<BindableObject> InheritingChildren() { yield break; }
 
-        protected virtual void OnBindingContextChanged() => BindingContextChanged?.Invoke(this, EventArgs.Empty);
-
         protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
             => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-
     }
 
     public static class BindableObjectExtensions
     {
         public static void SetBinding(this BindableObject self, BindableProperty targetProperty, string path, BindingMode mode = BindingMode.Default,
-            IValueConverter converter = null, string stringFormat = null)
-            => self.SetBinding(targetProperty, new Binding(path, mode, converter, stringFormat: stringFormat));
+            string stringFormat = null)
+            => self.SetBinding(targetProperty, new Binding(path, mode, stringFormat));
     }
 }

@@ -1,4 +1,4 @@
-// Stands in for Xamarin.Forms.Core: Binding, BindingBase and the binding engine behind SetBinding.
+// Stands in for Xamarin.Forms.Core: Binding and the binding engine behind SetBinding.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -7,78 +7,55 @@ using System.Reflection;
 
 namespace Xamarin.Forms
 {
-    public abstract class BindingBase
+    public sealed class Binding
     {
+        public Binding() { }
+
+        public Binding(string path, BindingMode mode = BindingMode.Default, string stringFormat = null, object source = null)
+        {
+            Path = path;
+            Mode = mode;
+            StringFormat = stringFormat;
+            Source = source;
+        }
+
+        public string Path { get; set; }
         public BindingMode Mode { get; set; }
         public string StringFormat { get; set; }
         public object TargetNullValue { get; set; }
         public object FallbackValue { get; set; }
+        public object Source { get; set; }
 
-        internal virtual object GetSourceValue(object value, Type targetType)
+        internal object GetSourceValue(object value, Type targetType)
         {
             if (value == null && TargetNullValue != null) return TargetNullValue;
             if (StringFormat != null && (targetType == typeof(string) || targetType == typeof(object)))
                 return string.Format(CultureInfo.CurrentCulture, StringFormat, value);
             return value;
         }
-
-        internal virtual object GetTargetValue(object value, Type sourceType) => value;
-    }
-
-    public sealed class Binding : BindingBase
-    {
-        public const string SelfPath = ".";
-
-        public Binding() { }
-
-        public Binding(string path, BindingMode mode = BindingMode.Default, IValueConverter converter = null, object converterParameter = null,
-            string stringFormat = null, object source = null)
-        {
-            Path = path;
-            Mode = mode;
-            Converter = converter;
-            ConverterParameter = converterParameter;
-            StringFormat = stringFormat;
-            Source = source;
-        }
-
-        public string Path { get; set; }
-        public IValueConverter Converter { get; set; }
-        public object ConverterParameter { get; set; }
-        public object Source { get; set; }
-
-        internal override object GetSourceValue(object value, Type targetType)
-        {
-            if (Converter != null) value = Converter.Convert(value, targetType, ConverterParameter, CultureInfo.CurrentUICulture);
-            return base.GetSourceValue(value, targetType);
-        }
-
-        internal override object GetTargetValue(object value, Type sourceType)
-            => Converter != null ? Converter.ConvertBack(value, sourceType, ConverterParameter, CultureInfo.CurrentUICulture) : value;
     }
 
     // One binding applied to one property of one target: follows the path, listens to INotifyPropertyChanged.
     internal sealed class BindingExpression
     {
         private static readonly Dictionary<(Type, string), PropertyInfo> properties = new Dictionary<(Type, string), PropertyInfo>();
-        private readonly BindingBase binding;
+        private readonly Binding binding;
         private readonly BindableObject target;
         private readonly BindableProperty property;
         private readonly string[] parts;
         private readonly List<(INotifyPropertyChanged, PropertyChangedEventHandler)> listeners = new List<(INotifyPropertyChanged, PropertyChangedEventHandler)>();
         private bool applying;
 
-        public BindingExpression(BindingBase binding, BindableObject target, BindableProperty property)
+        public BindingExpression(Binding binding, BindableObject target, BindableProperty property)
         {
             this.binding = binding;
             this.target = target;
             this.property = property;
-            var path = ((binding as Binding)?.Path ?? ".").Trim();
+            var path = (binding.Path ?? ".").Trim();
             parts = path == "." || path == "" ? new string[0] : path.Split('.');
         }
 
         private BindingMode Mode => binding.Mode == BindingMode.Default ? property.DefaultBindingMode : binding.Mode;
-        private object Source => (binding as Binding)?.Source ?? target.BindingContext;
 
         public void Apply()
         {
@@ -88,7 +65,7 @@ namespace Xamarin.Forms
 
         public void ContextChanged()
         {
-            if ((binding as Binding)?.Source == null) Apply();
+            if (binding.Source == null) Apply();
         }
 
         public void Detach()
@@ -111,7 +88,7 @@ namespace Xamarin.Forms
         // Walks the first `count` parts of the path from the source.
         private object Resolve(int count, bool listen, out bool found)
         {
-            object current = Source;
+            object current = binding.Source ?? target.BindingContext;
             found = current != null;
             for (int i = 0; i < count && found; i++)
             {
@@ -141,8 +118,7 @@ namespace Xamarin.Forms
             if (!found || owner == null) return;
             var info = FindProperty(owner.GetType(), parts[parts.Length - 1]);
             if (info == null || !info.CanWrite) return;
-            var value = binding.GetTargetValue(target.GetValue(property), info.PropertyType);
-            if (XFConvert.TryConvert(value, info.PropertyType, out var converted))
+            if (XFConvert.TryConvert(target.GetValue(property), info.PropertyType, out var converted))
                 info.SetValue(owner, converted);
         }
 
@@ -153,7 +129,6 @@ namespace Xamarin.Forms
                 if (properties.TryGetValue((type, name), out var info)) return info;
                 for (var t = type; t != null && info == null; t = t.BaseType)
                     info = t.GetProperty(name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
-                if (info?.GetIndexParameters().Length > 0) info = null;
                 return properties[(type, name)] = info;
             }
         }

@@ -7,16 +7,12 @@ using Xamarin.Forms.Internals;
 
 namespace Xamarin.Forms
 {
-    // A list that tells its owner when items come and go (children, toolbar items, behaviors...).
+    // A list that tells its owner when items are added (children, toolbar items, behaviors...).
     internal sealed class OwnedList<T> : Collection<T>
     {
         private readonly Action<T> added;
-        private readonly Action<T> removed;
-        public OwnedList(Action<T> added, Action<T> removed = null) { this.added = added; this.removed = removed; }
-        protected override void InsertItem(int index, T item) { base.InsertItem(index, item); added?.Invoke(item); }
-        protected override void SetItem(int index, T item) { removed?.Invoke(this[index]); base.SetItem(index, item); added?.Invoke(item); }
-        protected override void RemoveItem(int index) { var item = this[index]; base.RemoveItem(index); removed?.Invoke(item); }
-        protected override void ClearItems() { var old = this.ToList(); base.ClearItems(); old.ForEach(i => removed?.Invoke(i)); }
+        public OwnedList(Action<T> added) { this.added = added; }
+        protected override void InsertItem(int index, T item) { base.InsertItem(index, item); added(item); }
     }
 
     public class Element : BindableObject
@@ -30,10 +26,9 @@ namespace Xamarin.Forms
             {
                 if (parent == value) return;
                 parent = value;
-                if (value != null) SetInheritedBindingContext(value.BindingContext);
-                OnParentSet();
-                if (value != null) ApplyImplicitStyles(this);
-                OnPropertyChanged(nameof(Parent));
+                if (value == null) return;
+                SetInheritedBindingContext(value.BindingContext);
+                ApplyImplicitStyles(this);
             }
         }
 
@@ -44,35 +39,20 @@ namespace Xamarin.Forms
 
         internal override IEnumerable<BindableObject> InheritingChildren() => LogicalChildren;
 
-        protected virtual void OnParentSet() { }
-
-        public object FindByName(string name)
+        // Makes owner the parent of a new child (content, detail, main page...) and returns it.
+        internal static T Adopt<T>(Element owner, T oldChild, T newChild) where T : Element
         {
-            for (Element e = this; e != null; e = e.Parent)
-            {
-                var scope = NameScope.GetNameScope(e);
-                if (scope != null) return scope.FindByName(name);
-            }
-            throw new InvalidOperationException("this element is not in a namescope");
+            if (oldChild != null && oldChild.Parent == owner) oldChild.Parent = null;
+            if (newChild != null) newChild.Parent = owner;
+            return newChild;
         }
 
-        internal bool TryFindResource(string key, out object value)
-        {
-            for (Element e = this; e != null; e = e.Parent)
-            {
-                var resources = e is VisualElement ve ? ve.ResourcesOrNull : (e as Application)?.ResourcesOrNull;
-                if (resources != null && resources.TryGetValue(key, out value)) return true;
-            }
-            value = null;
-            var app = Application.Current?.ResourcesOrNull;
-            return app != null && app.TryGetValue(key, out value);
-        }
+        internal static IEnumerable<Element> One(Element child) => child == null ? Enumerable.Empty<Element>() : new[] { child };
 
         // Implicit styles (a Style without x:Key) apply to the elements of exactly their TargetType below them.
         internal static void ApplyImplicitStyles(BindableObject root)
         {
-            if (root is VisualElement ve && ve.Style == null && ve.TryFindResource(ve.GetType().FullName, out var style) && style is Style s
-                && s.TargetType == ve.GetType() && ve.implicitStyle != s)
+            if (root is VisualElement ve && ve.FindImplicitStyle() is Style s && ve.implicitStyle != s)
             {
                 ve.implicitStyle = s;
                 s.ApplyTo(ve);
@@ -84,7 +64,16 @@ namespace Xamarin.Forms
 
     public static class NameScopeExtensions
     {
-        public static T FindByName<T>(this Element element, string name) => (T)element.FindByName(name);
+        // Looks the name up in the nearest name scope at or above element.
+        public static T FindByName<T>(this Element element, string name)
+        {
+            for (Element e = element; e != null; e = e.Parent)
+            {
+                var scope = NameScope.GetNameScope(e);
+                if (scope != null) return (T)scope.FindByName(name);
+            }
+            throw new InvalidOperationException("this element is not in a namescope");
+        }
     }
 
     public class VisualElement : Element
@@ -95,10 +84,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty BackgroundColorProperty = BindableProperty.Create(nameof(BackgroundColor), typeof(Color), typeof(VisualElement), Color.Default);
         public static readonly BindableProperty WidthRequestProperty = BindableProperty.Create(nameof(WidthRequest), typeof(double), typeof(VisualElement), -1d);
         public static readonly BindableProperty HeightRequestProperty = BindableProperty.Create(nameof(HeightRequest), typeof(double), typeof(VisualElement), -1d);
-        public static readonly BindableProperty ScaleProperty = BindableProperty.Create(nameof(Scale), typeof(double), typeof(VisualElement), 1d);
-        public static readonly BindableProperty ScaleYProperty = BindableProperty.Create(nameof(ScaleY), typeof(double), typeof(VisualElement), 1d);
-        public static readonly BindableProperty StyleProperty = BindableProperty.Create(nameof(Style), typeof(Style), typeof(VisualElement), null,
-            propertyChanged: (b, o, n) => ((Style)n)?.ApplyTo(b));
 
         private ResourceDictionary resources;
         internal Style implicitStyle;
@@ -110,22 +95,26 @@ namespace Xamarin.Forms
         public Color BackgroundColor { get => (Color)GetValue(BackgroundColorProperty); set => SetValue(BackgroundColorProperty, value); }
         public double WidthRequest { get => (double)GetValue(WidthRequestProperty); set => SetValue(WidthRequestProperty, value); }
         public double HeightRequest { get => (double)GetValue(HeightRequestProperty); set => SetValue(HeightRequestProperty, value); }
-        public double Scale { get => (double)GetValue(ScaleProperty); set => SetValue(ScaleProperty, value); }
-        public double ScaleY { get => (double)GetValue(ScaleYProperty); set => SetValue(ScaleYProperty, value); }
-        public Style Style { get => (Style)GetValue(StyleProperty); set => SetValue(StyleProperty, value); }
+        public double Scale { get; set; }
+        public double ScaleY { get; set; }
 
-        // No layout pass runs here: the size is the requested one.
+        // No layout pass runs here: the width is the requested one.
         public double Width => WidthRequest;
-        public double Height => HeightRequest;
 
         public ResourceDictionary Resources
         {
             get => resources ?? (resources = new ResourceDictionary());
             set { resources = value; ApplyImplicitStyles(this); }
         }
-        internal ResourceDictionary ResourcesOrNull => resources;
 
-        public IList<Behavior> Behaviors => behaviors ?? (behaviors = new OwnedList<Behavior>(b => b.AttachTo(this), b => b.DetachFrom(this)));
+        internal Style FindImplicitStyle()
+        {
+            for (Element e = this; e != null; e = e.Parent)
+                if ((e as VisualElement)?.resources is ResourceDictionary r && r.TryGetValue(GetType().FullName, out var style)) return style as Style;
+            return null;
+        }
+
+        public IList<Behavior> Behaviors => behaviors ?? (behaviors = new OwnedList<Behavior>(b => b.AttachTo(this)));
 
         internal override IEnumerable<BindableObject> InheritingChildren()
             => behaviors == null ? base.InheritingChildren() : base.InheritingChildren().Concat(behaviors);
@@ -133,49 +122,31 @@ namespace Xamarin.Forms
 
     public class View : VisualElement
     {
-        public static readonly BindableProperty MarginProperty = BindableProperty.Create(nameof(Margin), typeof(Thickness), typeof(View), default(Thickness));
-        public static readonly BindableProperty HorizontalOptionsProperty = BindableProperty.Create(nameof(HorizontalOptions), typeof(LayoutOptions), typeof(View), LayoutOptions.Fill);
         public static readonly BindableProperty VerticalOptionsProperty = BindableProperty.Create(nameof(VerticalOptions), typeof(LayoutOptions), typeof(View), LayoutOptions.Fill);
 
-        private OwnedList<IGestureRecognizer> gestures;
+        private OwnedList<TapGestureRecognizer> gestures;
 
-        public Thickness Margin { get => (Thickness)GetValue(MarginProperty); set => SetValue(MarginProperty, value); }
-        public LayoutOptions HorizontalOptions { get => (LayoutOptions)GetValue(HorizontalOptionsProperty); set => SetValue(HorizontalOptionsProperty, value); }
+        public Thickness Margin { get; set; }
+        public LayoutOptions HorizontalOptions { get; set; }
         public LayoutOptions VerticalOptions { get => (LayoutOptions)GetValue(VerticalOptionsProperty); set => SetValue(VerticalOptionsProperty, value); }
 
-        public IList<IGestureRecognizer> GestureRecognizers => gestures ?? (gestures = new OwnedList<IGestureRecognizer>(
-            g => { if (g is Element e) e.Parent = this; }, g => { if (g is Element e) e.Parent = null; }));
+        public IList<TapGestureRecognizer> GestureRecognizers => gestures ?? (gestures = new OwnedList<TapGestureRecognizer>(g => g.Parent = this));
 
         internal override IEnumerable<BindableObject> InheritingChildren()
-            => gestures == null ? base.InheritingChildren() : base.InheritingChildren().Concat(gestures.OfType<BindableObject>());
+            => gestures == null ? base.InheritingChildren() : base.InheritingChildren().Concat(gestures);
     }
 
     public abstract class Behavior : BindableObject
     {
-        protected Behavior() : this(typeof(BindableObject)) { }
-        internal Behavior(Type associatedType) { AssociatedType = associatedType; }
-
-        protected Type AssociatedType { get; }
-
         internal void AttachTo(BindableObject bindable)
         {
             SetInheritedBindingContext(bindable.BindingContext);
             OnAttachedTo(bindable);
         }
 
-        internal void DetachFrom(BindableObject bindable) => OnDetachingFrom(bindable);
-
         protected virtual void OnAttachedTo(BindableObject bindable) { }
+        // Nothing removes a behavior here; kept for the behaviors that override it.
         protected virtual void OnDetachingFrom(BindableObject bindable) { }
-    }
-
-    public abstract class Behavior<T> : Behavior where T : BindableObject
-    {
-        protected Behavior() : base(typeof(T)) { }
-        protected override void OnAttachedTo(BindableObject bindable) { base.OnAttachedTo(bindable); OnAttachedTo((T)bindable); }
-        protected virtual void OnAttachedTo(T bindable) { }
-        protected override void OnDetachingFrom(BindableObject bindable) { OnDetachingFrom((T)bindable); base.OnDetachingFrom(bindable); }
-        protected virtual void OnDetachingFrom(T bindable) { }
     }
 
     public class ResourceDictionary : Dictionary<string, object>
@@ -197,11 +168,9 @@ namespace Xamarin.Forms
 
         public Type TargetType { get; }
         public IList<Setter> Setters { get; } = new List<Setter>();
-        public Style BasedOn { get; set; }
 
         internal void ApplyTo(BindableObject target)
         {
-            BasedOn?.ApplyTo(target);
             foreach (var setter in Setters)
                 target.SetValueCore(setter.Property, setter.Value, BindableObject.ValueSource.Style);
         }
@@ -223,11 +192,7 @@ namespace Xamarin.Forms.Internals
 
         public object FindByName(string name) => names.TryGetValue(name, out var value) ? value : null;
 
-        public void RegisterName(string name, object scopedElement)
-        {
-            if (names.ContainsKey(name)) throw new ArgumentException($"An element with the name \"{name}\" already exists in this NameScope");
-            names[name] = scopedElement;
-        }
+        public void RegisterName(string name, object scopedElement) => names.Add(name, scopedElement);
 
         public static INameScope GetNameScope(BindableObject bindable) => (INameScope)bindable.GetValue(NameScopeProperty);
         public static void SetNameScope(BindableObject bindable, INameScope value) => bindable.SetValue(NameScopeProperty, value);

@@ -98,14 +98,15 @@ namespace FreezerReader.Tests
             throw new TimeoutException($"waited for [{string.Join("], [", texts)}]; output since the last command:\n{Recent}\n--- whole output ---\n{Output}");
         }
 
-        public bool HasExited => process.HasExited;
-
         public void Dispose()
         {
             try
             {
                 if (!process.HasExited)
+                {
                     process.Kill(true);
+                    process.WaitForExit(5000);
+                }
             }
             catch (InvalidOperationException)
             {

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text.Json;
-using System.Threading;
 using Xunit;
 
 namespace FreezerReader.Tests
@@ -94,9 +93,6 @@ namespace FreezerReader.Tests
             using (var first = Tech1(server))
             {
                 home = first.Home;
-                first.Send("quit");
-                for (int i = 0; i < 200 && !first.HasExited; i++)
-                    Thread.Sleep(50);
             }
             using var phone = Tech1(server, home, "PendingOrders");
             // status 1 or 3: 5002 at 1001, 5001 at 1005, 5005 at 1006

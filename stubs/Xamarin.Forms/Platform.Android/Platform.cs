@@ -1,14 +1,12 @@
 // Stands in for Xamarin.Forms.Platform.Android (Forms.Init, FormsAppCompatActivity, renderers, ExportRenderer)
-// and Xamarin.Forms.Maps.Android (Xamarin.FormsMaps.Init). Renderers are base classes only: nothing draws.
+// and Xamarin.Forms.Maps.Android (Xamarin.FormsMaps.Init). Renderers are base classes only: nothing creates or draws them.
 using System;
 
 namespace Xamarin
 {
     public static class FormsMaps
     {
-        public static bool IsInitialized { get; private set; }
-
-        public static void Init(global::Android.App.Activity activity, global::Android.OS.Bundle bundle) => IsInitialized = true;
+        public static void Init(global::Android.App.Activity activity, global::Android.OS.Bundle bundle) { }
     }
 }
 
@@ -16,28 +14,19 @@ namespace Xamarin.Forms
 {
     public static class Forms
     {
-        public static bool IsInitialized { get; private set; }
-
-        public static void Init(global::Android.Content.Context activity, global::Android.OS.Bundle bundle) => IsInitialized = true;
+        public static void Init(global::Android.Content.Context activity, global::Android.OS.Bundle bundle) { }
     }
 
     [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
     public sealed class ExportRendererAttribute : Attribute
     {
-        public ExportRendererAttribute(Type handler, Type target)
-        {
-            Handler = handler;
-            Target = target;
-        }
-
-        public Type Handler { get; }
-        public Type Target { get; }
+        public ExportRendererAttribute(Type handler, Type target) { }
     }
 }
 
 namespace Xamarin.Forms.Platform.Android
 {
-    // The activity that hosts the Forms application: it starts it, and sends it to sleep and back.
+    // The activity that hosts the Forms application: it sends it to sleep and back.
     public class FormsAppCompatActivity : global::Android.App.Activity
     {
         private Application application;
@@ -46,11 +35,7 @@ namespace Xamarin.Forms.Platform.Android
         public static int TabLayoutResource { get; set; }
         public static int ToolbarResource { get; set; }
 
-        protected void LoadApplication(Application application)
-        {
-            this.application = application;
-            application.SendStart();
-        }
+        protected void LoadApplication(Application application) => this.application = application;
 
         protected override void OnPause()
         {
@@ -79,57 +64,27 @@ namespace Xamarin.Forms.Platform.Android
         }
     }
 
-    public class ElementChangedEventArgs<TElement> : EventArgs
-    {
-        public ElementChangedEventArgs(TElement oldElement, TElement newElement)
-        {
-            OldElement = oldElement;
-            NewElement = newElement;
-        }
-
-        public TElement OldElement { get; }
-        public TElement NewElement { get; }
-    }
+    public class ElementChangedEventArgs<TElement> : EventArgs { }
 
     public abstract class ViewRenderer<TElement, TNativeView> where TNativeView : global::Android.Views.View
     {
-        protected ViewRenderer(global::Android.Content.Context context)
-        {
-            Context = context;
-        }
+        private readonly global::Android.Content.Context context;
 
-        public global::Android.Content.Context Context { get; }
-        public global::Android.Content.Res.Resources Resources => Context.Resources;
-        public TElement Element { get; private set; }
-        public TNativeView Control { get; private set; }
+        protected ViewRenderer(global::Android.Content.Context context) { this.context = context; }
 
-        protected abstract TNativeView CreateNativeControl();
+        public global::Android.Content.Res.Resources Resources => context.Resources;
+        public TNativeView Control { get; }
 
-        protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e)
-        {
-            Element = e.NewElement;
-            if (Control == null && e.NewElement != null)
-            {
-                Control = CreateNativeControl();
-            }
-        }
+        protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e) { }
     }
 
     public class ProgressBarRenderer : ViewRenderer<ProgressBar, global::Android.Widget.ProgressBar>
     {
-        public ProgressBarRenderer(global::Android.Content.Context context) : base(context)
-        {
-        }
-
-        protected override global::Android.Widget.ProgressBar CreateNativeControl() => new global::Android.Widget.ProgressBar(Context);
+        public ProgressBarRenderer(global::Android.Content.Context context) : base(context) { }
     }
 
     public class EditorRenderer : ViewRenderer<Editor, global::Android.Widget.EditText>
     {
-        public EditorRenderer(global::Android.Content.Context context) : base(context)
-        {
-        }
-
-        protected override global::Android.Widget.EditText CreateNativeControl() => new global::Android.Widget.EditText(Context);
+        public EditorRenderer(global::Android.Content.Context context) : base(context) { }
     }
 }

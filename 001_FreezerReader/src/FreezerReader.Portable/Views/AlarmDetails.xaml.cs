@@ -1,3 +1,5 @@
+using FreezerReader.Models;
+using Xamarin.Essentials;
 using FreezerReader.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
