@@ -133,8 +133,9 @@ namespace FreezerServer
                 int id = item.Value<int>("OrderId");
                 short typeId = item.Value<short>("TypeId"), statusId = item.Value<short>("StatusId");
                 string module = (string)local["ModuleId"];
+                long localId = Math.Abs((long?)local["LocationId"] ?? 0);
                 Order order = id > 0 ? state.orders.Find(o => o.OrderId == id && Sees(o)) : null;
-                var location = Loc(order?.LocationId ?? Math.Abs((long?)local["LocationId"] ?? 0));
+                var location = Loc(order?.LocationId ?? localId);
                 if (id > 0 && order == null)
                 {
                     result = 490;
@@ -145,7 +146,7 @@ namespace FreezerServer
                     result = 491;
                     continue;
                 }
-                if (location == null && (typeId != 1 || Math.Abs((long?)local["LocationId"] ?? 0) == 0 || state.locations.Any(l => l.LocationId == Math.Abs((long)local["LocationId"]))))
+                if (location == null && (typeId != 1 || localId == 0 || state.locations.Any(l => l.LocationId == localId)))
                 {
                     result = 467;
                     continue;
@@ -159,7 +160,7 @@ namespace FreezerServer
                 {
                     location = new Location
                     {
-                        LocationId = Math.Abs((long)local["LocationId"]), entity_id = user.entity_id, StreetName = (string)local["StreetName"],
+                        LocationId = localId, entity_id = user.entity_id, StreetName = (string)local["StreetName"],
                         Building = (string)local["Building"], Floor = (string)local["Floor"], Locality = (string)local["Locality"], ZipCode = (string)local["ZipCode"],
                         Country = (string)local["Country"], Latitude = (decimal?)local["Latitude"] ?? 0, Longitude = (decimal?)local["Longitude"] ?? 0
                     };
@@ -402,7 +403,7 @@ namespace FreezerServer
             Module module = state.module_defaults;
             if (Arg(0) != null && Arg(0) != "0")
             {
-                module = state.locations.Find(l => l.entity_id == user.entity_id && l.module?.module_id == Arg(0))?.module;
+                module = LocOfModule(Arg(0))?.module;
                 if (module == null)
                 {
                     return Reply(472);
@@ -418,7 +419,7 @@ namespace FreezerServer
             {
                 long id = (long?)item["location_id"] ?? 0;
                 string moduleId = (string)item["module_id"];
-                var location = id != 0 ? Loc(id) : state.locations.Find(l => l.entity_id == user.entity_id && l.module != null && l.module.module_id == moduleId);
+                var location = id != 0 ? Loc(id) : LocOfModule(moduleId);
                 if (location?.module == null)
                 {
                     result = location == null ? 467 : 472;
@@ -626,12 +627,18 @@ namespace FreezerServer
             return state.locations.Find(l => l.LocationId == Math.Abs(id) && l.entity_id == user.entity_id);
         }
 
+        // the location of the user's entity where the module is installed
+        Location LocOfModule(string moduleId)
+        {
+            return state.locations.Find(l => l.entity_id == user.entity_id && l.module != null && l.module.module_id == moduleId);
+        }
+
         // arguments 0 (location id, "0" when unknown) and 1 (module id) name a location of the user's entity
         Location FindLocation(out int error)
         {
             long.TryParse(Arg(0), out long id);
             string module = Arg(1);
-            var location = id != 0 ? Loc(id) : module == null ? null : state.locations.Find(l => l.entity_id == user.entity_id && l.module?.module_id == module);
+            var location = id != 0 ? Loc(id) : module == null ? null : LocOfModule(module);
             error = location == null ? (id != 0 || module == null ? 467 : 472) : module != null && location.module?.module_id != module ? 472 : 200;
             return error == 200 ? location : null;
         }

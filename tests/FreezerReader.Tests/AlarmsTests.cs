@@ -63,13 +63,7 @@ namespace FreezerReader.Tests
         public void SupervisorReportShowsGlobalCompletionAndSortableTechnicianRows()
         {
             using var server = new Server();
-            string home;
-            using (var first = new Phone(server.Url))
-            {
-                first.Login("super", "super123", "(NewInstall) ===");
-                home = first.Home;
-            }
-            using var phone = new Phone(server.Url, "Supervisor", home);
+            using var phone = new Phone(server.Url, "Supervisor", Phone.LoggedIn(server.Url, "super", "super123"));
             phone.WaitFor("=== Gestão (Supervisor)", "Execução global", "33.3 %", "list: 2 rows");
             // by execution first: tech1 1 of 5 done, tech2 2 of 4
             Assert.True(phone.Screen.IndexOf("2 | Tiago Tecnico | 20.0 %") < phone.Screen.IndexOf("3 | Teresa Tecnica | 50.0 %"));
@@ -85,14 +79,9 @@ namespace FreezerReader.Tests
         public void ATechnicianSeesOnlyHisOwnPercentageEvenAfterHisTokenExpired()
         {
             using var server = new Server(("FREEZER_TOKEN_SECONDS", "1"));
-            string url = server.Url, home;
-            using (var first = new Phone(url))
-            {
-                first.Login("tech1", "tech1pw", "(NewInstall) ===");
-                home = first.Home;
-            }
+            string home = Phone.LoggedIn(server.Url, "tech1", "tech1pw");
             Thread.Sleep(1500);
-            using var phone = new Phone(url, "Supervisor", home);
+            using var phone = new Phone(server.Url, "Supervisor", home);
             phone.WaitFor("=== Gestão (Supervisor)", "20.0 %", "list: 1 rows", "2 | Tiago Tecnico | 20.0 %");
         }
 

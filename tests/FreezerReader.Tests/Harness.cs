@@ -179,6 +179,14 @@ namespace FreezerReader.Tests
 
         public string Type(string field, string value) => Do($"type {Number(field)} {value}", "---");
 
+        // The storage of a phone enrolled to entity 101 where the user logged in (the phone is closed).
+        public static string LoggedIn(string server, string user, string password)
+        {
+            using var phone = new Phone(server);
+            phone.Login(user, password, "(NewInstall) ===");
+            return phone.Home;
+        }
+
         // Enrols the phone to entity 101 and logs in.
         public string Login(string user, string password, params string[] texts)
         {

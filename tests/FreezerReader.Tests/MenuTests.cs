@@ -46,12 +46,7 @@ namespace FreezerReader.Tests
         public void StartingWithAPageAfterLoginOpensIt()
         {
             using var server = new Server();
-            string home;
-            using (var first = new Phone(server.Url))
-            {
-                first.Login("super", "super123", "(NewInstall) ===");
-                home = first.Home;
-            }
+            string home = Phone.LoggedIn(server.Url, "super", "super123");
             foreach (var (page, texts) in new[] {
                 ("PendingOrders", new[] { "(PendingOrders) ===", "Rua Augusta" }),
                 ("Supervisor", new[] { "(Supervisor) ===", "Tiago Tecnico", "Teresa Tecnica" }),

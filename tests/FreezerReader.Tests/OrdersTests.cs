@@ -14,11 +14,10 @@ namespace FreezerReader.Tests
         // where the app writes the server's photos (OrdersModel)
         const string PhotosDir = "/storage/emulated/0/Android/data/com.galnerel.FreezerReader/files/Pictures/Photos";
 
-        static Phone Tech1(Server server, string home = null, string page = null)
+        static Phone Tech1(Server server)
         {
-            var phone = new Phone(server.Url, page, home);
-            if (home == null)
-                phone.Login("tech1", "tech1pw", "(NewInstall) ===");
+            var phone = new Phone(server.Url);
+            phone.Login("tech1", "tech1pw", "(NewInstall) ===");
             return phone;
         }
 
@@ -89,12 +88,7 @@ namespace FreezerReader.Tests
         public void PendingOrdersListsTheServersOpenOrdersSortedAndARowOpensIt()
         {
             using var server = new Server();
-            string home;
-            using (var first = Tech1(server))
-            {
-                home = first.Home;
-            }
-            using var phone = Tech1(server, home, "PendingOrders");
+            using var phone = new Phone(server.Url, "PendingOrders", Phone.LoggedIn(server.Url, "tech1", "tech1pw"));
             // status 1 or 3: 5002 at 1001, 5001 at 1005, 5005 at 1006
             phone.WaitFor("(PendingOrders) ===", "list: 3 rows", "| 1001 | Rua Augusta", "| 1005 | Rua do Ouro", "| 1006 | Avenida dos Aliados");
             Func<string, int> at = text => phone.Screen.IndexOf(text);

@@ -10,7 +10,6 @@ namespace FreezerReader.Models
     {
         public async Task<OrdersListReportResponse> GetStatisticsAsync(Action<string> ShowErrorAlert)
         {
-            string token = PersistentData.GetToken();
             OrdersListReportResponse response = await ExecRestRequest.ExecAsync(
                 () => RestRequests.DeleteGet<OrdersListReportResponse>(RestCommands.OrdersListReport, PersistentData.GetToken()));
 
