@@ -6,7 +6,10 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
 using System.Threading;
+using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
 using Android.OS;
@@ -126,7 +129,8 @@ namespace FreezerDevice
             if (!done.Wait(30000)) Console.WriteLine("error: the UI thread does not respond");
         }
 
-        // Counts the HttpClient requests in flight (System.Net.Http's diagnostic events).
+        // Counts the HttpClient requests in flight (System.Net.Http's diagnostic events). A request ends when the app
+        // disposes of its answer, after reading it: the app's continuation is queued on the UI thread right after.
         private static void WatchHttp()
         {
             System.Diagnostics.DiagnosticListener.AllListeners.Subscribe(new Observer<System.Diagnostics.DiagnosticListener>(l =>
@@ -134,9 +138,49 @@ namespace FreezerDevice
                 if (l.Name == "HttpHandlerDiagnosticListener") l.Subscribe(new Observer<KeyValuePair<string, object>>(kv =>
                 {
                     if (kv.Key == "System.Net.Http.Request") Interlocked.Increment(ref http);
-                    else if (kv.Key == "System.Net.Http.Response") Interlocked.Decrement(ref http);
+                    else if (kv.Key != "System.Net.Http.Response") return;
+                    else if (kv.Value.GetType().GetProperty("Response")?.GetValue(kv.Value) is HttpResponseMessage response && response.Content != null)
+                        response.Content = new HandledContent(response.Content);
+                    else HttpDone();
                 }));
             }));
+        }
+
+        private static void HttpDone()
+        {
+            Interlocked.Exchange(ref lastWork, Environment.TickCount64);
+            Interlocked.Decrement(ref http);
+        }
+
+        // An answer's body, passed on unchanged; its disposal ends the request.
+        private sealed class HandledContent : HttpContent
+        {
+            private readonly HttpContent body;
+            private int disposed;
+
+            public HandledContent(HttpContent body)
+            {
+                this.body = body;
+                foreach (var header in body.Headers) Headers.TryAddWithoutValidation(header.Key, header.Value);
+            }
+
+            protected override Task SerializeToStreamAsync(Stream stream, TransportContext context) => body.CopyToAsync(stream);
+
+            protected override bool TryComputeLength(out long length)
+            {
+                length = 0;
+                return false;
+            }
+
+            protected override void Dispose(bool disposing)
+            {
+                if (disposing && Interlocked.Exchange(ref disposed, 1) == 0)
+                {
+                    body.Dispose();
+                    HttpDone();
+                }
+                base.Dispose(disposing);
+            }
         }
 
         private static void Start(Intent intent)

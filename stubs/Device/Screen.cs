@@ -78,7 +78,7 @@ namespace FreezerDevice
                     Add(sb, e, Kind(ib, "button"), FileOf(ib.Source));
                     return;
                 case Xamarin.Forms.Entry en:
-                    Add(sb, e, Kind(en, Hint("entry", en.Placeholder)), en.IsPassword ? new string('*', en.Text?.Length ?? 0) : en.Text);
+                    Add(sb, e, Kind(en, Hint(en.IsReadOnly ? "read-only entry" : "entry", en.Placeholder)), en.IsPassword ? new string('*', en.Text?.Length ?? 0) : en.Text);
                     return;
                 case Editor ed:
                     Add(sb, e, Kind(ed, Hint("editor", ed.Placeholder)), ed.Text);
@@ -191,7 +191,8 @@ namespace FreezerDevice
         private static void TypeText(string number, string text)
         {
             var target = Target<View>(number);
-            if (target is Xamarin.Forms.Entry en) en.Text = text;
+            if (target is InputView input && input.IsReadOnly) Console.WriteLine("read-only");
+            else if (target is Xamarin.Forms.Entry en) en.Text = text;
             else if (target is Editor ed) ed.Text = text;
             else if (target != null) Console.WriteLine("not a text field");
         }

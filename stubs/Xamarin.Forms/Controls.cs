@@ -128,6 +128,7 @@ namespace Xamarin.Forms
         public double FontSize { get; set; }
         public FontAttributes FontAttributes { get; set; }
         public Keyboard Keyboard { get; set; }
+        public bool IsReadOnly { get; set; }
 
         public event EventHandler<TextChangedEventArgs> TextChanged;
     }

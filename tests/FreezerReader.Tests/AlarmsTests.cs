@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Text.Json;
 using System.Threading;
 using FreezerReader.LocalDb.Tables;
 using FreezerReader.Models;
@@ -57,6 +58,25 @@ namespace FreezerReader.Tests
             phone.Do("alarm", "(app in background)");
             phone.Do("notifications", "Total Pending = 2");
             phone.Do("log", "Alarms Pending = 2 : Critical = 0", "Play Notification");
+        }
+
+        [Fact]
+        public void AnAlarmProcessedWithoutANoteSendsNoneAndCancelBringsBackTheNote()
+        {
+            using var server = new Server();
+            using var phone = Supervisor(server);
+            phone.Tap("row: 1002", "blue_save");
+            phone.Do("toggle " + phone.Number("switch:"), "switch: on");
+            phone.Tap("blue_save", "toast: Alarme guardado", "=== Alarmes (Alarms)");
+            var alarm = server.Api("AlarmsList/1002/-/-/-/-/-/-/-/1/10", null, "super", "super123").GetProperty("alarms")[0];
+            Assert.True(alarm.GetProperty("processed").GetBoolean());
+            Assert.Equal(JsonValueKind.Null, alarm.GetProperty("notes").ValueKind);
+            phone.Tap("row: 1003", "blue_save");
+            phone.Tap("blue_notes", "editor: Energia reposta");
+            phone.Type("editor:", "Outra nota");
+            phone.Tap("blue_exit", "blue_save");
+            phone.Tap("blue_cancel", "---");
+            phone.Tap("blue_notes", "editor: Energia reposta");
         }
 
         [Fact]

@@ -69,6 +69,9 @@ namespace FreezerReader.Tests
             using var phone = new Phone(server.Url);
             OpenConfig(phone, "super", "super123", "Alarms", "1002", "list: 3 rows", "state_complete | Movimento | order_delay",
                 "Limite ultrapassado | order_delay | order_repeat");
+            // the map and back keep the Alarms tab
+            phone.Tap("blue_map", "=== GoogleMaps");
+            phone.Tap("toolbar_back", "(Configurations) ===", "list: 3 rows");
             phone.Tap("Movimento", "switch");
             phone.Do($"toggle {int.Parse(phone.Number("Prioridade")) + 1}", "---");
             phone.Tap("blue_next", "state_verifying | Movimento | order_live");

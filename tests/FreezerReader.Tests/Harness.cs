@@ -2,8 +2,10 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.Json;
 using System.Threading;
 
 namespace FreezerReader.Tests
@@ -133,6 +135,16 @@ namespace FreezerReader.Tests
             var dll = Programs.Dll("FreezerServer", "FreezerServer");
             child = new ChildProcess(dll, $"--urls {Url}", Path.GetDirectoryName(dll), env);
             child.WaitFor("Now listening");
+        }
+
+        // A call to the server as the user makes it (RestRequests' routes).
+        public JsonElement Api(string path, string body, string user, string password)
+        {
+            using var http = new HttpClient();
+            var login = http.PostAsync(Url + "/api/UsersLogin", new StringContent($"{{\"username\":\"{user}\",\"password\":\"{password}\",\"entity_id\":\"101\"}}")).Result;
+            var request = new HttpRequestMessage(body == null ? HttpMethod.Get : HttpMethod.Post, Url + "/api/" + path) { Content = body == null ? null : new StringContent(body) };
+            request.Headers.Add("token", JsonDocument.Parse(login.Content.ReadAsStringAsync().Result).RootElement.GetProperty("token").GetString());
+            return JsonDocument.Parse(http.Send(request).Content.ReadAsStringAsync().Result).RootElement;
         }
 
         public void Dispose() => child.Dispose();

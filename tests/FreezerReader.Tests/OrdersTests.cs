@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using System.Text.Json;
 using Xunit;
 
@@ -52,15 +51,7 @@ namespace FreezerReader.Tests
             phone.Do($"tap {number}.0", texts);
         }
 
-        // A call to the server as tech1 makes it (RestRequests' routes).
-        static JsonElement Api(Server server, string path, string body = null)
-        {
-            using var http = new HttpClient();
-            var login = http.PostAsync(server.Url + "/api/UsersLogin", new StringContent("{\"username\":\"tech1\",\"password\":\"tech1pw\",\"entity_id\":\"101\"}")).Result;
-            var request = new HttpRequestMessage(body == null ? HttpMethod.Get : HttpMethod.Post, server.Url + "/api/" + path) { Content = body == null ? null : new StringContent(body) };
-            request.Headers.Add("token", JsonDocument.Parse(login.Content.ReadAsStringAsync().Result).RootElement.GetProperty("token").GetString());
-            return JsonDocument.Parse(http.Send(request).Content.ReadAsStringAsync().Result).RootElement;
-        }
+        static JsonElement Api(Server server, string path, string body = null) => server.Api(path, body, "tech1", "tech1pw");
 
         static JsonElement[] Orders(Server server) => Api(server, "OrdersList/0").GetProperty("Orders").EnumerateArray().ToArray();
 
@@ -109,6 +100,13 @@ namespace FreezerReader.Tests
             phone.Do("menu", "menu:");
             // tech1: 5 orders, 5004 completed
             phone.Tap("button: Resumo", "(Achievement) ===", "list: 5 rows", "label: 20 %");
+            // each reading in degrees (5002 at 1001: -18.5 °C); Sensor sorts by it, both ways
+            Assert.Contains(phone.Screen.Split('\n'), l => l.Contains("| 1001 |") && l.Contains("| 18 (#FF336699) | .5 (#FF336699) | - (#FF336699) |"));
+            Func<string> locations = () => string.Join(",", phone.Screen.Split('\n').Where(l => l.Contains("] row: ")).Select(l => l.Split(" | ")[2]));
+            phone.Tap("label (tap): Sensor", "list: 5 rows");
+            Assert.Equal("1005,1003,1001,1002,1006", locations());
+            phone.Tap("label (tap): Sensor", "list: 5 rows");
+            Assert.Equal("1006,1002,1001,1003,1005", locations());
             Hold(phone, "| 1003 |", "action: Apagar", "toast: Não é possível apagar uma tarefa concluída");
             Hold(phone, "| 1001 |", "action: Apagar", "list: 4 rows", "label: 25 %");
             Assert.DoesNotContain("| 1001 |", phone.Screen);
@@ -219,6 +217,8 @@ namespace FreezerReader.Tests
             Assert.Contains(new[] { before, after }, expected => expected.Split('|').All(part => shown.Contains("label: " + part)));
             phone.Do("back", "(Achievement) ===");
             phone.Tap("| 1001 |", "(OrderDetails) ===", "label: Leitura", "=-1");
+            // a Read order's module cannot be typed
+            phone.Do($"type {phone.Number("entry (Módulo)")} X9", "read-only entry (Módulo): M1001");
             Assert.Contains(phone.Screen.Split('\n'), l => l.Contains("] chart: ") && l.Split(", ").Length > 4);
         }
 
@@ -229,6 +229,10 @@ namespace FreezerReader.Tests
             using var phone = OpenOrder(server, "1002", "entry (Módulo): M1002");
             phone.Tap("barcode", "(ScanBarCode) ===", "scanner: scanning");
             phone.Do("scan M4242", "(OrderDetails) ===", "entry (Módulo): M4242");
+            // on the Repair the scanned module is a change of device: it is saved
+            phone.Tap("blue_save", "dialog: Atenção | Será feita uma leitura forçada do módulo");
+            phone.Do("answer Continuar", "toast: Tarefa guardada", "(Achievement) ===");
+            Assert.Contains(Orders(server), o => o.GetProperty("OrderId").GetInt32() == 5003 && o.GetProperty("Local").GetProperty("ModuleId").GetString() == "M4242");
         }
     }
 }

@@ -117,6 +117,7 @@ namespace FreezerReader.Models
                     {
                         InsertAlarmLocation(ref alarmsLocal, alarm);
                     }
+                    dataService.Alarms_Save(alarmsLocal);
                 }
             }
 

@@ -594,6 +594,7 @@ namespace FreezerReader.ViewModels
             else
             {
                 state = DataService.Locations_GetState();
+                if (state != null) CurSubPage = (SubPage)state.CurSubPage;
             }
             if (parameters.ContainsKey("ConfigType"))
             {

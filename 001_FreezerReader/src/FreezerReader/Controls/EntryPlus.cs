@@ -25,6 +25,8 @@ namespace FreezerReader.Controls
             propertyChanged: (b, o, n) => ((EntryPlus)b).entry.Keyboard = (Keyboard)n);
         public static readonly BindableProperty IsNumericProperty = BindableProperty.Create(nameof(IsNumeric), typeof(bool), typeof(EntryPlus), false,
             propertyChanged: (b, o, n) => { if ((bool)n) ((EntryPlus)b).entry.Keyboard = Keyboard.Numeric; });
+        public static readonly BindableProperty IsReadOnlyProperty = BindableProperty.Create(nameof(IsReadOnly), typeof(bool), typeof(EntryPlus), false,
+            propertyChanged: (b, o, n) => ((EntryPlus)b).entry.IsReadOnly = (bool)n);
         public static readonly BindableProperty MaxLengthProperty = BindableProperty.Create(nameof(MaxLength), typeof(int), typeof(EntryPlus), int.MaxValue);
 
         public EntryPlus()
@@ -42,6 +44,7 @@ namespace FreezerReader.Controls
         public string ErrorMessage { get => (string)GetValue(ErrorMessageProperty); set => SetValue(ErrorMessageProperty, value); }
         public Keyboard Keyboard { get => (Keyboard)GetValue(KeyboardProperty); set => SetValue(KeyboardProperty, value); }
         public bool IsNumeric { get => (bool)GetValue(IsNumericProperty); set => SetValue(IsNumericProperty, value); }
+        public bool IsReadOnly { get => (bool)GetValue(IsReadOnlyProperty); set => SetValue(IsReadOnlyProperty, value); }
         public int MaxLength { get => (int)GetValue(MaxLengthProperty); set => SetValue(MaxLengthProperty, value); }
 
         private void Entry_TextChanged(object sender, TextChangedEventArgs e)

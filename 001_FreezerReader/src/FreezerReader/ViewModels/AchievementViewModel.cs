@@ -27,6 +27,7 @@ namespace FreezerReader.ViewModels {
 		const int date_column = 2;
 		const int status_column = 4;
 		const int local_column = 8;
+		const int sensor_column = 9;
 
 		public DelegateCommand Explanation { get; private set; }
 		static bool ascending_status = false;
@@ -34,6 +35,7 @@ namespace FreezerReader.ViewModels {
 		static bool ascending_module = false;
 		static bool ascending_model = false;
 		static bool ascending_date = false;
+		static bool ascending_sensor = false;
 
 		static int optionColumn = 4;
 		static bool optionSort = true;
@@ -44,6 +46,7 @@ namespace FreezerReader.ViewModels {
 
 		public DelegateCommand CommandOrderByStatus { get; private set; } // optionColumn = 4
 		public DelegateCommand CommandOrderByLocal { get; private set; } // optionColumn = 8
+		public DelegateCommand CommandOrderBySensor { get; private set; } // optionColumn = 9
 		public DelegateCommand CommandOrderByOption { get; private set; } // optionColumn = previous optionColumn
 		public DelegateCommand CommandOptionByUser { get; private set; } // optionColumn = next optionColumn
 
@@ -62,6 +65,7 @@ namespace FreezerReader.ViewModels {
 			CommandOrderDelete = new DelegateCommand<DisplayWorkOrder>(OrderDelete);
 			CommandOrderByStatus = new DelegateCommand(OrderByStatus);
 			CommandOrderByLocal = new DelegateCommand(OrderByLocal);
+			CommandOrderBySensor = new DelegateCommand(OrderBySensor);
 			CommandOrderByOption = new DelegateCommand(OrderByOption);
 			CommandOptionByUser = new DelegateCommand(OptionByUser);
 			CommandSelect = new DelegateCommand(SelCommand);
@@ -172,7 +176,7 @@ namespace FreezerReader.ViewModels {
 		}
 
 		void OrderByType(int type, bool status) {
-			ascending_status = ascending_local = ascending_module = ascending_model = ascending_date = true;
+			ascending_status = ascending_local = ascending_module = ascending_model = ascending_date = ascending_sensor = true;
 			TextHeaderStatus = TextHeaderLocal = TextHeaderModule = "LightGray";
 
 			switch (type) {
@@ -210,6 +214,13 @@ namespace FreezerReader.ViewModels {
 					ListOrders = new ObservableCollection<DisplayWorkOrder>(ascending_local?
 						ListOrders.OrderBy(o => o.LocationId) : ListOrders.OrderByDescending(o => o.LocationId));
 				break;
+				case sensor_column:
+					ascending_sensor = status;
+					TextHeaderStatus = "White";
+					Func<DisplayWorkOrder, int> reading = o => (o.Signal == "-" ? -1 : 1) * (o.Temperature * 10 + o.DotDecimal);
+					ListOrders = new ObservableCollection<DisplayWorkOrder>(ascending_sensor ?
+						ListOrders.OrderBy(reading) : ListOrders.OrderByDescending(reading));
+				break;
 			}
 			optionColumn = type;
 			optionSort = status;
@@ -238,6 +249,10 @@ namespace FreezerReader.ViewModels {
 
 		void OrderByLocal() {
 			OrderByType(local_column, !ascending_local);
+		}
+
+		void OrderBySensor() {
+			OrderByType(sensor_column, !ascending_sensor);
 		}
 
 		void OrderByOption() {

@@ -699,7 +699,7 @@ namespace FreezerReader.ViewModels
                 Manager = SelectedAlarm.Manager,
 				Processed = SelectedAlarm.Processed,
 				Date = SelectedAlarm.Date,
-				Notes = selectedAlarm.Notes
+				Notes = selectedAlarm.Notes != "..." ? selectedAlarm.Notes : ""
 			};
 			switch ((DataTypes.AlarmsType)SelectedAlarm.AlarmType)
 			{

@@ -276,8 +276,8 @@ namespace FreezerReader.Models
                 string image_status;
                 string image_ordertype;
 
-                int temperature = (int)(item.Reading ?? 0);
-                ChartRadial = CreateRadialChart(temperature, 30, -230, (float)1.2);
+                int temperature = (int)(item.Reading ?? 0) / 10; // thousandths of a degree to hundredths
+                ChartRadial = CreateRadialChart(temperature / 100, 30, -230, (float)1.2);
 
                 switch ((OrdersStatus)item.StatusId)
                 {

@@ -370,7 +370,8 @@ namespace FreezerReader.ViewModels
           return;
       }
 
-      if (LocalMeterId.Value == orderDetails.ModuleId && LocalReading.Value == (long)((orderDetails.Reading ?? 0) / Math.Pow(10, 3 - DecimalPlaces))
+      var savedOrder = DataService.Orders_Get(orderDetails.OrderId) ?? orderDetails; // SaveLocalStatus wrote the typed module into orderDetails
+      if (LocalMeterId.Value == savedOrder.ModuleId?.Trim() && LocalReading.Value == (long)((orderDetails.Reading ?? 0) / Math.Pow(10, 3 - DecimalPlaces))
         && orderDetails.TypeId != 2 && orderDetails.TypeId != 4 && orderDetails.TypeId != 1)
       {
         ShowFlashMessage(AppResources.flashDeviceConfigInvalid, false);
@@ -409,7 +410,7 @@ namespace FreezerReader.ViewModels
       if (string.IsNullOrEmpty(data.Local.Country))
         data.Local.Country = AppResources.defaultCountry;
 
-      if (data.TypeId == 4 || (data.TypeId == 3 && localMeterId.Value != orderDetails.ModuleId))
+      if (data.TypeId == 4 || (data.TypeId == 3 && localMeterId.Value != savedOrder.ModuleId?.Trim()))
         await DialogService.DisplayAlertAsync(AppResources.dlgTitleAtention, AppResources.msgForcedReading, AppResources.dlgOptionContinue);
 
       var result = await OrdersModel.SaveDetailsAsync(data, photoList, IsSuspended, ShowErrorAlert);
