@@ -76,7 +76,7 @@ namespace FreezerReader.Tests
         [Fact]
         public void RefreshShowsTheSyncResultAndTheFailureWithoutServer()
         {
-            var server = new Server();
+            using var server = new Server();
             using var phone = new Phone(server.Url);
             phone.Login("tech1", "tech1pw", "(NewInstall) ===");
             phone.Tap("refresh_", "toast: Sincronização concluída", "refresh_ok");

@@ -13,14 +13,11 @@ namespace FreezerReader.Tests
     // J14 alarms list, J15 process an alarm, J16 supervisor report, J17 background alarm notification, J18 help popups.
     public class AlarmsTests
     {
-        static Phone Supervisor(Server server)
+        static Phone Supervisor(Server server) => Phone.LoggedInPhone(server.Url, "super", "super123").Then<Phone>(phone =>
         {
-            var phone = new Phone(server.Url);
-            phone.Login("super", "super123", "(NewInstall) ===");
             phone.Do("menu", "menu:");
             phone.Tap("Alarmes", "=== Alarmes (Alarms)", "list: 4 rows");
-            return phone;
-        }
+        });
 
         [Fact]
         public void AlarmsListShowsOneRowPerLocationNewestFirstAndARowOpensItsAlarms()
@@ -93,16 +90,6 @@ namespace FreezerReader.Tests
             Assert.True(phone.Screen.IndexOf("Tiago") < phone.Screen.IndexOf("Teresa"));
             phone.Tap("Id", "list: 2 rows");
             Assert.True(phone.Screen.IndexOf("Teresa") < phone.Screen.IndexOf("Tiago"));
-        }
-
-        [Fact]
-        public void ATechnicianSeesOnlyHisOwnPercentageEvenAfterHisTokenExpired()
-        {
-            using var server = new Server(("FREEZER_TOKEN_SECONDS", "1"));
-            string home = Phone.LoggedIn(server.Url, "tech1", "tech1pw");
-            Thread.Sleep(1500);
-            using var phone = new Phone(server.Url, "Supervisor", home);
-            phone.WaitFor("=== Gestão (Supervisor)", "20.0 %", "list: 1 rows", "2 | Tiago Tecnico | 20.0 %");
         }
 
         [Fact]

@@ -83,7 +83,7 @@ namespace FreezerReader.Tests
         [Fact]
         public void MapUsesTheCoordinatesAndWithoutPositionShowsItsToast()
         {
-            var server = new Server();
+            using var server = new Server();
             using var phone = new Phone(server.Url);
             phone.Login("super", "super123", "(NewInstall) ===");
             phone.Do("menu", "menu:");

@@ -100,6 +100,21 @@ namespace FreezerReader.Tests
             throw new TimeoutException($"waited for [{string.Join("], [", texts)}]; output since the last command:\n{Recent}\n--- whole output ---\n{Output}");
         }
 
+        // Runs the steps; the process is ended when one fails.
+        public T Then<T>(Action<T> steps) where T : ChildProcess
+        {
+            try
+            {
+                steps((T)this);
+                return (T)this;
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
+        }
+
         public void Dispose()
         {
             try
@@ -134,7 +149,7 @@ namespace FreezerReader.Tests
             Url = $"http://127.0.0.1:{Programs.FreePort()}";
             var dll = Programs.Dll("FreezerServer", "FreezerServer");
             child = new ChildProcess(dll, $"--urls {Url}", Path.GetDirectoryName(dll), env);
-            child.WaitFor("Now listening");
+            child.Then<ChildProcess>(c => c.WaitFor("Now listening"));
         }
 
         // A call to the server as the user makes it (RestRequests' routes).
@@ -194,10 +209,13 @@ namespace FreezerReader.Tests
         // The storage of a phone enrolled to entity 101 where the user logged in (the phone is closed).
         public static string LoggedIn(string server, string user, string password)
         {
-            using var phone = new Phone(server);
-            phone.Login(user, password, "(NewInstall) ===");
+            using var phone = LoggedInPhone(server, user, password);
             return phone.Home;
         }
+
+        // A phone enrolled to entity 101 where the user logged in, on the NewInstall page.
+        public static Phone LoggedInPhone(string server, string user, string password) =>
+            new Phone(server).Then<Phone>(p => p.Login(user, password, "(NewInstall) ==="));
 
         // Enrols the phone to entity 101 and logs in.
         public string Login(string user, string password, params string[] texts)

@@ -13,21 +13,17 @@ namespace FreezerReader.Tests
         // where the app writes the server's photos (OrdersModel)
         const string PhotosDir = "/storage/emulated/0/Android/data/com.galnerel.FreezerReader/files/Pictures/Photos";
 
-        static Phone Tech1(Server server)
-        {
-            var phone = new Phone(server.Url);
-            phone.Login("tech1", "tech1pw", "(NewInstall) ===");
-            return phone;
-        }
+        static Phone Tech1(Server server) => Phone.LoggedInPhone(server.Url, "tech1", "tech1pw");
 
         // Summary (Achievement) → the order of the location
         static Phone OpenOrder(Server server, string location, params string[] texts)
         {
-            var phone = Tech1(server);
-            phone.Do("menu", "menu:");
-            phone.Tap("button: Resumo", "(Achievement) ===", "rows");
-            phone.Tap($"| {location} |", texts.Append("(OrderDetails) ===").Append("blue_save").ToArray());
-            return phone;
+            return Tech1(server).Then<Phone>(phone =>
+            {
+                phone.Do("menu", "menu:");
+                phone.Tap("button: Resumo", "(Achievement) ===", "rows");
+                phone.Tap($"| {location} |", texts.Append("(OrderDetails) ===").Append("blue_save").ToArray());
+            });
         }
 
         static string NewOrder(Phone phone, string type, string location, params string[] texts)
@@ -142,7 +138,7 @@ namespace FreezerReader.Tests
         [Fact]
         public void RepairWithoutDeviceChangeIsRefusedBackAsksAndASuspendedOrderIsKeptOnThePhone()
         {
-            var server = new Server();
+            using var server = new Server();
             using var phone = OpenOrder(server, "1002", "label: Reparação", "entry (Módulo): M1002");
             phone.Do("back", "(Achievement) ===");
             phone.Tap("| 1002 |", "(OrderDetails) ===", "blue_save");

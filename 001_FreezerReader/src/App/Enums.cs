@@ -25,8 +25,6 @@ namespace FreezerReader
 
     public enum UserProfile
     {
-        ADMINISTRATOR = 1,
-        SUPERVISOR = 2,
-        TECHNICIAN = 3
+        SUPERVISOR = 2
     }
 }

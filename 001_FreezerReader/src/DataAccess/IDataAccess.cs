@@ -15,13 +15,11 @@ namespace FreezerReader
         List<OrdersConfigLocal> Orders_GetAll();
         List<OrdersConfigLocal> Orders_GetPending();
         void Orders_SetChanged(int orderId, bool value);
-        void Orders_ClearChanged();
         void Orders_DeleteNew(int orderId = 0, bool photos = true, bool local = false);
         void Orders_Create(OrdersListResponse data);
         int Orders_CreateNew(OrdersConfigLocal order);
         OrdersConfigLocal Orders_Get(int orderId);
         OrdersConfigLocal Orders_GetStatus(int typeId, long? locationId);
-        void DeleteOrderState(int orderId);
         void Locations_SaveState(LocationsConfigLocal data);
         LocationsConfigLocal Locations_GetState();
         void Locations_DeleteState();
@@ -32,14 +30,11 @@ namespace FreezerReader
         List<AlarmsLocal> Alarms_Get(long locationId);
         void Alarms_Save(List<AlarmsLocal> localAlarms);
         List<AlarmsConfigLocal> Alarms_GetConfig(long locationId);
-        void Alarms_Delete();
-        void Alarms_DeleteConfig();
         void Devices_SaveConfig(List<DevicesConfigLocal> devices, long locationId = 0);
         void Devices_EntitySaveConfig(DevicesConfigLocal device);
         DevicesConfigLocal Devices_EntityGetConfig();
         List<DevicesConfigLocal> Devices_GetConfig(long locationId);
         List<DevicesConfigLocal> Devices_GetChanged();
-        void Devices_DeleteConfig();
         void Photos_SaveList(int orderId, List<TapImage> photoList);
         List<TapImage> Photos_Get(int orderId);
         List<PhotoRaw> Photos_GetRaw(int orderId);

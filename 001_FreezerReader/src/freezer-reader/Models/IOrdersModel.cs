@@ -15,7 +15,6 @@ namespace FreezerReader.Models
         Task<MediaFile> TakePhotoAsync(Action<string> ShowErrorAlert = null);
         Task<bool> SynchWithServer();
         Task<ErrorCode> SaveDetailsAsync(OrdersInfo data, List<TapImage> photos, bool isSuspended, Action<string> ShowErrorAlert);
-        List<DevicesModelsLocal> GetModulesModels();
         int GetDecimalPlaces(int modelId);
         List<DisplayWorkOrder> GetDisplayListOrders(List<OrdersConfigLocal> orders);
         Chart CreateRadialChart(int value, int limit, int angle, float scale);

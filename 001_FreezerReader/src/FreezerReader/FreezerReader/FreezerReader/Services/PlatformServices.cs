@@ -32,11 +32,9 @@ namespace FreezerReader
     public interface IAndroidService
     {
         void StartService(string text);
-        void StopService();
     }
 
     public interface IAlarmWindow
     {
-        void SetAlarmWindow();
     }
 }

@@ -396,7 +396,6 @@ namespace FreezerReader.ViewModels
           sensor_id = 32,
           module_id = LocalMeterId.Value,
           model_id = 200,
-          local_read = orderDetails.Reading,
           model = LocalModelSelectIx.Value >= 0 ? ModelsList[LocalModelSelectIx.Value].Model : ""
         }
       };
