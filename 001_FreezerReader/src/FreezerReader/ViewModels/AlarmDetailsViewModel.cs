@@ -718,7 +718,7 @@ namespace FreezerReader.ViewModels
             }
 			AlarmDetails = alarmDetails;
 			IsProcessed = alarmDetails.Processed;
-            originalNotes = LocalAlarmNotes = SelectedAlarm.Notes != "..." ? SelectedAlarm.Notes : "";
+            originalNotes = LocalAlarmNotes = alarmDetails.Notes;
             GetTemperatureAsync(SelectedAlarm.Date.ToString("dd-MM-yyyy HH:mm:ss"));
             RaisePropertyChanged("AlarmDetails");
 			IsBusy = false;
