@@ -1,7 +1,11 @@
-// Stands in for Plugin.Media, Plugin.Permissions, Plugin.CurrentActivity, Xamarin.Essentials (Launcher) and
-// Matcha.BackgroundService: only the calls the app makes.
+// Stands in for Plugin.Media, Plugin.Permissions, Plugin.CurrentActivity, Xamarin.Essentials (Launcher, SecureStorage)
+// and Matcha.BackgroundService: only the calls the app makes.
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.Json;
 using System.Threading.Tasks;
 using Plugin.Media.Abstractions;
 using Stubs;
@@ -124,6 +128,68 @@ namespace Xamarin.Essentials
         {
             DeviceHost.Say("opened: " + uri);
             return Task.CompletedTask;
+        }
+    }
+
+    // Values encrypted (AES) with a key the device keeps apart, as the phone's Keystore does, in secure_storage.json
+    // in the device's storage.
+    public static class SecureStorage
+    {
+        private static readonly object sync = new object();
+
+        private static string FilePath => Path.Combine(DeviceHost.Home, "secure_storage.json");
+
+        private static Aes Cipher()
+        {
+            var keyPath = Path.Combine(DeviceHost.Home, "keystore.bin");
+            if (!File.Exists(keyPath))
+            {
+                File.WriteAllBytes(keyPath, RandomNumberGenerator.GetBytes(32));
+            }
+            var aes = Aes.Create();
+            aes.Key = File.ReadAllBytes(keyPath);
+            return aes;
+        }
+
+        private static Dictionary<string, string> Load() => File.Exists(FilePath)
+            ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(FilePath))
+            : new Dictionary<string, string>();
+
+        public static Task SetAsync(string key, string value)
+        {
+            lock (sync)
+            {
+                using var aes = Cipher();
+                var values = Load();
+                values[key] = Convert.ToBase64String(aes.IV) + ":" + Convert.ToBase64String(aes.EncryptCbc(Encoding.UTF8.GetBytes(value), aes.IV));
+                File.WriteAllText(FilePath, JsonSerializer.Serialize(values));
+            }
+            return Task.CompletedTask;
+        }
+
+        public static Task<string> GetAsync(string key)
+        {
+            lock (sync)
+            {
+                if (!Load().TryGetValue(key, out var stored))
+                {
+                    return Task.FromResult<string>(null);
+                }
+                using var aes = Cipher();
+                var parts = stored.Split(':');
+                return Task.FromResult(Encoding.UTF8.GetString(aes.DecryptCbc(Convert.FromBase64String(parts[1]), Convert.FromBase64String(parts[0]))));
+            }
+        }
+
+        public static bool Remove(string key)
+        {
+            lock (sync)
+            {
+                var values = Load();
+                bool removed = values.Remove(key);
+                File.WriteAllText(FilePath, JsonSerializer.Serialize(values));
+                return removed;
+            }
         }
     }
 }

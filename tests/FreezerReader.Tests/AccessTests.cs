@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using SQLite;
@@ -90,8 +91,32 @@ namespace FreezerReader.Tests
             using var server = new Server(("FREEZER_TOKEN_SECONDS", "2"));
             using var phone = new Phone(server.Url);
             phone.Login("tech1", "tech1pw", "(NewInstall) ===");
+            // the password is kept in the secure storage only: no file of the phone holds it as typed
+            Assert.DoesNotContain(Directory.GetFiles(phone.Home, "*", SearchOption.AllDirectories), file => File.ReadAllText(file).Contains("tech1pw"));
             System.Threading.Thread.Sleep(3000);
             phone.Tap("refresh_", "toast: Sincronização concluída", "refresh_ok");
+            // and again after a restart
+            phone.Dispose();
+            System.Threading.Thread.Sleep(3000);
+            using var again = new Phone(server.Url, null, phone.Home);
+            again.WaitFor("(NewInstall) ===");
+            again.Tap("refresh_", "toast: Sincronização concluída", "refresh_ok");
+        }
+
+        [Fact]
+        public void TheServersOrdersAreStoredEvenWhenOneHasAReadingDateOfAnotherFormat()
+        {
+            var database = new SQLiteConnection(Path.Combine(Programs.NewHome(), "orders.db3"));
+            typeof(App).GetProperty("LocalDatabase").SetValue(null, database);
+            var dataAccess = new DataAccess();
+            dataAccess.Database_Init();
+            Func<int, string, DataTypes.OrdersInfo> order = (id, date) => new DataTypes.OrdersInfo
+            {
+                OrderId = id, TypeId = 2, StatusId = 1,
+                Local = new DataTypes.LocationsDevice { LocationId = id, Config = new DataTypes.SensorsConfig { sensors = new[] { new DataTypes.SensorsInfo { sensor_id = 32, model_id = 200, cr_date = date } } } }
+            };
+            dataAccess.Orders_Create(new DataTypes.OrdersListResponse { Orders = new[] { order(1, "2026-12-10 09:30"), order(2, "10/12/2026 09:30:15") } });
+            Assert.Equal(new[] { null, "2026/12/10 09:30:15" }, dataAccess.Orders_GetAll().OrderBy(o => o.OrderId).Select(o => o.ReadingDate).ToArray());
         }
     }
 }

@@ -41,10 +41,12 @@ namespace FreezerReader.Tests
         {
             using var server = new Server();
             using var phone = Supervisor(server);
-            phone.Tap("row: 1001", "blue_save");
+            // opening changes nothing; cancel takes back the processed switch
+            phone.Tap("row: 1001", "button (disabled): blue_save");
             phone.Do("toggle " + phone.Number("switch:"), "switch: on");
-            phone.Tap("blue_cancel", "---");
+            phone.Tap("blue_cancel", "switch: off", "button (disabled): blue_save");
             Assert.DoesNotContain("error:", phone.Recent);
+            phone.Do("toggle " + phone.Number("switch:"), "switch: on");
             phone.Tap("blue_notes", "editor:");
             phone.Type("editor:", "Porta fechada");
             phone.Tap("blue_exit", "blue_save");
@@ -90,6 +92,13 @@ namespace FreezerReader.Tests
             Assert.True(phone.Screen.IndexOf("Tiago") < phone.Screen.IndexOf("Teresa"));
             phone.Tap("Id", "list: 2 rows");
             Assert.True(phone.Screen.IndexOf("Teresa") < phone.Screen.IndexOf("Tiago"));
+            // without the server the report is empty, and sorting it is no fault
+            phone.Dispose();
+            server.Dispose();
+            using var offline = new Phone(server.Url, "Supervisor", phone.Home);
+            offline.WaitFor("=== Gestão (Supervisor)", "list: 0 rows");
+            offline.Tap("Id", "list: 0 rows");
+            Assert.DoesNotContain("error:", offline.Output);
         }
 
         [Fact]

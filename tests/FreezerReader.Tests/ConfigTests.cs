@@ -1,3 +1,6 @@
+using System;
+using System.Globalization;
+using FreezerReader.LocalDb.Tables;
 using Xunit;
 
 namespace FreezerReader.Tests
@@ -30,8 +33,39 @@ namespace FreezerReader.Tests
             Pick(phone, "Frequência de comunicação", 3, "comunicação): 6 horas");
             Pick(phone, "Frequência de leitura", 5, "leitura): 1 hora");
             phone.Tap("blue_save", "(ConfigStart) ===");
+            // a cleared location is refused
+            phone.Type("entry (Local)", "1001");
+            phone.Type("entry (Local)", "");
+            phone.Tap("blue_search", "toast: Local inválido", "(ConfigStart) ===");
+            Assert.DoesNotContain("error:", phone.Recent);
             using var other = new Phone(server.Url);
             OpenConfig(other, "super", "super123", "Reports", "1001", "comunicação): 6 horas", "leitura): 1 hora");
+        }
+
+        [Fact]
+        public void ConfigurationsMappedForTheServerKeepTheDateFormatAndTheModuleWhateverThePhonesCulture()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            try
+            {
+                var changed = new DateTime(2026, 12, 25, 9, 30, 0);
+                var alarm = MapClasses.Mapper.Map<DataTypes.AlarmsInfo>(new AlarmsConfigLocal { LastChangedDate = changed });
+                var device = new DevicesConfigLocal
+                {
+                    ModuleId = "M1001", ReadingInterval = 900, ConnectInterval = 1440, ConnectHour = 8, ConnectMin = 15, LastChangedDate = changed,
+                    UserIdChanged = 1, UserNameChanged = "super", Pending = true
+                };
+                var module = MapClasses.Mapper.Map<DataTypes.ModulesInfo>(device);
+                var data = MapClasses.Mapper.Map<DataTypes.DevicesData>(device);
+                Assert.Equal(new[] { "25/12/2026 09:30:00", "25/12/2026 09:30:00", "25/12/2026 09:30:00" }, new[] { alarm.config_date, module.cr_date, data.update_date });
+                var info = data.module_info;
+                Assert.Equal(("M1001", 900, 1440, (short)815, 1, "super", (bool?)true), (info.module_id, info.count_interval, info.comm_interval, info.connect_hour, info.user_id, info.userName, info.flags?.pending));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -72,6 +72,35 @@ namespace FreezerReader.Tests
         }
 
         [Fact]
+        public void ARefusedNewOrderStaysToBeSentAndARefusedPhotoIsKeptUnderTheServersOrderId()
+        {
+            using var server = new Server();
+            using var phone = Tech1(server);
+            var empty = Path.Combine(phone.Home, "empty.jpg");
+            File.WriteAllBytes(empty, new byte[0]);
+            // 1101 and 1102 suspended for the sync, 1100 saved at once: the server refuses the empty photos and the module of 1002 at 1102
+            foreach (var (location, module, suspended) in new[] { ("1101", "M2101", true), ("1102", "M1002", true), ("1100", "M2100", false) })
+            {
+                phone.Do("menu", "menu:");
+                phone.Tap("button: Nova tarefa", "(NewInstall) ===");
+                NewOrder(phone, "button_installer", location, "(OrderDetails) ===", "blue_save");
+                phone.Type("entry (Módulo)", module);
+                if (module != "M1002")
+                {
+                    phone.Tap("photo_flash", "---");
+                    phone.Do("photo " + empty, "---");
+                }
+                if (suspended)
+                    phone.Do("toggle " + phone.Number("switch:"), "switch: on");
+                phone.Tap("blue_save", "toast: Tarefa guardada", suspended ? "(Achievement) ===" : "(OrderDetails) ===");
+            }
+            phone.Tap("refresh_", "toast: A sincronização falhou");
+            using var db = new SQLite.SQLiteConnection(Path.Combine(phone.Home, "Documents", "FreezerReadersDb.db3"), SQLite.SQLiteOpenFlags.ReadOnly);
+            Assert.Equal(new[] { 1100L, 1101L }, db.QueryScalars<long>("select o.LocationId from Photos p join OrdersConfig o on o.OrderId = p.OrderId where o.OrderId > 0 and p.Saved = 0 order by 1").ToArray());
+            Assert.True(db.ExecuteScalar<bool>("select Changed from OrdersConfig where LocationId = 1102 and OrderId < 0"));
+        }
+
+        [Fact]
         public void PendingOrdersListsTheServersOpenOrdersSortedAndARowOpensIt()
         {
             using var server = new Server();

@@ -80,8 +80,8 @@ namespace FreezerReader.Communications
                 if (response.result == ErrorCode.E_OK)
                 {
                     serverIds[order.OrderId] = response.OrderId;
+                    dataService.Orders_SetChanged(order.OrderId, false);
                 }
-                dataService.Orders_SetChanged(order.OrderId, false);
             }
 
             // photos of orders the server knows (a new order's under the id the server gave it)
@@ -97,9 +97,14 @@ namespace FreezerReader.Communications
                 {
                     dataService.Photos_ClearUnsaved(photo.Path);
                 }
+                else if (orderId != photo.OrderId)
+                {
+                    // kept for the next synchronization under the id the server gave its order
+                    dataService.Photos_SaveList(orderId, new List<TapImage> { new TapImage { Name = photo.Path } });
+                }
             }
 
-            // new orders come back from the server under their own ids
+            // new orders come back from the server under their own ids (a refused one stays changed, to be sent again)
             foreach (int orderId in serverIds.Keys.Where(id => id < 0))
             {
                 dataService.Orders_DeleteNew(orderId);

@@ -221,12 +221,13 @@ namespace FreezerReader
             var dbConn = App.LocalDatabase;
 
             IEnumerable<AlarmsLocal> alarmList;
+            DateTime fromDate = PersistentData.LastConnection.AddDays(-10);
             lock (lockObj)
             {
                 try
                 {
                     alarmList = locationId == 0 ?
-                        dbConn.Table<AlarmsLocal>().Where(alarm => Convert.ToDateTime(alarm.Date) >= PersistentData.LastConnection.AddDays(-10)).ToList() :
+                        dbConn.Table<AlarmsLocal>().Where(alarm => alarm.Date >= fromDate).ToList() :
                         dbConn.Table<AlarmsLocal>().Where(alarm => alarm.LocationId == locationId).ToList();
                 }
                 catch
@@ -671,10 +672,10 @@ namespace FreezerReader
                             {
                                 if(!DateTime.TryParseExact(order.Local.Config.sensors[0].cr_date, "dd/MM/yyyy HH:mm:ss",
                                     System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out datetime))
-                                return;
+                                datetime = default(DateTime);
                             }
 
-                            orderLocal.ReadingDate = datetime.ToString("yyyy/MM/dd HH:mm:ss");
+                            orderLocal.ReadingDate = datetime == default(DateTime) ? null : datetime.ToString("yyyy/MM/dd HH:mm:ss");
 
                             // if in server was miss configured disable module modification as it won't work
                             if (orderLocal.ModelId == 0)

@@ -36,7 +36,7 @@ namespace FreezerReader
                                 .ForMember(dest => dest.UserNameChanged, act => act.MapFrom(src => src.user_name))
                                 .ForMember(dest => dest.Changed, act => act.MapFrom(src => false))
                                 .ReverseMap()
-                                .ForMember(dest => dest.config_date, act => act.MapFrom(src => src.LastChangedDate.ToString()))
+                                .ForMember(dest => dest.config_date, act => act.MapFrom(src => src.LastChangedDate.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture)))
                                 ;
 
                                 cfg.CreateMap<AlarmsInfo, AlarmsLocal>()
@@ -63,7 +63,7 @@ namespace FreezerReader
                                 .ForMember(dest => dest.Pending, act => act.MapFrom(src => src.flags.pending))
                                 .ForMember(dest => dest.Changed, act => act.MapFrom(src => false))
                                 .ReverseMap()
-                                .ForMember(dest => dest.cr_date, act => act.MapFrom(src => src.LastChangedDate.ToString()))
+                                .ForMember(dest => dest.cr_date, act => act.MapFrom(src => src.LastChangedDate.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture)))
                                 .ForMember(dest => dest.connect_hour, act => act.MapFrom(src => (src.ConnectHour * 100) + src.ConnectMin))
                                 ;
 
@@ -79,10 +79,16 @@ namespace FreezerReader
                                 .ForMember(dest => dest.Pending, act => act.MapFrom(src => src.module_info.flags.pending))
                                 .ForMember(dest => dest.Changed, act => act.MapFrom(src => false))
                                 .ReverseMap()
-                                .ForMember(dest => dest.update_date, act => act.MapFrom(src => src.LastChangedDate.ToString()))
+                                .ForMember(dest => dest.update_date, act => act.MapFrom(src => src.LastChangedDate.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture)))
                                 .ForMember(dest => dest.module_info, act => act.MapFrom(src => new ModulesInfo
                                 {
-                                    connect_hour = (short)((src.ConnectHour * 100) + src.ConnectMin)
+                                    module_id = src.ModuleId,
+                                    count_interval = src.ReadingInterval,
+                                    comm_interval = src.ConnectInterval,
+                                    connect_hour = (short)((src.ConnectHour * 100) + src.ConnectMin),
+                                    user_id = src.UserIdChanged,
+                                    userName = src.UserNameChanged,
+                                    flags = new ModulesFlags { pending = src.Pending }
                                 }))
                                 ;
 
@@ -99,10 +105,16 @@ namespace FreezerReader
                                 .ForMember(dest => dest.Pending, act => act.MapFrom(src => src.module_info.flags.pending))
                                 .ForMember(dest => dest.Changed, act => act.MapFrom(src => false))
                                 .ReverseMap()
-                                .ForMember(dest => dest.update_date, act => act.MapFrom(src => src.LastChangedDate.ToString()))
+                                .ForMember(dest => dest.update_date, act => act.MapFrom(src => src.LastChangedDate.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture)))
                                 .ForMember(dest => dest.module_info, act => act.MapFrom(src => new ModulesInfo
                                 {
-                                    connect_hour = (short)((src.ConnectHour * 100) + src.ConnectMin)
+                                    module_id = src.ModuleId,
+                                    count_interval = src.ReadingInterval,
+                                    comm_interval = src.ConnectInterval,
+                                    connect_hour = (short)((src.ConnectHour * 100) + src.ConnectMin),
+                                    user_id = src.UserIdChanged,
+                                    userName = src.UserNameChanged,
+                                    flags = new ModulesFlags { pending = src.Pending }
                                 }))
                                 ;
 

@@ -109,7 +109,7 @@ namespace FreezerReader.Models
                 }
 
                 prefEditor.PutString("username", username);
-                prefEditor.PutString("password", password);
+                await Xamarin.Essentials.SecureStorage.SetAsync("password", password);
                 prefEditor.Apply();
             }
             else

@@ -4,6 +4,7 @@ using Prism.Modularity;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using Prism.Unity.Forms;
+using Xamarin.Essentials;
 
 
 namespace FreezerReader
@@ -101,8 +102,8 @@ namespace FreezerReader
             { dataCache.Add(USER_PROPERTY, (string)Application.Current.Properties[USER_PROPERTY]); }
             if (Application.Current.Properties.ContainsKey(USRID_PROPERTY))
             { dataCache.Add(USRID_PROPERTY, (string)Application.Current.Properties[USRID_PROPERTY]); }
-            if (Application.Current.Properties.ContainsKey(PASSWORD_PROP))
-            { dataCache.Add(PASSWORD_PROP, (string)Application.Current.Properties[PASSWORD_PROP]); }
+            if (SecureStorage.GetAsync(PASSWORD_PROP).Result is string password)
+            { dataCache.Add(PASSWORD_PROP, password); }
             if (Application.Current.Properties.ContainsKey(TOKEN_PROPERTY))
             { dataCache.Add(TOKEN_PROPERTY, (string)Application.Current.Properties[TOKEN_PROPERTY]); }
             if (Application.Current.Properties.ContainsKey(USER_NAME_PROP))
@@ -129,7 +130,7 @@ namespace FreezerReader
                 {
                     UserName = dataCache[USER_PROPERTY],
                     UserId = dataCache[USRID_PROPERTY],
-                    Password = dataCache[PASSWORD_PROP],
+                    Password = dataCache.GetValueOrDefault(PASSWORD_PROP),
                     Token = dataCache[TOKEN_PROPERTY],
                     UserFullName = dataCache[USER_NAME_PROP],
                     Profile = dataCache[PROFILE_PROP],
@@ -148,7 +149,7 @@ namespace FreezerReader
             ClearData();
             dataCache.SetValue(USER_PROPERTY, data.UserName);
             dataCache.SetValue(USRID_PROPERTY, data.UserId);
-            dataCache.SetValue(PASSWORD_PROP, data.Password);
+            dataCache[PASSWORD_PROP] = data.Password;
             dataCache.SetValue(TOKEN_PROPERTY, data.Token);
             dataCache.SetValue(USER_NAME_PROP, data.UserFullName);
             dataCache.SetValue(PROFILE_PROP, data.Profile);            
@@ -157,16 +158,18 @@ namespace FreezerReader
             dataCache.SetValue(PROFILE_ID_PROP, data.ProfileId);
             dataCache.SetValue(ALARMSMASK_PROP, data.AlarmsMask);
             dataCache.SetValue(REPORTSMASK_PROP, data.ReportsMask);
+            // the password only in the phone's secure storage, never in the application properties
+            await SecureStorage.SetAsync(PASSWORD_PROP, data.Password);
             await PrismApplicationBase.Current.SavePropertiesAsync();            
         }
         
         public static string GetToken()
         {
-            return dataCache[TOKEN_PROPERTY];
+            return dataCache.GetValueOrDefault(TOKEN_PROPERTY);
         }
         public static int GetProfile()
         {
-            if (int.TryParse(dataCache[PROFILE_ID_PROP], out int prof))
+            if (int.TryParse(dataCache.GetValueOrDefault(PROFILE_ID_PROP), out int prof))
             {
                 return prof;
             }
@@ -177,7 +180,7 @@ namespace FreezerReader
         }
         public static int GetUserId()
         {
-            if (int.TryParse(dataCache[USRID_PROPERTY], out int usrId))
+            if (int.TryParse(dataCache.GetValueOrDefault(USRID_PROPERTY), out int usrId))
             {
                 return usrId;
             }
@@ -188,7 +191,7 @@ namespace FreezerReader
         }
         public static int GetAlarmsMask()
         {
-            if (int.TryParse(dataCache[ALARMSMASK_PROP], out int alarmsMask))
+            if (int.TryParse(dataCache.GetValueOrDefault(ALARMSMASK_PROP), out int alarmsMask))
             {
                 return alarmsMask;
             }
@@ -199,7 +202,7 @@ namespace FreezerReader
         }
         public static int GetReportsMask()
         {
-            if (int.TryParse(dataCache[REPORTSMASK_PROP], out int reportsMask))
+            if (int.TryParse(dataCache.GetValueOrDefault(REPORTSMASK_PROP), out int reportsMask))
             {
                 return reportsMask;
             }
@@ -210,11 +213,11 @@ namespace FreezerReader
         }
         public static string GetUserName()
         {
-            return dataCache[USER_PROPERTY];
+            return dataCache.GetValueOrDefault(USER_PROPERTY);
         }
         public static string GetUserFullName()
         {
-            return dataCache[USER_NAME_PROP];
+            return dataCache.GetValueOrDefault(USER_NAME_PROP);
         }
         public static async void ClearData()
         {
@@ -224,6 +227,7 @@ namespace FreezerReader
                 { Application.Current.Properties.Remove(key); }
             }
             dataCache.Clear();
+            SecureStorage.Remove(PASSWORD_PROP);
             await PrismApplicationBase.Current.SavePropertiesAsync();
         }
 

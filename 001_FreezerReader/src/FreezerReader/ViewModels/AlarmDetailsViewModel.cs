@@ -628,6 +628,8 @@ namespace FreezerReader.ViewModels
 					AlarmDetails.Notes = currentAlarm[0].Notes ?? string.Empty;
                 }
 				NotesChanged = false;
+                ChangesMade = false;
+                IsProcessed = currentAlarm[0].Processed;
                 SetLocalValues();
                 IsSaveCancelEnable = AlarmDetails?.LocationId < 0;
                 UpdateButtons();
@@ -692,6 +694,7 @@ namespace FreezerReader.ViewModels
         }
         private void SelectAlarm()
         {
+            bool wasBusy = IsBusy;
 			IsBusy = true;
 			var alarmDetails = new AlarmsLocal()
 			{
@@ -721,7 +724,7 @@ namespace FreezerReader.ViewModels
             originalNotes = LocalAlarmNotes = alarmDetails.Notes;
             GetTemperatureAsync(SelectedAlarm.Date.ToString("dd-MM-yyyy HH:mm:ss"));
             RaisePropertyChanged("AlarmDetails");
-			IsBusy = false;
+			IsBusy = wasBusy;
         }        
 	}
 }

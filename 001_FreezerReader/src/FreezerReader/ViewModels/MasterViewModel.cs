@@ -211,12 +211,12 @@ namespace FreezerReader.ViewModels
 
         private void ClearPageColor(string page)
         {
-            this.colorSelectSummary = "Transparent";
-            this.colorSelectAlarms = "Transparent";
-            this.colorSelectNewOrder = "Transparent";
-            this.colorSelectConfig = "Transparent";
-            this.colorSelectManagement = "Transparent";
-            this.colorSelectExit = "Transparent";
+            this.ColorSelectSummary = "Transparent";
+            this.ColorSelectAlarms = "Transparent";
+            this.ColorSelectNewOrder = "Transparent";
+            this.ColorSelectConfig = "Transparent";
+            this.ColorSelectManagement = "Transparent";
+            this.ColorSelectExit = "Transparent";
 
             switch (page)
             {
@@ -245,6 +245,7 @@ namespace FreezerReader.ViewModels
             if (page == App.CurrentPage) { IsPresented = false;  return; } //Do nothing if selecting same page
             IsBusy = true;
             ClearPageColor(page);  //To make sure they are cleared!
+            SelectPageColor(page);
             await Task.Delay(10);  //Wait 10ms
             App.CurrentPage = page;
             await navigationStackService.NavigateToAsync($"NavigationPage/{page}");

@@ -214,6 +214,9 @@ namespace FreezerReader.Models
                             res.result = ErrorCode.E_TOKEN_INVALID;
                     }
 
+                // a new order's photos not uploaded are kept under the id the server gave it, for the next synchronization
+                if (data.OrderId < 0)
+                    dataService.Photos_GetUnsaved(data.OrderId).ForEach(photo => dataService.Photos_SaveList(res.OrderId, new List<TapImage> { new TapImage { Name = photo.Path } }));
                 dataService.Orders_DeleteNew(data.OrderId, res.result == ErrorCode.E_OK);
             }
 

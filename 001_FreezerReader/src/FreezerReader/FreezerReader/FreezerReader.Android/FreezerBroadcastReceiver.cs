@@ -39,7 +39,7 @@ namespace FreezerReader
                 shares = PreferenceManager.GetDefaultSharedPreferences(global::Android.App.Application.Context);
                 shares.Edit();
                 string username = shares.GetString("username", "");
-                string password = shares.GetString("password", "");
+                string password = Xamarin.Essentials.SecureStorage.GetAsync("password").Result;
                 string token = shares.GetString("token", "");
 
                 if (!string.IsNullOrEmpty(username) && !string.IsNullOrEmpty(password))

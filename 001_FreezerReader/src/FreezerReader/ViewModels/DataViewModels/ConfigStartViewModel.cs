@@ -187,7 +187,7 @@ namespace FreezerReader.ViewModels
             {
                 property = ModuleId;
             }
-            else if(LocationId == 0)
+            else if((LocationId ?? 0) == 0)
             {
                 IsBusy = false;
                 ShowFlashMessage(AppResources.flashOrderLocationInvalid, false);
@@ -205,7 +205,7 @@ namespace FreezerReader.ViewModels
             else
             {
                 lastItemSelected = LocationId;
-                LocationsInfoResponse servResponse = await NewInstModel.SearchLocationAsync((long)lastItemSelected, property);
+                LocationsInfoResponse servResponse = await NewInstModel.SearchLocationAsync(lastItemSelected ?? 0, property);
 
                 //Leemos el resultado
                 if (servResponse != null)

@@ -35,7 +35,7 @@ namespace FreezerReader.ViewModels
         #region Global statistics
         private readonly ISupervisorModel supervisorModel;
 
-        private ObservableCollection<OrdersListReport> statistics;
+        private ObservableCollection<OrdersListReport> statistics = new ObservableCollection<OrdersListReport>();
         public ObservableCollection<OrdersListReport> Statistics
         {
             get { return statistics; }
