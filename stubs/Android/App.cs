@@ -112,12 +112,15 @@ namespace Android.App
         {
         }
 
-        // The device grants every permission asked; the answer comes later on the UI thread, as on a phone.
+        // The device grants every permission asked; the grant and its answer come later on the UI thread, as on a phone.
         public void RequestPermissions(string[] permissions, int requestCode)
         {
-            lock (Granted) Granted.UnionWith(permissions);
             var results = Array.ConvertAll(permissions, p => Permission.Granted);
-            Stubs.DeviceHost.Post(() => OnRequestPermissionsResult(requestCode, permissions, results));
+            Stubs.DeviceHost.Post(() =>
+            {
+                lock (Granted) Granted.UnionWith(permissions);
+                OnRequestPermissionsResult(requestCode, permissions, results);
+            });
         }
 
         // Layouts are not inflated: nothing draws here.
@@ -174,6 +177,11 @@ namespace Android.App
                 kept.RemoveAll(p => p.Intent.ComponentType == operation.Intent.ComponentType);
                 kept.Add(operation);
             }
+        }
+
+        public void Cancel(PendingIntent operation)
+        {
+            lock (kept) kept.RemoveAll(p => p.Intent.ComponentType == operation.Intent.ComponentType);
         }
 
         // Sends every kept broadcast to a new instance of its receiver.

@@ -1,4 +1,4 @@
-// Stands in for Xamarin.Android's Java.Lang/Java.Util bindings (JavaSystem, Locale) and for the types that only
+// Stands in for Xamarin.Android's Java.Lang/Java.Util bindings (JavaSystem, SecurityException, Locale) and for the types that only
 // `using` lines of the head name: Android.Manifest, Android.Icu.Text.Transliterator, AndroidX.Core.Content.
 using System;
 using System.Globalization;
@@ -8,6 +8,13 @@ namespace Java.Lang
     public static class JavaSystem
     {
         public static long CurrentTimeMillis() => DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+    }
+
+    public class SecurityException : Exception
+    {
+        public SecurityException(string message) : base(message)
+        {
+        }
     }
 }
 

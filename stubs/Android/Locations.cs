@@ -1,5 +1,6 @@
 // Stands in for Xamarin.Android's Android.Locations bindings: the device's `gps LAT LON` gives the fix
-// (LocationManager.SetFix), which the manager keeps and sends to its listeners on the UI thread.
+// (LocationManager.SetFix), which the manager keeps and sends to its listeners on the UI thread. As on a phone, reading
+// the location without a location permission granted throws a SecurityException.
 using System.Collections.Generic;
 
 namespace Android.Locations
@@ -53,13 +54,26 @@ namespace Android.Locations
 
         public string GetBestProvider(Criteria criteria, bool enabledOnly) => Gps;
 
+        private static void CheckPermission()
+        {
+            lock (Android.Content.Context.Granted)
+            {
+                if (!Android.Content.Context.Granted.Contains("android.permission.ACCESS_COARSE_LOCATION") && !Android.Content.Context.Granted.Contains("android.permission.ACCESS_FINE_LOCATION"))
+                {
+                    throw new Java.Lang.SecurityException("\"" + Gps + "\" location provider requires ACCESS_COARSE_LOCATION or ACCESS_FINE_LOCATION permission.");
+                }
+            }
+        }
+
         public Location GetLastKnownLocation(string provider)
         {
+            CheckPermission();
             lock (listeners) return lastFix;
         }
 
         public void RequestLocationUpdates(string provider, long minTime, float minDistance, ILocationListener listener)
         {
+            CheckPermission();
             lock (listeners)
             {
                 if (!listeners.Contains(listener))

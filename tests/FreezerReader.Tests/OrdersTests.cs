@@ -72,6 +72,17 @@ namespace FreezerReader.Tests
         }
 
         [Fact]
+        public void NewInstallOfAnUnknownLocationTakesTheAddressOfTheGpsFix()
+        {
+            using var server = new Server();
+            using var phone = new Phone(server.Url);
+            // the fix comes on the first start, while the location permission is still being asked
+            phone.Do("gps 38.7107 -9.1366", "=== RegisterApp");
+            phone.Login("tech1", "tech1pw", "(NewInstall) ===");
+            NewOrder(phone, "button_installer", "1100", "(OrderDetails) ===", "label: 1100", "Rua Augusta, 12 / 1100-053");
+        }
+
+        [Fact]
         public void ARefusedNewOrderStaysToBeSentAndARefusedPhotoIsKeptUnderTheServersOrderId()
         {
             using var server = new Server();

@@ -28,6 +28,10 @@ namespace FreezerReader.Droid
          
             var intent = new Intent(context, typeof(FreezerBroadcastAlarmReceiver));
             context.StopService(intent);          
+            // the repeating alarm of StartService: the same broadcast cancels it
+            var pendingIntent = PendingIntent.GetBroadcast(context, 0, intent, 0);
+            var am = (AlarmManager)context.GetSystemService(Context.AlarmService);
+            am.Cancel(pendingIntent);
         }
 
     }

@@ -95,6 +95,9 @@ namespace FreezerReader.Droid
             PermissionsHandler.OnRequestPermissionsResult(requestCode, permissions, grantResults);
 
             base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
+
+            // the location updates start once the permission is granted
+            GpsInit();
         }
 
         public void OnLocationChanged(Location location)
@@ -140,7 +143,7 @@ namespace FreezerReader.Droid
 
             var locationProvider = locationManager.GetBestProvider(locationCriteria, true);
 
-            if (locationProvider != null)
+            if (locationProvider != null && CheckSelfPermission(LocationPermission1) == Android.Content.PM.Permission.Granted)
             {
                 var lastLocation = locationManager.GetLastKnownLocation(locationProvider);
 
