@@ -37,7 +37,7 @@ namespace FreezerReader.ViewModels {
 		static bool ascending_date = false;
 		static bool ascending_sensor = false;
 
-		static int optionColumn = 4;
+		static int optionColumn = status_column;
 		static bool optionSort = true;
 		static int optionOrder = 0;
 		static bool optionModule = true;
@@ -70,9 +70,9 @@ namespace FreezerReader.ViewModels {
 			CommandOptionByUser = new DelegateCommand(OptionByUser);
 			CommandSelect = new DelegateCommand(SelCommand);
 
-			IsSupervisor = PersistentData.GetProfile() == 2;
+			IsSupervisor = PersistentData.GetProfile() == (int)UserProfile.SUPERVISOR;
 
-			GetPendingOrdersData();
+			GetAllOrdersData();
 		}
 		void SelCommand() { }
 		void Explain() {
@@ -114,14 +114,12 @@ namespace FreezerReader.ViewModels {
 			IsBusy = false;
 		}
 
-		async void GetPendingOrdersData() {
+		async void GetAllOrdersData() {
 			IsBusy = true;
-			var orders = new List<OrdersConfigLocal>();
-
 			try {
 				SetRefreshIcon(CommStatusOption.Current);
 				// Gets orders from server and caches them locally
-				orders = await OrdersModel.GetOrdersAsync(GetOrdersMode.AllOrder, GetOrdersSource.FromServer, syncFirst);
+				await OrdersModel.GetOrdersAsync(GetOrdersMode.AllOrder, GetOrdersSource.FromServer, syncFirst);
 				syncFirst = false;
 			}
 			catch {	}
@@ -132,11 +130,11 @@ namespace FreezerReader.ViewModels {
 		void FillDisplayOrders(List<OrdersConfigLocal> orders) {
 			var displayOrders = OrdersModel.GetDisplayListOrders(orders);
 			ListOrders = new ObservableCollection<DisplayWorkOrder>(displayOrders);
-			var done = listOrders.Count(x => x.StatusId == 4);
+			var done = listOrders.Count(x => x.StatusId == (int)OrdersStatus.Completed);
 			var total = listOrders.Count();
 			ProgressPercent = (total == 0) ? 1 : (double)done / total;
-			int i = (int)(ProgressPercent * 100);
-			PercentDone = i.ToString("0.##") + " %";
+			int percent = (int)(ProgressPercent * 100);
+			PercentDone = percent.ToString("0.##") + " %";
 
 			OrderByType(optionColumn, optionSort);
 		}
@@ -175,66 +173,66 @@ namespace FreezerReader.ViewModels {
 			set { SetProperty(ref textHeaderModule, value); }
 		}
 
-		void OrderByType(int type, bool status) {
+		void OrderByType(int column, bool ascending) {
 			ascending_status = ascending_local = ascending_module = ascending_model = ascending_date = ascending_sensor = true;
 			TextHeaderStatus = TextHeaderLocal = TextHeaderModule = "LightGray";
 
-			switch (type) {
+			switch (column) {
 				case module_column:
-					ascending_module = status;
+					ascending_module = ascending;
 					TextHeaderModule = "White";
 					ListOrders = new ObservableCollection<DisplayWorkOrder>(ascending_module ? 
 						ListOrders.OrderBy(o => o.ModuleId) :
 						ListOrders.OrderByDescending(o => o.ModuleId));
 				break;
 				case model_column:
-					ascending_model = status;
+					ascending_model = ascending;
 					TextHeaderModule = "White";
 					ListOrders = new ObservableCollection<DisplayWorkOrder>(ascending_model ?
 						ListOrders.OrderBy(o => o.ModelId).ThenByDescending(n =>n.Date) :
 						ListOrders.OrderByDescending(o => o.ModelId).ThenByDescending(n => n.Date));
 				break;
 				case date_column:
-					ascending_date = status;
+					ascending_date = ascending;
 					TextHeaderModule = "White";
 					ListOrders = new ObservableCollection<DisplayWorkOrder>(ascending_date ?
 							ListOrders.OrderBy(o => o.Date) :
 							ListOrders.OrderByDescending(o => o.Date));
 				break;
 				case status_column:
-					ascending_status = status;
+					ascending_status = ascending;
 					TextHeaderStatus = "White";
 					ListOrders = new ObservableCollection<DisplayWorkOrder>(ascending_status ?
 						ListOrders.OrderBy(o => o.StatusId).ThenByDescending(n => n.Date) :
 						ListOrders.OrderByDescending(o => o.StatusId).ThenByDescending(n => n.Date));
 				break;
 				case local_column:
-					ascending_local = status;
+					ascending_local = ascending;
 					TextHeaderLocal = "White";
 					ListOrders = new ObservableCollection<DisplayWorkOrder>(ascending_local?
 						ListOrders.OrderBy(o => o.LocationId) : ListOrders.OrderByDescending(o => o.LocationId));
 				break;
 				case sensor_column:
-					ascending_sensor = status;
+					ascending_sensor = ascending;
 					TextHeaderStatus = "White";
 					Func<DisplayWorkOrder, int> reading = o => (o.Signal == "-" ? -1 : 1) * (o.Temperature * 10 + o.DotDecimal);
 					ListOrders = new ObservableCollection<DisplayWorkOrder>(ascending_sensor ?
 						ListOrders.OrderBy(reading) : ListOrders.OrderByDescending(reading));
 				break;
 			}
-			optionColumn = type;
-			optionSort = status;
+			optionColumn = column;
+			optionSort = ascending;
 		}
 
 		async void OrderDelete(DisplayWorkOrder order) {
-			if (order.StatusId != 4) {
-				if (order.StatusId > 2) {
+			if (order.StatusId != (int)OrdersStatus.Completed) {
+				if (order.StatusId > (int)OrdersStatus.Pending) {
 					await OrdersModel.DeleteOrderAsync(order.OrderId);
-					GetPendingOrdersData();
+					GetAllOrdersData();
 				}
 				else {
 					DataService.Orders_DeleteNew(order.OrderId, true, false);
-					GetPendingOrdersData();
+					GetAllOrdersData();
 				}
 			}
 			else {
@@ -267,20 +265,19 @@ namespace FreezerReader.ViewModels {
 			OptionModule = OptionModel = OptionDate = false;
 			optionOrder = (optionOrder + 1) % 3;
 			optionColumn = optionOrder;
-			bool status = true;
+			bool ascending = true;
 			switch (optionOrder) {
-				case 0: OptionModule = true; status = ascending_module; break;
-				case 1: OptionModel = true; status = ascending_model; break;
-				case 2: OptionDate = true; status = ascending_date; break;
+				case 0: OptionModule = true; ascending = ascending_module; break;
+				case 1: OptionModel = true; ascending = ascending_model; break;
+				case 2: OptionDate = true; ascending = ascending_date; break;
 			}
-			OrderByType(optionColumn, status);
+			OrderByType(optionColumn, ascending);
 		}
 
 		public override async void OnSyncStatusChanged(SyncStatusChanged newStatus) {
 			base.OnSyncStatusChanged(newStatus);
-			List<OrdersConfigLocal> orders = new List<OrdersConfigLocal>();
 			try {
-				orders = await OrdersModel.GetOrdersAsync(GetOrdersMode.AllOrder, GetOrdersSource.LocalOnly, false);
+				var orders = await OrdersModel.GetOrdersAsync(GetOrdersMode.AllOrder, GetOrdersSource.LocalOnly, false);
 				FillDisplayOrders(orders);
 			}
 			catch { }

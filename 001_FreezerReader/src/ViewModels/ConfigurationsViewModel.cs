@@ -525,30 +525,30 @@ namespace FreezerReader.ViewModels
         {
             bool changed = false;
             var index = alarmsList.FindIndex((al) => al.AlarmType == AlarmTypeId);
-            AlarmsConfigView newAlarm = alarmsList[index];
-            if (newAlarm.Active != IsAlarmActive)
+            AlarmsConfigView alarm = alarmsList[index];
+            if (alarm.Active != IsAlarmActive)
             {
-                newAlarm.Active = IsAlarmActive;
-                newAlarm.ImageState = IsAlarmActive ? "order_alarm" : "order_report";
+                alarm.Active = IsAlarmActive;
+                alarm.ImageState = IsAlarmActive ? "order_alarm" : "order_report";
                 changed = true;
             }
-            if (newAlarm.Priority != IsAlarmPriority)
+            if (alarm.Priority != IsAlarmPriority)
             {
-                newAlarm.Priority = IsAlarmPriority;
-                newAlarm.ImagePriority = IsAlarmPriority ? "order_live" : "order_delay";
+                alarm.Priority = IsAlarmPriority;
+                alarm.ImagePriority = IsAlarmPriority ? "order_live" : "order_delay";
                 changed = true;
             }
-            if (newAlarm.Repeated != IsAlarmRepeated)
+            if (alarm.Repeated != IsAlarmRepeated)
             {
-                newAlarm.Repeated = IsAlarmRepeated;
-                newAlarm.ImageRepeated = IsAlarmRepeated ? "order_repeat" : "";
+                alarm.Repeated = IsAlarmRepeated;
+                alarm.ImageRepeated = IsAlarmRepeated ? "order_repeat" : "";
                 changed = true;
             }
             if (changed)
             {
-                newAlarm.Changed = true;
-                newAlarm.ImagePending = "state_verifying";
-                alarmsList[index] = newAlarm;
+                alarm.Changed = true;
+                alarm.ImagePending = "state_verifying";
+                alarmsList[index] = alarm;
                 ObsAlarms = new ObservableCollection<AlarmsConfigView>(alarmsList);
             }
             IsConfVisible = false;

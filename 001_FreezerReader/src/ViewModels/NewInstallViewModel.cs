@@ -17,7 +17,7 @@ namespace FreezerReader.ViewModels
 {
     public class NewInstallViewModel : ViewModelBase
     {
-        private int orderTypeId = 1;
+        private int orderTypeId = (int)OrdersType.Install;
 
         private readonly INewInstallModel NewInstModel;
         private readonly IPageValidation ValidationService;
@@ -240,22 +240,22 @@ namespace FreezerReader.ViewModels
             {
                 case "Install":
                     ButtonBorderColorInstall = "#2196F3";
-                    orderTypeId = 1;
+                    orderTypeId = (int)OrdersType.Install;
                     OrderType = AppResources.lblInstall;
                     break;
                 case "Read":
                     ButtonBorderColorRead = "#2196F3";
-                    orderTypeId = 2;
+                    orderTypeId = (int)OrdersType.Read;
                     OrderType = AppResources.lblHelpPendingReading;
                     break;
                 case "Repair":
                     ButtonBorderColorRepair = "#2196F3";
-                    orderTypeId = 3;
+                    orderTypeId = (int)OrdersType.Repair;
                     OrderType = AppResources.lblHelpPendingRepair;
                     break;
                 case "Uninstall":
                     ButtonBorderColorUninstall = "#2196F3";
-                    orderTypeId = 4;
+                    orderTypeId = (int)OrdersType.Uninstall;
                     OrderType = AppResources.lblHelpPendingUninstall;
                     break;
             }
@@ -277,7 +277,6 @@ namespace FreezerReader.ViewModels
         private async Task<bool> Search()
         {
             int locationId = -1;
-            string moduleId = "-";
             IsBusy = true;
             if (String.IsNullOrEmpty(LocalId.Value) || !int.TryParse(LocalId.Value, out locationId))
             {
@@ -285,7 +284,7 @@ namespace FreezerReader.ViewModels
                 ShowFlashMessage(AppResources.flashOrderLocationInvalid);
                 return false;
             }
-            LocationsInfoResponse info = await NewInstModel.SearchLocationAsync(locationId, moduleId);
+            LocationsInfoResponse info = await NewInstModel.SearchLocationAsync(locationId, "-");
             if (info != null)
             {
                 if (info.result == ErrorCode.E_OK)
@@ -304,7 +303,7 @@ namespace FreezerReader.ViewModels
                 }
                 else
                 {
-                    if (orderTypeId == 2 || orderTypeId == 4)
+                    if (orderTypeId == (int)OrdersType.Read || orderTypeId == (int)OrdersType.Uninstall)
                     {
                         IsBusy = false;
                         ShowFlashMessage(AppResources.flashOrderLocationInvalid);
@@ -316,25 +315,25 @@ namespace FreezerReader.ViewModels
             }
             else
             {
-                OrdersConfigLocal order_status = DataService.Orders_GetStatus(0, locationId);
-                if (order_status != null)
+                OrdersConfigLocal latestOrder = DataService.Orders_GetStatus(0, locationId);
+                if (latestOrder != null)
                 {
-                    if (order_status.StatusId != 4)
+                    if (latestOrder.StatusId != (int)OrdersStatus.Completed)
                     {
                         ShowFlashMessage(AppResources.flashNoComunications);
                         IsBusy = false;
                         return false;
                     }
-                    if (order_status.TypeId == 1 && orderTypeId == 1)
+                    if (latestOrder.TypeId == (int)OrdersType.Install && orderTypeId == (int)OrdersType.Install)
                     {
                         IsBusy = false;
                         ShowFlashMessage(AppResources.flashInstallationInvalid);
                         return false;
                     }
-                    ModuleId = order_status.ModuleId;
-                    ModelId = order_status.ModelId;
+                    ModuleId = latestOrder.ModuleId;
+                    ModelId = latestOrder.ModelId;
                 }
-                else if (orderTypeId == 2 || orderTypeId == 4)
+                else if (orderTypeId == (int)OrdersType.Read || orderTypeId == (int)OrdersType.Uninstall)
                 {
                     ModuleId = AppResources.lblNotAvailable;
                     ModelId = -2;
@@ -400,7 +399,7 @@ namespace FreezerReader.ViewModels
             OrdersConfigLocal order = new OrdersConfigLocal()
             {
                 OrderId = 0,
-                StatusId = (short)0,
+                StatusId = 0,
                 TypeId = (short)orderTypeId,
                 Priority = 1,
                 StreetName = streetAddr.Value,
@@ -425,10 +424,10 @@ namespace FreezerReader.ViewModels
             String response = String.Empty;
             if (!KnowLocal)
             {
-                OrdersConfigLocal order_status = DataService.Orders_GetStatus(0, order.LocationId);
-                if (order_status != null)
+                OrdersConfigLocal latestOrder = DataService.Orders_GetStatus(0, order.LocationId);
+                if (latestOrder != null)
                 {
-                    if (order_status.StatusId != 4)
+                    if (latestOrder.StatusId != (int)OrdersStatus.Completed)
                     {
                         response = AppResources.flashOrderPending;
                     }
@@ -448,7 +447,7 @@ namespace FreezerReader.ViewModels
                         }
                     }
                 }
-                if (order.TypeId == 3) order.ModuleId = string.Empty;
+                if (order.TypeId == (int)OrdersType.Repair) order.ModuleId = string.Empty;
             }
             if (String.IsNullOrEmpty(response)) response = NewInstModel.CreateNewOrder(order);
             if (String.IsNullOrEmpty(response))

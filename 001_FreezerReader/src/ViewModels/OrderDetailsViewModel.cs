@@ -180,23 +180,23 @@ namespace FreezerReader.ViewModels
       {
         var maxTime = (listTemperature[listTemperature.Count - 1].date - listTemperature[0].date).TotalMinutes + (listTemperature[1].date - listTemperature[0].date).TotalMinutes ;
         var movingAverage = new SimpleMovingAverage(12);
-        var lastTimeStamp = 0;
+        var count = 0;
         var intervalEntries = maxTime / listTemperature.Count;
 
         foreach (var c in listTemperature)
         {
-          lastTimeStamp++;
+          count++;
 
           movingAverage.AddData((double)c.value.Value);
-          var entry = new Entry((float)movingAverage.getMean(lastTimeStamp))
+          var entry = new Entry((float)movingAverage.getMean(count))
           {
-            Color = movingAverage.getMean(lastTimeStamp) > 0? SKColor.Parse("#FFA0A0"):SKColor.Parse("#A0A0FF"),
+            Color = movingAverage.getMean(count) > 0? SKColor.Parse("#FFA0A0"):SKColor.Parse("#A0A0FF"),
             Label = c.date.ToString("HH:mm")
           };
           
           if (Math.Abs ((Convert.ToDateTime(ReadingDate) - c.date).TotalMinutes) < intervalEntries)
           {
-            entry.Color = movingAverage.getMean(lastTimeStamp) > 0? SKColor.Parse("#FF0000"):SKColor.Parse("#0000FF");
+            entry.Color = movingAverage.getMean(count) > 0? SKColor.Parse("#FF0000"):SKColor.Parse("#0000FF");
           }
 
 
@@ -227,7 +227,7 @@ namespace FreezerReader.ViewModels
         
       }      
 
-      LineChart temperatureChart = new LineChart
+      return new LineChart
       {
         Entries = templist,
         MinValue = minValue,
@@ -240,8 +240,6 @@ namespace FreezerReader.ViewModels
         LineAreaAlpha = 30,
         PointAreaAlpha = 30
       };      
-
-      return temperatureChart;
     }
 
     private void SetValidatedProperties()
@@ -261,9 +259,9 @@ namespace FreezerReader.ViewModels
     {
       if (IsLoading) return;
       SetRefreshIcon(CommStatusOption.Ongoing);
-      var type_reading = OrderDetails.TypeId == 1 ? LAST_INSTALL : LAST_READING;
+      var type_reading = OrderDetails.TypeId == (int)OrdersType.Install ? LAST_INSTALL : LAST_READING;
 
-      if (OrderDetails.TypeId == 2)
+      if (OrderDetails.TypeId == (int)OrdersType.Read)
         await GetTemperatureAsync();
       else
         await GetLastReadingFromServer(OrderDetails.LocationId, type_reading);
@@ -273,7 +271,7 @@ namespace FreezerReader.ViewModels
     private async Task GetLastReadingFromServer(long? locationId, int typeId, long? reading = null)
     {
       var lastReading = await OrdersModel.GetLastReading(locationId, typeId);
-      var factor = 0;
+      var integerPart = 0;
       var factorDec = (int)Math.Pow(10, DecimalPlaces);
 
       if (lastReading != null)
@@ -281,7 +279,7 @@ namespace FreezerReader.ViewModels
       this.Signal = "";
       if (reading != null)
       {
-        factor = (int)reading.Value / factorDec;
+        integerPart = (int)reading.Value / factorDec;
         this.ReadingStr = Math.Abs(reading.Value / factorDec).ToString();
         this.ReadingDot = Math.Abs(reading.Value % factorDec).ToString().PadLeft(DecimalPlaces, '0');        
 
@@ -293,7 +291,7 @@ namespace FreezerReader.ViewModels
       else
         this.ReadingStr = this.ReadingDot = "?";
       
-      this.RadialChart = OrdersModel.CreateRadialChart(factor, 30, -23 * 10, 1f);
+      this.RadialChart = OrdersModel.CreateRadialChart(integerPart, 30, -23 * 10, 1f);
 
       ReadingDate = lastReading?.date.ToString("yyyy-MM-dd HH:mm:ss");
     }
@@ -372,7 +370,7 @@ namespace FreezerReader.ViewModels
 
       var savedOrder = DataService.Orders_Get(orderDetails.OrderId) ?? orderDetails; // SaveLocalStatus wrote the typed module into orderDetails
       if (LocalMeterId.Value == savedOrder.ModuleId?.Trim() && LocalReading.Value == (long)((orderDetails.Reading ?? 0) / Math.Pow(10, 3 - DecimalPlaces))
-        && orderDetails.TypeId != 2 && orderDetails.TypeId != 4 && orderDetails.TypeId != 1)
+        && orderDetails.TypeId != (int)OrdersType.Read && orderDetails.TypeId != (int)OrdersType.Uninstall && orderDetails.TypeId != (int)OrdersType.Install)
       {
         ShowFlashMessage(AppResources.flashDeviceConfigInvalid, false);
         return;
@@ -380,9 +378,9 @@ namespace FreezerReader.ViewModels
 
       IsBusy = true;
       if (IsSuspended)
-        orderDetails.StatusId = 1;
-      else if (OrderDetails.StatusId < 2)
-        orderDetails.StatusId = 2;
+        orderDetails.StatusId = (short)OrdersStatus.OnHold;
+      else if (OrderDetails.StatusId < (int)OrdersStatus.Pending)
+        orderDetails.StatusId = (short)OrdersStatus.Pending;
 
       var data = MapClasses.Mapper.Map<OrdersConfigLocal, OrdersInfo>(OrderDetails);
       data.Local.ModuleId = LocalMeterId.Value;
@@ -409,7 +407,7 @@ namespace FreezerReader.ViewModels
       if (string.IsNullOrEmpty(data.Local.Country))
         data.Local.Country = AppResources.defaultCountry;
 
-      if (data.TypeId == 4 || (data.TypeId == 3 && localMeterId.Value != savedOrder.ModuleId?.Trim()))
+      if (data.TypeId == (int)OrdersType.Uninstall || (data.TypeId == (int)OrdersType.Repair && localMeterId.Value != savedOrder.ModuleId?.Trim()))
         await DialogService.DisplayAlertAsync(AppResources.dlgTitleAtention, AppResources.msgForcedReading, AppResources.dlgOptionContinue);
 
       var result = await OrdersModel.SaveDetailsAsync(data, photoList, IsSuspended, ShowErrorAlert);
@@ -522,7 +520,7 @@ namespace FreezerReader.ViewModels
           OrderDetails.ModuleId = string.Empty;
           OrderDetails.Reading = 0;
           OrderDetails.Notes = string.Empty;
-          OrderDetails.StatusId = 2;
+          OrderDetails.StatusId = (short)OrdersStatus.Pending;
           OrderDetails.ModelId = 0;
           OrderDetails.ReadingDate = string.Empty;
         }
@@ -590,7 +588,6 @@ namespace FreezerReader.ViewModels
 
     public override void Initialize(INavigationParameters parameters)
     {
-      int? orderId = null;
       string moduleId = null;
 
       if (parameters.ContainsKey("Property") && parameters.ContainsKey("Value"))
@@ -602,7 +599,7 @@ namespace FreezerReader.ViewModels
       }
       if (parameters.ContainsKey("OrderId"))
       {
-        orderId = parameters.GetValue<int?>("OrderId");
+        var orderId = parameters.GetValue<int?>("OrderId");
         if (orderId != null)
         {
           GetOrderDetails(orderId.Value, moduleId);          
@@ -642,7 +639,7 @@ namespace FreezerReader.ViewModels
         order.LocalId = order.LocationId.Value.DecryptLocation();
         if (!order.Reading.HasValue && order.ReadingDate == null)
         {
-          var type_reading = order.TypeId == 1 ? LAST_INSTALL : LAST_READING;
+          var type_reading = order.TypeId == (int)OrdersType.Install ? LAST_INSTALL : LAST_READING;
           await GetLastReadingFromServer(order?.LocationId, type_reading, order?.Reading);
           order.Reading = LocalReading.Value;
           order.ReadingDate = ReadingDate;
@@ -651,27 +648,27 @@ namespace FreezerReader.ViewModels
         if (DataService.Photos_GetUnsaved(order.OrderId).Any())
           ChangesMade = true;
 
-        IsReadOnly = order.TypeId == 2 || order.TypeId == 4;
-        IsModuleReadOnly = order.TypeId == 2 || order.TypeId == 4 || (order.TypeId == 1 && order.StatusId == 4);
+        IsReadOnly = order.TypeId == (int)OrdersType.Read || order.TypeId == (int)OrdersType.Uninstall;
+        IsModuleReadOnly = order.TypeId == (int)OrdersType.Read || order.TypeId == (int)OrdersType.Uninstall || (order.TypeId == (int)OrdersType.Install && order.StatusId == (int)OrdersStatus.Completed);
         IsEnabledScan = IsModuleReadOnly ? 0.1 : 1;
         IsGraphVisible = false;        
 
-        switch (order.TypeId)
+        switch ((OrdersType)order.TypeId)
         {
-          case 1:
+          case OrdersType.Install:
             order.OrderTypeImage = "details_installer";
             order.OrderType = AppResources.lblHelpPendingInstallation;
             break;
-          case 2:
+          case OrdersType.Read:
             IsGraphVisible = true;
             order.OrderTypeImage = "details_counter";
             order.OrderType = AppResources.lblHelpPendingReading;
             break;
-          case 3:
+          case OrdersType.Repair:
             order.OrderTypeImage = "details_support";
             order.OrderType = AppResources.lblHelpPendingRepair;
             break;
-          case 4:
+          case OrdersType.Uninstall:
             order.OrderTypeImage = "details_delete";
             order.OrderType = AppResources.lblHelpPendingUninstall;
             break;
@@ -683,7 +680,7 @@ namespace FreezerReader.ViewModels
 
         OrderDetails = order;
         SetLocalValues(moduleId);
-        if(OrderDetails.TypeId == 2)
+        if(OrderDetails.TypeId == (int)OrdersType.Read)
           await GetTemperatureAsync();
         else
           GetLastReading();
@@ -715,8 +712,8 @@ namespace FreezerReader.ViewModels
       LocalReading.Value = (long)((OrderDetails?.Reading ?? 0) / Math.Pow(10, 3 - DecimalPlaces));
       LocalOrderNotes = OrderDetails.Notes ?? string.Empty;
       ReadingDate = OrderDetails.ReadingDate;
-      IsSuspended = OrderDetails.StatusId == 1;
-      IsEnabled = OrderDetails.StatusId <= 2;
+      IsSuspended = OrderDetails.StatusId == (int)OrdersStatus.OnHold;
+      IsEnabled = OrderDetails.StatusId <= (int)OrdersStatus.Pending;
     }
 
     private void SaveLocalStatus()
@@ -879,18 +876,18 @@ namespace FreezerReader.ViewModels
       get => orderDetails;
       set
       {
-        switch (value.StatusId)
+        switch ((OrdersStatus)value.StatusId)
         {
-          case 2:
+          case OrdersStatus.Pending:
             ImageOrderStatus = "pending";
             break;
-          case 4:
+          case OrdersStatus.Completed:
             ImageOrderStatus = "completed";
             break;
-          case 3:
+          case OrdersStatus.Verifying:
             ImageOrderStatus = "verifying";
             break;
-          case 1:
+          case OrdersStatus.OnHold:
             ImageOrderStatus = "suspended";
             break;
           default:
