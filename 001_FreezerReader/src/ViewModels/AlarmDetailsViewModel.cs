@@ -513,9 +513,7 @@ namespace FreezerReader.ViewModels
 		{
 			try
 			{
-				var listTemperature = new List<LastReading>();
-                
-				listTemperature = await OrdersModel.GetLastReadingsByTime(AlarmDetails?.LocationId, 1, date);
+				var listTemperature = await OrdersModel.GetLastReadingsByTime(AlarmDetails?.LocationId, 1, date);
                 
 				if (listTemperature != null)
 				{
@@ -535,10 +533,10 @@ namespace FreezerReader.ViewModels
             if (listTemperature.Count > 1)
 			{
 				var timeInterval = (listTemperature[1].date - listTemperature[0].date).TotalMinutes;
-				var listTime = (((listTemperature[listTemperature.Count - 1].date - listTemperature[0].date).TotalMinutes) + timeInterval);
+				var spanMinutes = (((listTemperature[listTemperature.Count - 1].date - listTemperature[0].date).TotalMinutes) + timeInterval);
                 var sma = new SimpleMovingAverage(12);
                 var counter = 0;
-				var currentAlarmTime = listTime / listTemperature.Count;
+				var minutesPerReading = spanMinutes / listTemperature.Count;
 
 				foreach (var temp in listTemperature)
 				{
@@ -550,7 +548,7 @@ namespace FreezerReader.ViewModels
                         Color = sma.getMean(counter) > 0 ? SKColor.Parse("#FFA0A0") : SKColor.Parse("#A0A0FF"),
 						Label = temp.date.ToString("HH:mm")
 					};
-					if (Math.Abs((AlarmDetails.Date - temp.date).TotalMinutes) < currentAlarmTime)
+					if (Math.Abs((AlarmDetails.Date - temp.date).TotalMinutes) < minutesPerReading)
 					{
 						entry.Color = sma.getMean(counter) > 0 ? SKColor.Parse("#FF0000") : SKColor.Parse("#0000FF");
 					}

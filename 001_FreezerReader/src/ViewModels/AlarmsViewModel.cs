@@ -72,7 +72,7 @@ namespace FreezerReader.ViewModels
 
             IsSupervisor = (PersistentData.GetProfile() == (int)UserProfile.SUPERVISOR);
 
-            GetPendingOrdersData();
+            GetAlarmsData();
         }
 
         private void SelCommand()
@@ -168,21 +168,20 @@ namespace FreezerReader.ViewModels
         #endregion
         
         #region Task Methods
-        private async void GetPendingOrdersData()
+        private async void GetAlarmsData()
         {
             IsBusy = true;
             
-            List<AlarmsLocal> listaAlarms = new List<AlarmsLocal>();
             try
             {
                 //Activate and check Icon refresh
                 SetRefreshIcon(CommStatusOption.Current);
 
-                listaAlarms = await AlarmsModel.GetAlarmsAsync(syncFirst);
+                List<AlarmsLocal> listaAlarms = await AlarmsModel.GetAlarmsAsync(syncFirst);
 
 
                 //Fill up DataPacks list & and calculate completed %
-                FillDisplayOrders(listaAlarms);
+                FillDisplayAlarms(listaAlarms);
 
                 //Reset synch flag
                 syncFirst = false;
@@ -191,7 +190,7 @@ namespace FreezerReader.ViewModels
             IsBusy = false;
         }
         
-        private void FillDisplayOrders(List<AlarmsLocal> alarms)
+        private void FillDisplayAlarms(List<AlarmsLocal> alarms)
         {
             ListAlarms = new ObservableCollection<DisplayAlarms>(AlarmsModel.GetDisplayListAlarms(alarms));
 
@@ -298,7 +297,7 @@ namespace FreezerReader.ViewModels
             }
         }
 
-        private void OrderByType(int type, bool status)
+        private void OrderByType(int column, bool ascending)
         {
             //Order by Type
             ascending_status = true;
@@ -311,8 +310,8 @@ namespace FreezerReader.ViewModels
             TextHeaderLocal = "LightGray";
             TextHeaderModule = "LightGray";
 
-            optionColumn = type;
-            optionSort = status;
+            optionColumn = column;
+            optionSort = ascending;
         }
 
         private void OrderByStatus()
@@ -381,11 +380,10 @@ namespace FreezerReader.ViewModels
 
             try
             {
-                List<AlarmsLocal> alarmsList = new List<AlarmsLocal>();
-                alarmsList = await AlarmsModel.GetAlarmsAsync(false);
+                List<AlarmsLocal> alarmsList = await AlarmsModel.GetAlarmsAsync(false);
 
                 //Fill up DataPacks list & and calculate completed %
-                FillDisplayOrders(alarmsList);
+                FillDisplayAlarms(alarmsList);
             }
             catch (Exception)
             { }

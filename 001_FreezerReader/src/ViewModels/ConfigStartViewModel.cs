@@ -178,7 +178,6 @@ namespace FreezerReader.ViewModels
                 return;
             }
             string property = "-";
-            long? lastItemSelected = -1;
 
             //Inicio de la operacion asincrona
             IsBusy = true;
@@ -204,8 +203,7 @@ namespace FreezerReader.ViewModels
             }
             else
             {
-                lastItemSelected = LocationId;
-                LocationsInfoResponse servResponse = await NewInstModel.SearchLocationAsync(lastItemSelected ?? 0, property);
+                LocationsInfoResponse servResponse = await NewInstModel.SearchLocationAsync(LocationId ?? 0, property);
 
                 //Leemos el resultado
                 if (servResponse != null)
@@ -287,7 +285,7 @@ namespace FreezerReader.ViewModels
 
         public override void Initialize(Prism.Navigation.INavigationParameters parameters)
         {
-            long? scanBarCodeModule = null;
+            long? scannedLocationId = null;
             if (parameters.ContainsKey("Property") && parameters.ContainsKey("Value"))
             {
                 string property = parameters.GetValue<string>("Property");
@@ -299,10 +297,10 @@ namespace FreezerReader.ViewModels
             }
             if (parameters.ContainsKey("Local"))
             {
-                scanBarCodeModule = parameters.GetValue<long?>("Local");
-                if(scanBarCodeModule != null)
+                scannedLocationId = parameters.GetValue<long?>("Local");
+                if(scannedLocationId != null)
                 {
-                    LocationId = scanBarCodeModule.Value;
+                    LocationId = scannedLocationId.Value;
                 }
             }
         }

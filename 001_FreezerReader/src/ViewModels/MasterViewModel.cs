@@ -81,10 +81,10 @@ namespace FreezerReader.ViewModels
             PersistentDataInfo persistentData = PersistentData.GetData();
             Username = persistentData.UserFullName;
             Entityname = Utils.RegistrationSelect.EntityName();
-            int profile = PersistentData.GetProfile();
+            int profileId = PersistentData.GetProfile();
             Profile = persistentData.Profile;
-            IsVisibleManagement = profile <= 2;
-            isVisibleNewOrder = profile <= 3;
+            IsVisibleManagement = profileId <= (int)UserProfile.SUPERVISOR;
+            isVisibleNewOrder = profileId <= 3;
             Version = App.Version;
             //Carregar Logotipo
             Elogo = Utils.RegistrationSelect.ImageLogo();

@@ -67,8 +67,7 @@ namespace FreezerReader.ViewModels
         {
             IsBusy = true;
             List<OrdersConfigLocal> orderList = await ordersModel.GetOrdersAsync(GetOrdersMode.PendingOrders, GetOrdersSource.FromServer);
-            System.Collections.Generic.List<DisplayWorkOrder> workList = ordersModel.GetDisplayListOrders(orderList);
-            ListOrders = new ObservableCollection<DisplayWorkOrder>(workList);
+            ListOrders = new ObservableCollection<DisplayWorkOrder>(ordersModel.GetDisplayListOrders(orderList));
             OrderReset();
             OrderByPriority();
             SetRefreshIcon();
