@@ -39,7 +39,7 @@ namespace FreezerReader
         const string USRID_PROPERTY = "userid";
         const string PASSWORD_PROP = "pwd";
         const string TOKEN_PROPERTY = "token";
-        const string USER_NAME_PROP = "uname";
+        const string USER_FULL_NAME_PROP = "uname";
         const string ENTITY_PROP = "ent";
         const string PROFILE_ID_PROP = "prId";
         const string PROFILE_PROP = "prof";
@@ -106,8 +106,8 @@ namespace FreezerReader
             { dataCache.Add(PASSWORD_PROP, password); }
             if (Application.Current.Properties.ContainsKey(TOKEN_PROPERTY))
             { dataCache.Add(TOKEN_PROPERTY, (string)Application.Current.Properties[TOKEN_PROPERTY]); }
-            if (Application.Current.Properties.ContainsKey(USER_NAME_PROP))
-            { dataCache.Add(USER_NAME_PROP, (string)Application.Current.Properties[USER_NAME_PROP]); }
+            if (Application.Current.Properties.ContainsKey(USER_FULL_NAME_PROP))
+            { dataCache.Add(USER_FULL_NAME_PROP, (string)Application.Current.Properties[USER_FULL_NAME_PROP]); }
             if (Application.Current.Properties.ContainsKey(PROFILE_ID_PROP))
             { dataCache.Add(PROFILE_ID_PROP, (string)Application.Current.Properties[PROFILE_ID_PROP]); }
             if (Application.Current.Properties.ContainsKey(PROFILE_PROP))
@@ -132,7 +132,7 @@ namespace FreezerReader
                     UserId = dataCache[USRID_PROPERTY],
                     Password = dataCache.GetValueOrDefault(PASSWORD_PROP),
                     Token = dataCache[TOKEN_PROPERTY],
-                    UserFullName = dataCache[USER_NAME_PROP],
+                    UserFullName = dataCache[USER_FULL_NAME_PROP],
                     Profile = dataCache[PROFILE_PROP],
                     Entity = dataCache[ENTITY_PROP],
                     Language = dataCache[LANGUAGE_PROP],
@@ -151,7 +151,7 @@ namespace FreezerReader
             dataCache.SetValue(USRID_PROPERTY, data.UserId);
             dataCache[PASSWORD_PROP] = data.Password;
             dataCache.SetValue(TOKEN_PROPERTY, data.Token);
-            dataCache.SetValue(USER_NAME_PROP, data.UserFullName);
+            dataCache.SetValue(USER_FULL_NAME_PROP, data.UserFullName);
             dataCache.SetValue(PROFILE_PROP, data.Profile);            
             dataCache.SetValue(ENTITY_PROP, data.Entity);
             dataCache.SetValue(LANGUAGE_PROP, data.Language);
@@ -217,7 +217,7 @@ namespace FreezerReader
         }
         public static string GetUserFullName()
         {
-            return dataCache.GetValueOrDefault(USER_NAME_PROP);
+            return dataCache.GetValueOrDefault(USER_FULL_NAME_PROP);
         }
         public static async void ClearData()
         {

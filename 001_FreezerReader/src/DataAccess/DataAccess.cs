@@ -574,7 +574,7 @@ namespace FreezerReader
             var dbConn = App.LocalDatabase;
             lock (lockObj)
             {
-                ordersLocal = dbConn.Table<OrdersConfigLocal>().Where(order => order.StatusId == 1 || order.StatusId == 3).ToList();
+                ordersLocal = dbConn.Table<OrdersConfigLocal>().Where(order => order.StatusId == (int)OrdersStatus.OnHold || order.StatusId == (int)OrdersStatus.Verifying).ToList();
             }
 
             var ordersToReturn = MapClasses.Mapper.Map<List<OrdersConfigLocal>, List<OrdersConfigLocal>>(ordersLocal);
@@ -608,7 +608,7 @@ namespace FreezerReader
             }
         }
 
-        public void Orders_DeleteNew(int orderId = 0, bool photos = true, bool local = false)
+        public void Orders_DeleteNew(int orderId = 0, bool deletePhotos = true, bool local = false)
         {
             var dbConn = App.LocalDatabase;
             lock (lockObj)
@@ -632,7 +632,7 @@ namespace FreezerReader
                 {
                     try
                     {
-                        if (photos) { dbConn.Table<PhotoRaw>().Delete(photo => photo.OrderId == item.OrderId); }
+                        if (deletePhotos) { dbConn.Table<PhotoRaw>().Delete(photo => photo.OrderId == item.OrderId); }
                         dbConn.Delete<OrdersConfigLocal>(item.OrderId);
                     }
                     catch

@@ -15,7 +15,7 @@ namespace FreezerReader
         List<OrdersConfigLocal> Orders_GetAll();
         List<OrdersConfigLocal> Orders_GetPending();
         void Orders_SetChanged(int orderId, bool value);
-        void Orders_DeleteNew(int orderId = 0, bool photos = true, bool local = false);
+        void Orders_DeleteNew(int orderId = 0, bool deletePhotos = true, bool local = false);
         void Orders_Create(OrdersListResponse data);
         int Orders_CreateNew(OrdersConfigLocal order);
         OrdersConfigLocal Orders_Get(int orderId);

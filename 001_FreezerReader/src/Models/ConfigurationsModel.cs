@@ -377,7 +377,7 @@ namespace FreezerReader.Models
             if (deviceData.ReadFreqIndex == -1)
                 deviceData.ReadFreqIndex = defaultReadIndex;
 
-            deviceData.CommTime = new TimeSpan((int)deviceConfig.ConnectHour, (int)deviceConfig.ConnectMin, 0);
+            deviceData.CommTime = new TimeSpan(deviceConfig.ConnectHour, deviceConfig.ConnectMin, 0);
 
             return deviceData;
         }

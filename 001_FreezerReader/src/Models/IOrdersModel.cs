@@ -19,7 +19,7 @@ namespace FreezerReader.Models
         List<DisplayWorkOrder> GetDisplayListOrders(List<OrdersConfigLocal> orders);
         Chart CreateRadialChart(int value, int limit, int angle, float scale);
         Task<LastReading> GetLastReading(long? locationId, int typeId);
-        Task<List<LastReading>> GetLastReadingsByTime(long? localId, int typeId, string date);
+        Task<List<LastReading>> GetLastReadingsByTime(long? locationId, int typeId, string date);
         Task<ErrorCode> DeleteOrderAsync(int orderId);
     }
 

@@ -21,8 +21,8 @@ namespace FreezerReader.Models
     {
         internal static readonly List<OrderTypeItem> TypeNames = new List<OrderTypeItem>
         {
-            new OrderTypeItem { desc = Resx.AppResources.lblInstall, id = 1 },
-            new OrderTypeItem { desc = Resx.AppResources.lblReading, id = 2 },
+            new OrderTypeItem { desc = Resx.AppResources.lblInstall, id = (int)OrdersType.Install },
+            new OrderTypeItem { desc = Resx.AppResources.lblReading, id = (int)OrdersType.Read },
         };
     }
 
@@ -61,12 +61,12 @@ namespace FreezerReader.Models
         {
             OrdersConfigLocal locationStatus = dataService.Orders_GetStatus(order.TypeId, order.LocationId);
 
-            if (locationStatus?.StatusId == 3)
+            if (locationStatus?.StatusId == (int)OrdersStatus.Verifying)
             {
                 return Resx.AppResources.flashOrderAlreadyExist;
             }
 
-            if (locationStatus?.StatusId <= 2)
+            if (locationStatus?.StatusId <= (int)OrdersStatus.Pending)
             {
                 order.OrderId = locationStatus.OrderId;
             }

@@ -92,9 +92,7 @@ namespace FreezerReader.Models
 
             try
             {
-                MediaFile mediaFile;
-
-                mediaFile = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions
+                return await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions
                 {
                     Directory = "Photos",
                     SaveToAlbum = false,
@@ -104,8 +102,6 @@ namespace FreezerReader.Models
                     MaxWidthHeight = 2000,
                     DefaultCamera = CameraDevice.Rear
                 });
-
-                return mediaFile;
             }
             catch
             {
@@ -125,12 +121,12 @@ namespace FreezerReader.Models
             dataService.Orders_Save(data);
             dataService.Photos_SaveList(data.OrderId, photos);
             
-            List<PhotoRaw> PhotosChanged = dataService.Photos_GetRaw(data.OrderId);
+            List<PhotoRaw> orderPhotos = dataService.Photos_GetRaw(data.OrderId);
 
-            if (PhotosChanged?.Count > 0)
+            if (orderPhotos?.Count > 0)
             {
                 List<string> serverPhotos = new List<string>();
-                foreach (PhotoRaw item in PhotosChanged)
+                foreach (PhotoRaw item in orderPhotos)
                     serverPhotos.Add(Path.GetFileName(item.Path));
 
                 data.Photos = serverPhotos.ToArray();
@@ -144,7 +140,7 @@ namespace FreezerReader.Models
                 return ErrorCode.E_UNKNOWN;
             }
 
-            if(data.StatusId <= 2 && data.Local.LocationId > 0)
+            if(data.StatusId <= (int)OrdersStatus.Pending && data.Local.LocationId > 0)
             {
                 data.Local.LocationId = -data.Local.LocationId;
             }
@@ -280,7 +276,7 @@ namespace FreezerReader.Models
                 string image_ordertype;
 
                 int temperature = (int)(item.Reading ?? 0) / 10; // thousandths of a degree to hundredths
-                ChartRadial = CreateRadialChart(temperature / 100, 30, -230, (float)1.2);
+                ChartRadial = CreateRadialChart(temperature / 100, 30, -230, 1.2f);
 
                 switch ((OrdersStatus)item.StatusId)
                 {
@@ -329,8 +325,8 @@ namespace FreezerReader.Models
                     Date = item.AssignedDate?.ToString("yyyy/MM/dd HH:mm:ss") ?? "----/--/-- --:--:--",
                     Model = item.Model, ModelId = item.ModelId,
                     ImageStatus = image_status, ImageType = image_ordertype, ImageChart = ChartRadial,
-                    Temperature = (int)Math.Abs(((temperature / 100) % 100)),
-                    DotDecimal = (int) Math.Abs((Math.Abs(temperature / 10) % 10)),
+                    Temperature = Math.Abs((temperature / 100) % 100),
+                    DotDecimal = Math.Abs(Math.Abs(temperature / 10) % 10),
                     Signal = ((item.Reading > 0) ?  "+" : (item.Reading < 0) ? "-" : ""),
                 });
             }
@@ -393,7 +389,7 @@ namespace FreezerReader.Models
         }
 
 
-        public async Task<List<LastReading>> GetLastReadingsByTime(long? localId, int typeId, string date)
+        public async Task<List<LastReading>> GetLastReadingsByTime(long? locationId, int typeId, string date)
         {
             DateTime curDate = DateTime.ParseExact(date, "dd-MM-yyyy HH:mm:ss", CultureInfo.InvariantCulture);
             DateTime initDate = curDate.AddHours(-curDate.Hour);
@@ -413,7 +409,7 @@ namespace FreezerReader.Models
             {
                 return RestRequests.DeleteGet<DevicesReadResponse>(RestCommands.DevicesRead,
                 PersistentData.GetToken(),
-                localId.ToString(), "-", "-", "-",
+                locationId.ToString(), "-", "-", "-",
                 typeId.ToString(), "-", "32",
                 initDate.ToString("dd-MM-yyyy HH"), 
                 curDate.ToString("dd-MM-yyyy HH"),
@@ -438,8 +434,6 @@ namespace FreezerReader.Models
 
         public async Task<ErrorCode> DeleteOrderAsync(int orderId)
         {
-            ErrorCode result = ErrorCode.E_OK;
-
             CmdResponse response = await ExecRestRequest.ExecAsync(() => { return RestRequests.DeleteGet<CmdResponse>(RestCommands.OrdersClear, 
                 PersistentData.GetToken(), orderId.ToString()); });
 
@@ -449,7 +443,7 @@ namespace FreezerReader.Models
             if (response.result != ErrorCode.E_OK)
                 return response.result;
             
-            return result;
+            return ErrorCode.E_OK;
         }
 
     }
