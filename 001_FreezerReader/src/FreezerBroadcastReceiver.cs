@@ -40,7 +40,6 @@ namespace FreezerReader
                 shares.Edit();
                 string username = shares.GetString("username", "");
                 string password = Xamarin.Essentials.SecureStorage.GetAsync("password").Result;
-                string token = shares.GetString("token", "");
 
                 if (!string.IsNullOrEmpty(username) && !string.IsNullOrEmpty(password))
                 {

@@ -70,7 +70,7 @@ namespace FreezerReader
             var prev = PeekPage();
             if(prev != null)
             {
-                string targetNav = BuildPageUri(prev.Name, out bool isRoot);
+                string targetNav = BuildPageUri(prev.Name, out _);
                 if (parameters == null)
                     await pageNavigation.NavigateAsync(targetNav);
                 else
@@ -88,7 +88,7 @@ namespace FreezerReader
             
             if (prev != null)
             {                
-                string targetNav = BuildPageUri(prev.Name, out bool isRoot);
+                string targetNav = BuildPageUri(prev.Name, out _);
                 if (parameters == null)
                     await pageNavigation.NavigateAsync(targetNav);
                 else
@@ -123,13 +123,13 @@ namespace FreezerReader
         }
         private string BuildPageUri(string page, out bool isRoot)
         {
-            var PgAttr = pagesAttributesService.GetAttributes(page.NamePart());
-            isRoot = PgAttr.IsRoot;
+            var attributes = pagesAttributesService.GetAttributes(page.NamePart());
+            isRoot = attributes.IsRoot;
             var url = new StringBuilder();
             url.Append("/");
-            if (PgAttr.UseMasterPage)
+            if (attributes.UseMasterPage)
                 url.Append("Master/");
-            if (PgAttr.UseNavigationPage)
+            if (attributes.UseNavigationPage)
                 url.Append("NavigationPage/");
             url.Append(page.NamePart());
             

@@ -1011,7 +1011,7 @@ namespace FreezerReader
                 get
                 {
                     var status = this.result.ToString();
-                    return status.Length > 2 ? this.result.ToString().Substring(2).Replace('_', ' ') : status;
+                    return status.Length > 2 ? status.Substring(2).Replace('_', ' ') : status;
                 }
                 private set { }
             }

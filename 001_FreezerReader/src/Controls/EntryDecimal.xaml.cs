@@ -44,9 +44,7 @@ namespace FreezerReader.Controls
         private static void FontSizePropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
             EntryDecimal element = (EntryDecimal)bindable;
-            var converter = new FontSizeConverter();
-
-            element.fontValue = (double)converter.ConvertFromInvariantString((string)newValue);
+            element.fontValue = (double)new FontSizeConverter().ConvertFromInvariantString((string)newValue);
 
             element.labelInt.FontSize = element.fontValue;
             element.entryDec.FontSize = element.fontValue;
@@ -118,10 +116,10 @@ namespace FreezerReader.Controls
 
                 if (complete != 0)
                 {
-                    var write = completeValue.Substring(0, complete);
-                    var readIndex = write.Length - 9;
+                    var integerDigits = completeValue.Substring(0, complete);
+                    var startIndex = integerDigits.Length - 9;
 
-                    entryDecimal.labelInt.Text = write.Substring(readIndex > 0 ? readIndex : 0, readIndex > 0 ? 9 : write.Length);
+                    entryDecimal.labelInt.Text = integerDigits.Substring(startIndex > 0 ? startIndex : 0, startIndex > 0 ? 9 : integerDigits.Length);
 
                     completeValue = completeValue.Substring(complete);
                 }

@@ -176,8 +176,7 @@ namespace FreezerReader.Controls
         static void FontSizePropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
             PickerPlus control = (PickerPlus)bindable;
-            double sz = Convert.ToDouble((new FontSizeConverter() as TypeConverter).ConvertFromInvariantString(newValue as string));
-            control.fontValue = sz;
+            control.fontValue = Convert.ToDouble(new FontSizeConverter().ConvertFromInvariantString(newValue as string));
             control.picker.FontSize = (control.entryTitle.IsVisible) ? control.fontValue : control.fontValue * fontScale;
         }
         static void TitlePropertyChanged(BindableObject bindable, object oldValue, object newValue)

@@ -19,7 +19,7 @@ namespace FreezerReader.Views {
                 var deleteItem = new MenuItem();
                 deleteItem.SetBinding(MenuItem.CommandProperty, new Binding("BindingContext.CommandOrderDelete", source: ordersList));
                 deleteItem.SetBinding(MenuItem.CommandParameterProperty, new Binding("."));
-                deleteItem.Text = (string)((IMarkupExtension)new TranslateExtension { Text = "lblDelete" }).ProvideValue(null);
+                deleteItem.Text = (string)new TranslateExtension { Text = "lblDelete" }.ProvideValue(null);
                 cell.ContextActions.Add(deleteItem);
 
                 var grid = new Grid();

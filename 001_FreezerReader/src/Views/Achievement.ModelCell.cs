@@ -5,7 +5,7 @@ namespace FreezerReader.Views
 {
     public partial class Achievement : ContentPage
     {
-        internal object LoadDataTemplate()
+        internal object CreateModelOrderCell()
         {
             var viewCell = new ViewCell();
 

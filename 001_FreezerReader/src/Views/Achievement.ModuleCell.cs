@@ -12,7 +12,7 @@ namespace FreezerReader.Views
         /// Creates the cell shown for each module in the orders list.
         /// </summary>
         /// <returns>The view cell</returns>
-        private ViewCell CreateOrderCell()
+        private ViewCell CreateModuleOrderCell()
         {
             var cell = new ViewCell();
 

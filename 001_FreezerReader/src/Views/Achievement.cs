@@ -23,12 +23,12 @@ namespace FreezerReader.Views
 
         private sealed class ModuleOrderTemplate : OrderTemplate
         {
-            internal object LoadDataTemplate() => root.CreateOrderCell();
+            internal object LoadDataTemplate() => root.CreateModuleOrderCell();
         }
 
         private sealed class ModelOrderTemplate : OrderTemplate
         {
-            internal object LoadDataTemplate() => root.LoadDataTemplate();
+            internal object LoadDataTemplate() => root.CreateModelOrderCell();
         }
 
         public Achievement()
@@ -44,7 +44,7 @@ namespace FreezerReader.Views
             var resources = new ResourceDictionary();
             Resources = resources;
             resources.Add("Inverter", new NegateBooleanConverter());
-            resources.Add("ItemTappedEventArgsConverter", ((IMarkupExtension)new ItemTappedEventArgsConverter()).ProvideValue(null));
+            resources.Add("ItemTappedEventArgsConverter", new ItemTappedEventArgsConverter().ProvideValue(null));
 
             var labelStyle = new Style(typeof(Label));
             labelStyle.Setters.Add(new Setter { Property = View.VerticalOptionsProperty, Value = LayoutOptions.CenterAndExpand });
@@ -248,7 +248,7 @@ namespace FreezerReader.Views
 
         private static string Translate(string key)
         {
-            return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+            return (string)new TranslateExtension { Text = key }.ProvideValue(null);
         }
     }
 }

@@ -20,20 +20,20 @@ namespace FreezerReader.Views
 
         void SetMapPosition(object sender, MapEventArgs e)
         {
-            Position _position = new Position((double)e.Latitude, (double)e.Longitude);
+            Position position = new Position((double)e.Latitude, (double)e.Longitude);
 
             // Pin
             var pin = new Pin
             {
                 Type = PinType.Place,
-                Position = _position,
+                Position = position,
                 Label = e.Label,         // Pin Label
                 Address = e.Info,   // Pin Address
             };
             LocMap.Pins.Add(pin);
 
             // Move to Region
-            LocMap.MoveToRegion(MapSpan.FromCenterAndRadius(_position, Distance.FromMiles(0.3)));
+            LocMap.MoveToRegion(MapSpan.FromCenterAndRadius(position, Distance.FromMiles(0.3)));
         }
     }
 }
