@@ -148,8 +148,14 @@ namespace Android.OS
         public static class VERSION
         {
             // Android 10 (Q).
-            public static int SdkInt => 29;
+            public static BuildVersionCodes SdkInt => BuildVersionCodes.Q;
         }
+    }
+
+    public enum BuildVersionCodes
+    {
+        O = 26,
+        Q = 29
     }
 
     [Flags]

@@ -88,6 +88,7 @@ namespace AndroidX.Core.App
     public class NotificationCompat
     {
         public const int VisibilityPublic = 1;
+        public const int PriorityHigh = 1;
 
         public class BigTextStyle
         {

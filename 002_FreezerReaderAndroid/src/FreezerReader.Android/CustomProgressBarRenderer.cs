@@ -19,11 +19,7 @@ namespace FreezerReader.Droid
 
             if (Control != null)
             {
-                Android.Widget.ProgressBar formsProgressBar = Control;
-
-                int progressBackgroundDrawableResId = Resource.Drawable.android_styled_progressbar;
-                var progressBackgroundDrawable = Resources.GetDrawable(progressBackgroundDrawableResId, null);
-                formsProgressBar.ProgressDrawable = progressBackgroundDrawable;
+                Control.ProgressDrawable = Resources.GetDrawable(Resource.Drawable.android_styled_progressbar, null);
             }
         }
     }

@@ -28,15 +28,15 @@ namespace FreezerReader.Droid
         private static readonly Context context = Application.Context;
 
 
-        private const string LocationPermission1 = "android.permission.ACCESS_COARSE_LOCATION";
-        private const string LocationPermission2 = "android.permission.ACCESS_FINE_LOCATION";
-        private const string LocationPermission3 = "android.permission.ACCESS_LOCATION_EXTRA_COMMANDS";
+        private const string CoarseLocationPermission = "android.permission.ACCESS_COARSE_LOCATION";
+        private const string FineLocationPermission = "android.permission.ACCESS_FINE_LOCATION";
+        private const string LocationExtraCommandsPermission = "android.permission.ACCESS_LOCATION_EXTRA_COMMANDS";
 
-        internal static readonly string[] locationPermitions = new string[]
+        internal static readonly string[] locationPermissions = new string[]
         {
-            LocationPermission1,
-            LocationPermission2,
-            LocationPermission3
+            CoarseLocationPermission,
+            FineLocationPermission,
+            LocationExtraCommandsPermission
         };
 
 
@@ -126,9 +126,9 @@ namespace FreezerReader.Droid
 
         private void GetPermissions()
         {
-            if (CheckSelfPermission(LocationPermission1) != Android.Content.PM.Permission.Granted)
+            if (CheckSelfPermission(CoarseLocationPermission) != Android.Content.PM.Permission.Granted)
             {
-                RequestPermissions(locationPermitions,1);
+                RequestPermissions(locationPermissions,1);
             }
         }
 
@@ -143,7 +143,7 @@ namespace FreezerReader.Droid
 
             var locationProvider = locationManager.GetBestProvider(locationCriteria, true);
 
-            if (locationProvider != null && CheckSelfPermission(LocationPermission1) == Android.Content.PM.Permission.Granted)
+            if (locationProvider != null && CheckSelfPermission(CoarseLocationPermission) == Android.Content.PM.Permission.Granted)
             {
                 var lastLocation = locationManager.GetLastKnownLocation(locationProvider);
 

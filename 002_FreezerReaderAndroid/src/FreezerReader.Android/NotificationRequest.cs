@@ -32,8 +32,7 @@ namespace FreezerReader.Droid
             }
  
             var actManager = (ActivityManager)context.GetSystemService(Context.ActivityService);
-            var l = actManager.RunningAppProcesses;
-            foreach (var info in l)
+            foreach (var info in actManager.RunningAppProcesses)
             {
                 Android.Util.Log.Info("FREEZER", "Applications : " + info.ProcessName +" : " + info.Importance);
                 if (info.ProcessName.Equals(context.PackageName) && info.Importance == Importance.Foreground)
@@ -57,8 +56,8 @@ namespace FreezerReader.Droid
                     wake.Acquire(5 * 1000);
                 }
                
-                var notification = RingtoneManager.GetDefaultUri(RingtoneType.Alarm);
-                var sound = MediaPlayer.Create(context, notification);
+                var soundUri = RingtoneManager.GetDefaultUri(RingtoneType.Alarm);
+                var sound = MediaPlayer.Create(context, soundUri);
                 sound.Start();
                 Android.Util.Log.Info("FREEZER", "Play Alarm Start");
                 Xamarin.Forms.Device.StartTimer(TimeSpan.FromSeconds(8), () =>
@@ -71,15 +70,15 @@ namespace FreezerReader.Droid
             }
             else
             {
-                var notification = RingtoneManager.GetDefaultUri(RingtoneType.Notification);
-                var sound = MediaPlayer.Create(context, notification);
+                var soundUri = RingtoneManager.GetDefaultUri(RingtoneType.Notification);
+                var sound = MediaPlayer.Create(context, soundUri);
                 sound.Start();
                 Android.Util.Log.Info("FREEZER", "Play Notification");
             }
 
             string channelId = "CHANNEL_NOTIFY";
 
-            if ((int)Build.VERSION.SdkInt >= 26 && notificationManager != null)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O && notificationManager != null)
             {
                 NotificationChannel channel = new NotificationChannel(channelId, "Permanent Notification", NotificationImportance.High);
                 notificationManager.CreateNotificationChannel(channel);
@@ -94,21 +93,21 @@ namespace FreezerReader.Droid
             resultIntent.PutExtras(bundle);
 
             PendingIntent resultPendingIntent = PendingIntent.GetActivity(context, 0, resultIntent, PendingIntentFlags.UpdateCurrent);
-            Android.App.Notification notificationBuilder = new AndroidX.Core.App.NotificationCompat.Builder(context, channelId)
+            Android.App.Notification notification = new AndroidX.Core.App.NotificationCompat.Builder(context, channelId)
                                                      .SetSmallIcon(Resource.Drawable.alarm_bell)
                                                      .SetContentTitle(title)
                                                      .SetContentText(text)
                                                      .SetStyle(new NotificationCompat.BigTextStyle().BigText(text))
                                                      .SetVibrate(new long[] { 100, 200, 300, 400, 500, 400, 300, 200, 400 })
                                                      .SetVisibility(NotificationCompat.VisibilityPublic)
-                                                     .SetPriority(1)
+                                                     .SetPriority(NotificationCompat.PriorityHigh)
                                                      .SetContentIntent(resultPendingIntent)
                                                      .Build();
 
-            notificationBuilder.Flags = NotificationFlags.AutoCancel;
+            notification.Flags = NotificationFlags.AutoCancel;
 
-            notificationManager.Notify(NOTIFICATION_ID, notificationBuilder);
-            return notificationBuilder;
+            notificationManager.Notify(NOTIFICATION_ID, notification);
+            return notification;
         }
     }
 }
