@@ -4,7 +4,7 @@ using Android.Content;
 using Android.Media;
 using Android.Util;
 using Xamarin.Forms;
-using DataTypes;
+using static FreezerReader.DataTypes;
 using FreezerReader.Communications;
 using System.Threading.Tasks;
 using FreezerReader.Models;

@@ -1,5 +1,5 @@
 using AutoMapper;
-using DataTypes;
+using static FreezerReader.DataTypes;
 using FreezerReader.LocalDb;
 using FreezerReader.LocalDb.Tables;
 using System;

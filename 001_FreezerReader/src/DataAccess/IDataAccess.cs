@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using FreezerReader.LocalDb.Tables;
+using static FreezerReader.DataTypes;
 
 namespace FreezerReader
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using FreezerReader.LocalDb.Tables;
+using static FreezerReader.DataTypes;
 
 namespace FreezerReader.Models
 {

@@ -1,6 +1,6 @@
 using FreezerReader.Communications;
 using FreezerReader.LocalDb.Tables;
-using DataTypes;
+using static FreezerReader.DataTypes;
 
 using System;
 using System.Collections.Generic;

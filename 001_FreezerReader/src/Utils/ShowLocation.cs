@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using FreezerReader.Resx;
 using Prism.Navigation;
+using static FreezerReader.DataTypes;
 
 namespace FreezerReader.Utils
 {

@@ -1,4 +1,4 @@
-using DataTypes;
+using static FreezerReader.DataTypes;
 using FreezerReader.Communications;
 using FreezerReader.LocalDb.Tables;
 using FreezerReader.Models;

@@ -8,7 +8,7 @@ using Prism.Services;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using DataTypes;
+using static FreezerReader.DataTypes;
 using FreezerReader.Models;
 using FreezerReader.Communications;
 using FreezerReader.Views;

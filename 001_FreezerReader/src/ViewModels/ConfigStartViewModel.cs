@@ -3,12 +3,11 @@ using Prism.Commands;
 using Prism.Services;
 using Xamarin.Forms;
 using Prism.Events;
-using DataTypes;
+using static FreezerReader.DataTypes;
 using FreezerReader.Models;
 using FreezerReader.Resx;
 using FreezerReader.Communications;
 using Prism.Navigation;
-using FreezerReader.Services;
 
 namespace FreezerReader.ViewModels
 {

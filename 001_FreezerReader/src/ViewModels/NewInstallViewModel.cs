@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using DataTypes;
+using static FreezerReader.DataTypes;
 using FreezerReader.Communications;
 using FreezerReader.LocalDb.Tables;
 using FreezerReader.Models;

@@ -1,4 +1,4 @@
-using DataTypes;
+using static FreezerReader.DataTypes;
 using FreezerReader.LocalDb.Tables;
 using FreezerReader.Models;
 using FreezerReader.Resx;

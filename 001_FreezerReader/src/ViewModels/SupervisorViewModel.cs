@@ -4,7 +4,7 @@ using Prism.Services;
 using Prism.Events;
 using FreezerReader.Resx;
 using FreezerReader.Models;
-using DataTypes;
+using static FreezerReader.DataTypes;
 using System.Collections.ObjectModel;
 using System.Linq;
 

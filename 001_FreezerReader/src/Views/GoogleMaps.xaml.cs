@@ -1,4 +1,4 @@
-using DataTypes;
+using static FreezerReader.DataTypes;
 using FreezerReader.ViewModels;
 using System;
 using Xamarin.Forms;
