@@ -43,6 +43,8 @@ namespace FreezerReader
 
                 if (!string.IsNullOrEmpty(username) && !string.IsNullOrEmpty(password))
                 {
+                    // the broadcast stays open until the alarms are read, off the main thread
+                    PendingResult pendingResult = GoAsync();
                     Task.Run(async () =>
                     {
                         DataTypes.AlarmsListResponse resAlarms = null;
@@ -118,7 +120,14 @@ namespace FreezerReader
                         {
                             Log.Info("FREEZER", "No New Alarms");
                         }
-                    }).Wait();
+                    }).ContinueWith(task =>
+                    {
+                        if (task.IsFaulted)
+                        {
+                            Log.Info("FREEZER", "Exception Error : " + task.Exception.ToString());
+                        }
+                        pendingResult.Finish();
+                    });
                 }
             }
             catch (Exception e)

@@ -2,6 +2,7 @@
 // Android.Runtime bindings: Context and its system services, Intent with its Bundle extras, permissions.
 using System;
 using System.Collections.Generic;
+using System.Threading;
 
 namespace Android.Content
 {
@@ -79,7 +80,27 @@ namespace Android.Content
 
     public abstract class BroadcastReceiver
     {
+        // Broadcasts handed on by GoAsync and not finished yet: the device waits for them before it shows the screen.
+        private static int unfinished;
+        public static int Unfinished => Volatile.Read(ref unfinished);
+
         public abstract void OnReceive(Context context, Intent intent);
+
+        public PendingResult GoAsync()
+        {
+            Interlocked.Increment(ref unfinished);
+            return new PendingResult();
+        }
+
+        public sealed class PendingResult
+        {
+            private int finished;
+
+            public void Finish()
+            {
+                if (Interlocked.Exchange(ref finished, 1) == 0) Interlocked.Decrement(ref unfinished);
+            }
+        }
     }
 
     public interface ISharedPreferences

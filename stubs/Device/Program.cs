@@ -104,14 +104,14 @@ namespace FreezerDevice
             }
         }
 
-        // Waits until the app has been idle for 300 ms with no HTTP request open (at most 15 s), then prints the screen.
+        // Waits until the app has been idle for 300 ms with no HTTP request or broadcast open (at most 15 s), then prints the screen.
         private static void Settle()
         {
             var start = Environment.TickCount64;
             while (Environment.TickCount64 - start < 15000)
             {
                 Thread.Sleep(20);
-                if (Volatile.Read(ref pending) == 0 && Volatile.Read(ref http) <= 0 && Environment.TickCount64 - Interlocked.Read(ref lastWork) >= 300) break;
+                if (Volatile.Read(ref pending) == 0 && Volatile.Read(ref http) <= 0 && Android.Content.BroadcastReceiver.Unfinished == 0 && Environment.TickCount64 - Interlocked.Read(ref lastWork) >= 300) break;
             }
             var done = new ManualResetEventSlim();
             Post(() =>

@@ -180,6 +180,9 @@ namespace FreezerReader.Tests
         {
             using var server = new Server();
             using var phone = OpenOrder(server, "1002", "label: Reparação", "entry (Módulo): M1002");
+            // after the map the order's notes are still unchanged: back asks nothing
+            phone.Tap("blue_map", "=== GoogleMaps");
+            phone.Tap("toolbar_back", "(OrderDetails) ===");
             phone.Do("back", "(Achievement) ===");
             phone.Tap("| 1002 |", "(OrderDetails) ===", "blue_save");
             phone.Tap("blue_notes", "editor:");

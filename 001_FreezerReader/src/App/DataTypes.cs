@@ -1039,7 +1039,7 @@ namespace FreezerReader
             [EnumMember]E_INVALID_DEVICE_CONFIG = 480,
             [EnumMember]E_INVALID_LOCAL_READING = 481,
             [EnumMember]E_INSTALLATION_TIMEOUT = 598,
-            [EnumMember]E_HTTP_ERROR = 100
+            [EnumMember]E_HTTP_ERROR = 500
         }
 
         public enum RestCommands

@@ -156,9 +156,9 @@ namespace FreezerReader.Controls
 
             if (!string.IsNullOrEmpty(entryDecimal.Text))
             {
-                var stringCompleteValue = entryDecimal.Text.PadLeft(3, '0');
+                var stringCompleteValue = entryDecimal.Text.PadLeft((int)newValue, '0');
 
-                entryDecimal.entryDec.Text = stringCompleteValue.Substring(stringCompleteValue.Length - 3, (int)newValue);
+                entryDecimal.entryDec.Text = stringCompleteValue.Substring(stringCompleteValue.Length - (int)newValue, (int)newValue);
             }
             else
             {

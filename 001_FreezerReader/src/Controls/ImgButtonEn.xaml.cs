@@ -9,9 +9,12 @@ namespace FreezerReader.Controls
     [XamlFilePath("Controls\\ImgButtonEn.xaml")]
     public partial class ImgButtonEn : Grid
     {
+        private readonly Thickness margin;
+
         public ImgButtonEn()
         {
             InitializeComponent();
+            margin = button.Margin;
             errorImg.IsVisible = false;
             button.BorderColor = Color.Gray;
             button.BorderWidth = 0;
@@ -80,7 +83,6 @@ namespace FreezerReader.Controls
 
         private async void Button_Pressed(object sender, EventArgs e)
         {
-            var margin = button.Margin;
             button.Margin = -5 * (button.Width > 40 ? 2 : 1);
             button.CornerRadius = 20;
             button.BorderWidth = 3;

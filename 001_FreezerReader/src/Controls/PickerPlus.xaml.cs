@@ -152,6 +152,8 @@ namespace FreezerReader.Controls
             {
                 control.roLabel.IsVisible = false;
                 control.picker.IsVisible = true;
+                control.entryTitle.IsVisible = control.picker.SelectedIndex != -1;
+                control.errorIcon.IsVisible = control.errorButton.IsVisible = control.IsErrVisible;
             }
         }
 

@@ -22,7 +22,7 @@ namespace FreezerReader.Controls
         public string Unit
         {
             get { return (string)GetValue(CunitProperty); }
-            set { SetValue(CunitProperty, "º"+value); }
+            set { SetValue(CunitProperty, value); }
         }
 
         public static readonly BindableProperty TemperatureProperty =
@@ -37,7 +37,7 @@ namespace FreezerReader.Controls
             BindableProperty.Create("DotDecimal", typeof(string), typeof(RadialChartTemperatureBig));
         public string DotDecimal
         {
-            get { return "."+GetValue(DotDecimalProperty); }
+            get { return (string)GetValue(DotDecimalProperty); }
             set { SetValue(DotDecimalProperty, value); }
         }
 

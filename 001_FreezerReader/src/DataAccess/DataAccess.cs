@@ -201,14 +201,14 @@ namespace FreezerReader
 
             var alarms = MapClasses.Mapper.Map<List<AlarmsInfo>, List<AlarmsConfigEntity>>(alarmDefaults);
             var dbConn = App.LocalDatabase;
-            try
+            lock (lockObj)
             {
-                dbConn.DeleteAll<AlarmsConfigEntity>();
-            }
-            catch { }
-            foreach (var alarm in alarms)
-            {
-                lock (lockObj)
+                try
+                {
+                    dbConn.DeleteAll<AlarmsConfigEntity>();
+                }
+                catch { }
+                foreach (var alarm in alarms)
                 {
                     dbConn.InsertOrReplace(alarm);
                 }
@@ -311,13 +311,13 @@ namespace FreezerReader
             }
 
             var dbConn = App.LocalDatabase;
-            try
-            {
-                dbConn.DeleteAll<DevicesConfigEntity>();
-            }
-            catch { }
             lock (lockObj)
             {
+                try
+                {
+                    dbConn.DeleteAll<DevicesConfigEntity>();
+                }
+                catch { }
                 var entity = MapClasses.Mapper.Map<DevicesConfigEntity>(device);
                 dbConn.InsertOrReplace(entity);
             }

@@ -106,6 +106,7 @@ namespace FreezerReader.Models
                 }
                 catch
                 {
+                    result = ErrorCode.E_UNKNOWN;
                 }
 
                 prefEditor.PutString("username", username);

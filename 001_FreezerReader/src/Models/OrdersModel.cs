@@ -105,6 +105,7 @@ namespace FreezerReader.Models
             }
             catch
             {
+                ShowErrorAlert?.Invoke(AppResources.msgErrCamera);
                 return null;
             }
         }

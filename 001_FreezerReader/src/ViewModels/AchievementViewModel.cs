@@ -291,7 +291,7 @@ namespace FreezerReader.ViewModels {
 		private DelegateCommand<DisplayWorkOrder> selOrderCommand;
 		private string percentDone;
 		private double progressPercent;
-		private ObservableCollection<DisplayWorkOrder> listOrders;
+		private ObservableCollection<DisplayWorkOrder> listOrders = new ObservableCollection<DisplayWorkOrder>();
 		private bool isSupervisor;
 	}
 }

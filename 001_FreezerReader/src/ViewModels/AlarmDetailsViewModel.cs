@@ -697,6 +697,7 @@ namespace FreezerReader.ViewModels
 			var alarmDetails = new AlarmsLocal()
 			{
 				LocationId = SelectedAlarm.LocationId,
+				ModuleId = SelectedAlarm.ModuleId,
                 Manager = SelectedAlarm.Manager,
 				Processed = SelectedAlarm.Processed,
 				Date = SelectedAlarm.Date,

@@ -186,7 +186,10 @@ namespace FreezerReader.ViewModels
                 //Reset synch flag
                 syncFirst = false;
             }
-            catch { }
+            catch
+            {
+                ShowFlashMessage(Resx.AppResources.flashSynchFailed);
+            }
             IsBusy = false;
         }
         
@@ -195,7 +198,7 @@ namespace FreezerReader.ViewModels
             ListAlarms = new ObservableCollection<DisplayAlarms>(AlarmsModel.GetDisplayListAlarms(alarms));
 
             //Calculate Percent (done)
-            int Completed = listAlarms.Count();
+            int Completed = listAlarms.Count(alarm => alarm.Processed);
             int Total = listAlarms.Count();
             if (Total > 0)
             {
@@ -306,6 +309,25 @@ namespace FreezerReader.ViewModels
             ascending_model = true;
             ascending_date = true;
 
+            switch (column)
+            {
+                case (int)SelectedColumn.STATUS:
+                    ascending_status = ascending;
+                    break;
+                case (int)SelectedColumn.LOCAL_DESCRIP:
+                    ascending_local = ascending;
+                    break;
+                case (int)SelectedColumn.MODULE:
+                    ascending_module = ascending;
+                    break;
+                case (int)SelectedColumn.MODEL_DESCRIP:
+                    ascending_model = ascending;
+                    break;
+                case (int)SelectedColumn.DATE:
+                    ascending_date = ascending;
+                    break;
+            }
+
             TextHeaderStatus = "LightGray";
             TextHeaderLocal = "LightGray";
             TextHeaderModule = "LightGray";
@@ -386,7 +408,9 @@ namespace FreezerReader.ViewModels
                 FillDisplayAlarms(alarmsList);
             }
             catch (Exception)
-            { }
+            {
+                ShowFlashMessage(Resx.AppResources.flashSynchFailed);
+            }
         }
 
         public override void Destroy()

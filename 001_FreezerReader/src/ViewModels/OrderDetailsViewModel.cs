@@ -626,9 +626,9 @@ namespace FreezerReader.ViewModels
       else
       {
         order = currentState.OrderDetails;
-        NotesChanged = order.Notes != originalNotes;
         photoList = currentState.Photos ?? new List<TapImage>();
         originalNotes = currentState.OriginalNotes ?? string.Empty;
+        NotesChanged = order.Notes != originalNotes;
         IsSuspended = currentState.IsSuspended;
         ChangesMade = moduleId != null || currentState.WasChanged;
       }

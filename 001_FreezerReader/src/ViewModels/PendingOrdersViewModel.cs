@@ -44,7 +44,7 @@ namespace FreezerReader.ViewModels
 
         #region List of pending orders
         private readonly IOrdersModel ordersModel;
-        private ObservableCollection<DisplayWorkOrder> listOrders;
+        private ObservableCollection<DisplayWorkOrder> listOrders = new ObservableCollection<DisplayWorkOrder>();
         public ObservableCollection<DisplayWorkOrder> ListOrders
         {
             get { return listOrders; }
