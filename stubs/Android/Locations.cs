@@ -82,5 +82,10 @@ namespace Android.Locations
                 }
             }
         }
+
+        public void RemoveUpdates(ILocationListener listener)
+        {
+            lock (listeners) listeners.Remove(listener);
+        }
     }
 }

@@ -167,16 +167,23 @@ namespace Android.Media
         public static Android.Net.Uri GetDefaultUri(RingtoneType type) => new Android.Net.Uri();
     }
 
-    // The console has no speaker: playing does nothing.
+    // The console has no speaker: playing does nothing and ends at once.
     public class MediaPlayer
     {
         public static MediaPlayer Create(Context context, Android.Net.Uri uri) => new MediaPlayer();
 
+        public event EventHandler Completion;
+
         public void Start()
         {
+            Completion?.Invoke(this, EventArgs.Empty);
         }
 
         public void Stop()
+        {
+        }
+
+        public void Release()
         {
         }
     }

@@ -173,6 +173,7 @@ namespace FreezerReader.Droid
         protected override void OnDestroy()
         {
             base.OnDestroy();
+            ((LocationManager)GetSystemService(LocationService)).RemoveUpdates(this);
             ClearNotifications("Detroy");
 
         }

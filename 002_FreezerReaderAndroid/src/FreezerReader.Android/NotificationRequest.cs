@@ -63,6 +63,7 @@ namespace FreezerReader.Droid
                 Xamarin.Forms.Device.StartTimer(TimeSpan.FromSeconds(8), () =>
                 {
                     sound.Stop();
+                    sound.Release();
                     return false;
                 });
                 Android.Util.Log.Info("FREEZER", "Play Alarm Stop");
@@ -72,6 +73,7 @@ namespace FreezerReader.Droid
             {
                 var soundUri = RingtoneManager.GetDefaultUri(RingtoneType.Notification);
                 var sound = MediaPlayer.Create(context, soundUri);
+                sound.Completion += (sender, e) => sound.Release();
                 sound.Start();
                 Android.Util.Log.Info("FREEZER", "Play Notification");
             }
